@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using System.Data;
-using SELNOLOR.Common;
 using SELNOLOR.Domain.Basic.DAL;
 using System.ServiceModel;
 using System.ServiceModel.Activation;

@@ -8,7 +8,6 @@ using System.Data;
 using System.Data.SqlClient;
 using SELNOLOR.Domain.Basic.DAL;
 using System.Xml.Linq;
-using SELNOLOR.Domain.Basic.Domains;
 
 namespace SELNOLOR.Domain.Basic
 {

@@ -11,9 +11,7 @@ using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.Data.SqlClient;
 using SELNOLOR.Domain.Basic.DAL;
-using SELNOLOR.Domain.Basic.DataContracts;
 using SELNOLOR.Interface.Basic;
-using SELNOLOR.Domain.Basic.CustomMessages;
 
 namespace SELNOLOR.Domain.Basic
 {

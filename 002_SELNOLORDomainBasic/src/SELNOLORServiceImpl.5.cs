@@ -11,13 +11,8 @@ namespace SELNOLOR.Domain.Basic
     using System.ServiceModel.Activation;
     using System.ServiceModel;
 
-    [
-    AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed),
-    ServiceBehavior(IncludeExceptionDetailInFaults=true)
-    ]
-    public class SELNOLORServiceImpl : IB2BTMPService
+    public partial class SELNOLORServiceImpl : IB2BTMPService
     {
-        private string strConnectionString;
         public string InsertAgencyDetails(string xmlRequest)
         {
             string returnvalue = "";
