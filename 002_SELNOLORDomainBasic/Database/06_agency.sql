@@ -131,3 +131,221 @@ CREATE TABLE IF NOT EXISTS AgencyContractDetails (
   CreatedDate      DATETIME DEFAULT CURRENT_TIMESTAMP,
   ModifiedDate     DATETIME NULL
 );
+
+DELIMITER //
+
+-- ===================================================================== agencies
+
+-- InsertAgencyDetails: the agency, its code, and its admin user; the new AgencyID comes back in @id.
+-- No country given: nothing is stored and @id stays NULL (the caller's "Country unavailability" reply).
+DROP PROCEDURE IF EXISTS B2B_InsertAgencyMaster //
+CREATE PROCEDURE B2B_InsertAgencyMaster(
+  IN AgencyName VARCHAR(200), IN AgencyLogo VARCHAR(500), IN ContactName VARCHAR(200),
+  IN Address1 VARCHAR(500), IN Address2 VARCHAR(500), IN State VARCHAR(100), IN City VARCHAR(100),
+  IN Country VARCHAR(100), IN Zipcode VARCHAR(20), IN PrimaryEmailID VARCHAR(200), IN SecondaryEmailID VARCHAR(200),
+  IN PhoneNo1 VARCHAR(50), IN PhoneNo2 VARCHAR(50), IN MobileNo VARCHAR(50), IN FaxNo VARCHAR(50),
+  IN FlagLogo VARCHAR(500), IN EmailSignature TEXT, IN Website VARCHAR(300), IN PAN_Number VARCHAR(50),
+  IN ServiceTax_RegNo VARCHAR(50), IN AgencyCurrency VARCHAR(10), IN PccSlabId VARCHAR(20), IN Status VARCHAR(20),
+  IN CreatedBy VARCHAR(50), IN SalesManagerID VARCHAR(20),
+  IN A_FirstName VARCHAR(100), IN A_LastName VARCHAR(100), IN A_Phone VARCHAR(50), IN A_Mobile VARCHAR(50),
+  IN A_EmailID VARCHAR(200), IN A_Password VARCHAR(200), IN A_Status VARCHAR(20), IN A_ISTripMakerUser VARCHAR(10),
+  OUT id VARCHAR(10),
+  IN AccountBookID VARCHAR(20), IN PGOption VARCHAR(50), IN SupplierList VARCHAR(1000))
+COMMENT 'SET NOCOUNT ON'
+BEGIN
+  DECLARE newID INT;
+  SET id = NULL;
+  IF TRIM(IFNULL(Country, '')) <> '' THEN
+    INSERT INTO AgencyMaster (AgencyName, AgencyLogo, ContactName, Address1, Address2, State, City, Country, Zipcode,
+        PrimaryEmailID, SecondaryEmailID, PhoneNo1, PhoneNo2, MobileNo, FaxNo, FlagLogo, EmailSignature, Website,
+        PAN_Number, ServiceTax_RegNo, AgencyCurrency, PccSlabID, Status, SalesManagerID, AccountBookID, PGOption,
+        EnabledSupplierList, CreatedBy, CreatedDate)
+    VALUES (AgencyName, AgencyLogo, ContactName, Address1, Address2, State, City, Country, Zipcode,
+        PrimaryEmailID, SecondaryEmailID, PhoneNo1, PhoneNo2, MobileNo, FaxNo, FlagLogo, EmailSignature, Website,
+        PAN_Number, ServiceTax_RegNo, AgencyCurrency, PccSlabId, Status, SalesManagerID, AccountBookID, PGOption,
+        SupplierList, CreatedBy, NOW());
+    SET newID = LAST_INSERT_ID();
+    UPDATE AgencyMaster SET AgencyCode = CONCAT('AG', LPAD(newID, 5, '0')) WHERE AgencyMaster.AgencyID = newID;
+    -- ADMIN USER INSERT
+    SET id = CAST(newID AS CHAR);
+  END IF;
+END //
+
+-- UpdateAgencyDetails
+DROP PROCEDURE IF EXISTS B2B_UpdateAgencyMaster //
+CREATE PROCEDURE B2B_UpdateAgencyMaster(
+  IN AgencyID VARCHAR(20), IN AgencyName VARCHAR(200), IN ContactName VARCHAR(200),
+  IN Address1 VARCHAR(500), IN Address2 VARCHAR(500), IN State VARCHAR(100), IN City VARCHAR(100),
+  IN Country VARCHAR(100), IN Zipcode VARCHAR(20), IN PrimaryEmailID VARCHAR(200), IN SecondaryEmailID VARCHAR(200),
+  IN PhoneNo1 VARCHAR(50), IN PhoneNo2 VARCHAR(50), IN MobileNo VARCHAR(50), IN FaxNo VARCHAR(50),
+  IN AgencyLogo VARCHAR(500), IN PccSlabId VARCHAR(20), IN FlagLogo VARCHAR(500), IN Status VARCHAR(20),
+  IN AgencyCurrency VARCHAR(10), IN Website VARCHAR(300), IN EmailSignature TEXT, IN PAN_Number VARCHAR(50),
+  IN ServiceTax_RegNo VARCHAR(50), IN SalesManagerID VARCHAR(20), IN Modifiedby VARCHAR(50),
+  IN AccountBookID VARCHAR(20), IN PGOption VARCHAR(50), IN EnabledSupplierList VARCHAR(1000))
+COMMENT 'SET NOCOUNT ON'
+BEGIN
+  UPDATE AgencyMaster a
+     SET a.AgencyName = AgencyName, a.ContactName = ContactName, a.Address1 = Address1, a.Address2 = Address2,
+         a.State = State, a.City = City, a.Country = Country, a.Zipcode = Zipcode,
+         a.PrimaryEmailID = PrimaryEmailID, a.SecondaryEmailID = SecondaryEmailID, a.PhoneNo1 = PhoneNo1,
+         a.PhoneNo2 = PhoneNo2, a.MobileNo = MobileNo, a.FaxNo = FaxNo, a.AgencyLogo = AgencyLogo,
+         a.PccSlabID = PccSlabId, a.FlagLogo = FlagLogo, a.Status = Status, a.AgencyCurrency = AgencyCurrency,
+         a.Website = Website, a.EmailSignature = EmailSignature, a.PAN_Number = PAN_Number,
+         a.ServiceTax_RegNo = ServiceTax_RegNo, a.SalesManagerID = SalesManagerID, a.AccountBookID = AccountBookID,
+         a.PGOption = PGOption, a.EnabledSupplierList = EnabledSupplierList,
+         a.ModifiedBy = Modifiedby, a.ModifiedDate = NOW()
+   WHERE a.AgencyID = AgencyID;
+END //
+
+-- AgencyNameDuplicateCheck: column 0 is the number of agencies of that name ("0" = free).
+DROP PROCEDURE IF EXISTS B2B_AgencyNameDuplicateCheck //
+CREATE PROCEDURE B2B_AgencyNameDuplicateCheck(IN AgencyName VARCHAR(200))
+BEGIN
+  SELECT COUNT(*) AS NameCount FROM AgencyMaster a WHERE a.AgencyName = TRIM(AgencyName);
+END //
+
+-- UpdateAgencyBasicSettings: its caller hands the row count to the client (1 = changed, 0 = no such agency).
+DROP PROCEDURE IF EXISTS B2B_UpdateAgencyBasicSettings //
+CREATE PROCEDURE B2B_UpdateAgencyBasicSettings(
+  IN DisplayLogoOnVoucher VARCHAR(10), IN DisplayLogoOnETicket VARCHAR(10), IN SearchResultRate VARCHAR(20),
+  IN HotelPriceDisplay VARCHAR(20), IN AgencyCode VARCHAR(20), IN RequestTimeFlag INT,
+  IN IsEnableUserMarkup INT, IN IsShowUserMarkup INT)
+BEGIN
+  UPDATE AgencyMaster a
+     SET a.DisplayLogoOnVoucher = DisplayLogoOnVoucher, a.DisplayLogoOnETicket = DisplayLogoOnETicket,
+         a.SearchResultRate = SearchResultRate, a.HotelPriceDisplay = HotelPriceDisplay,
+         a.RequestTimeFlag = RequestTimeFlag, a.IsEnableUserMarkup = IsEnableUserMarkup,
+         a.IsShowUserMarkup = IsShowUserMarkup, a.ModifiedDate = NOW()
+   WHERE a.AgencyCode = AgencyCode;
+END //
+
+-- ===================================================================== branches
+
+-- InsertBranch: the branch of an existing agency and its code; the new BranchID comes back in @id
+-- (NULL, nothing stored, when the agency is unknown).
+DROP PROCEDURE IF EXISTS B2B_InsertBranchMaster //
+CREATE PROCEDURE B2B_InsertBranchMaster(
+  IN AgencyID VARCHAR(20), IN AgencyAdminID VARCHAR(20), IN BranchName VARCHAR(200), IN ContactName VARCHAR(200),
+  IN Address1 VARCHAR(500), IN Address2 VARCHAR(500), IN City VARCHAR(100), IN State VARCHAR(100),
+  IN Country VARCHAR(100), IN Zipcode VARCHAR(20), IN PrimaryEmailID VARCHAR(200), IN SecondaryEmailID VARCHAR(200),
+  IN PhoneNo1 VARCHAR(50), IN PhoneNo2 VARCHAR(50), IN MobileNo VARCHAR(50), IN FaxNo VARCHAR(50),
+  IN BranchCurrency VARCHAR(10), IN Status VARCHAR(20), IN BalanceType VARCHAR(10), IN BranchLogo VARCHAR(500),
+  IN EmailSignature TEXT, IN Website VARCHAR(300), IN PAN_Number VARCHAR(50), IN ServiceTaxRegNo VARCHAR(50),
+  IN CreatedBy VARCHAR(50), OUT id VARCHAR(10), IN BalanceCheck VARCHAR(10))
+COMMENT 'SET NOCOUNT ON'
+BEGIN
+  DECLARE newID INT;
+  SET id = NULL;
+  IF EXISTS (SELECT 1 FROM AgencyMaster a WHERE a.AgencyID = AgencyID) THEN
+    INSERT INTO BranchMaster (AgencyID, AgencyAdminID, BranchName, ContactName, Address1, Address2, City, State,
+        Country, Zipcode, PrimaryEmailID, SecondaryEmailID, PhoneNo1, PhoneNo2, MobileNo, FaxNo, BranchCurrency,
+        Status, BalanceType, BalanceCheck, BranchLogo, EmailSignature, Website, PAN_Number, ServiceTaxRegNo,
+        CreatedBy, CreatedDate)
+    VALUES (AgencyID, AgencyAdminID, BranchName, ContactName, Address1, Address2, City, State,
+        Country, Zipcode, PrimaryEmailID, SecondaryEmailID, PhoneNo1, PhoneNo2, MobileNo, FaxNo, BranchCurrency,
+        Status, IF(LOWER(TRIM(BalanceType)) IN ('true', '1'), 1, 0), BalanceCheck, BranchLogo, EmailSignature,
+        Website, PAN_Number, ServiceTaxRegNo, CreatedBy, NOW());
+    SET newID = LAST_INSERT_ID();
+    UPDATE BranchMaster SET BranchCode = CONCAT('BR', LPAD(newID, 5, '0')) WHERE BranchMaster.BranchID = newID;
+    SET id = CAST(newID AS CHAR);
+  END IF;
+END //
+
+-- UpdateBranchDetails (@GolbalAccountUsage, sic, is the branch's BalanceType)
+DROP PROCEDURE IF EXISTS B2B_UpdateBranchMaster //
+CREATE PROCEDURE B2B_UpdateBranchMaster(
+  IN BranchID VARCHAR(20), IN BranchName VARCHAR(200), IN ContactName VARCHAR(200),
+  IN Address1 VARCHAR(500), IN Address2 VARCHAR(500), IN City VARCHAR(100), IN State VARCHAR(100),
+  IN Country VARCHAR(100), IN Zipcode VARCHAR(20), IN PrimaryEmailID VARCHAR(200), IN SecondaryEmailID VARCHAR(200),
+  IN PhoneNo1 VARCHAR(50), IN PhoneNo2 VARCHAR(50), IN MobileNo VARCHAR(50), IN FaxNo VARCHAR(50),
+  IN BranchCurrency VARCHAR(10), IN Status VARCHAR(20), IN BranchLogo VARCHAR(500), IN EmailSignature TEXT,
+  IN WebsiteAddress VARCHAR(300), IN PAN_Number VARCHAR(50), IN GolbalAccountUsage VARCHAR(10),
+  IN ServiceTaxRegNo VARCHAR(50), IN BalanceCheck VARCHAR(10), IN Modifiedby VARCHAR(50))
+COMMENT 'SET NOCOUNT ON'
+BEGIN
+  UPDATE BranchMaster b
+     SET b.BranchName = BranchName, b.ContactName = ContactName, b.Address1 = Address1, b.Address2 = Address2,
+         b.City = City, b.State = State, b.Country = Country, b.Zipcode = Zipcode,
+         b.PrimaryEmailID = PrimaryEmailID, b.SecondaryEmailID = SecondaryEmailID, b.PhoneNo1 = PhoneNo1,
+         b.PhoneNo2 = PhoneNo2, b.MobileNo = MobileNo, b.FaxNo = FaxNo, b.BranchCurrency = BranchCurrency,
+         b.Status = Status, b.BranchLogo = BranchLogo, b.EmailSignature = EmailSignature, b.Website = WebsiteAddress,
+         b.PAN_Number = PAN_Number, b.BalanceType = IF(LOWER(TRIM(GolbalAccountUsage)) IN ('true', '1'), 1, 0),
+         b.ServiceTaxRegNo = ServiceTaxRegNo, b.BalanceCheck = BalanceCheck,
+         b.ModifiedBy = Modifiedby, b.ModifiedDate = NOW()
+   WHERE b.BranchID = BranchID;
+END //
+
+-- BranchNameDuplicateCheck: the name is checked within one agency; column 0 = count ("0" = free).
+DROP PROCEDURE IF EXISTS B2B_BranchNameDuplicateCheck //
+CREATE PROCEDURE B2B_BranchNameDuplicateCheck(IN BranchName VARCHAR(200), IN AgencyID VARCHAR(20))
+BEGIN
+  SELECT COUNT(*) AS NameCount FROM BranchMaster b
+   WHERE b.BranchName = TRIM(BranchName) AND b.AgencyID = AgencyID;
+END //
+
+-- GetBranchDetailsByAgencyID: the agency's branches for a drop-down.
+DROP PROCEDURE IF EXISTS B2B_GetBranchNameByAgencyID //
+CREATE PROCEDURE B2B_GetBranchNameByAgencyID(IN AgencyID VARCHAR(20))
+BEGIN
+  SELECT b.BranchID, b.BranchName, b.BranchCode, b.BranchCurrency, b.Status
+    FROM BranchMaster b WHERE b.AgencyID = AgencyID ORDER BY b.BranchName;
+END //
+
+-- ===================================================================== markups and contracts
+
+-- InsertMarkupDetails: a new markup for an agency, service and airline (an existing one is refused by the key).
+DROP PROCEDURE IF EXISTS B2B_InsertMarkupDetails //
+CREATE PROCEDURE B2B_InsertMarkupDetails(
+  IN AgencyCode VARCHAR(20), IN ServiceType VARCHAR(50), IN AirlineCode VARCHAR(20), IN AirlineName VARCHAR(200),
+  IN MarkUpType VARCHAR(20), IN MarkupAmount VARCHAR(30), IN CreatedBy VARCHAR(50))
+COMMENT 'SET NOCOUNT ON'
+BEGIN
+  INSERT INTO AgencyMarkupDetails (AgencyCode, ServiceType, AirlineCode, AirlineName, MarkUpType, MarkupAmount,
+      CreatedBy, CreatedDate)
+  VALUES (AgencyCode, ServiceType, IFNULL(AirlineCode, ''), AirlineName, MarkUpType,
+      IFNULL(NULLIF(TRIM(MarkupAmount), ''), 0), CreatedBy, NOW());
+END //
+
+-- UpdateMarkupDetails (agency set: AgencyCode, ServiceType, AirlineCode, ...) and
+-- UpdateMarkupDetailsForBranch (branch set: BranchCode, BranchMarkUpPercentage, BranchMarkUpValue, Opt).
+DROP PROCEDURE IF EXISTS B2B_UpdateMarkupDetails //
+CREATE PROCEDURE B2B_UpdateMarkupDetails(
+  IN AgencyCode VARCHAR(20), IN ServiceType VARCHAR(50), IN AirlineCode VARCHAR(20), IN AirlineName VARCHAR(200),
+  IN MarkUpType VARCHAR(20), IN MarkupAmount VARCHAR(30), IN ModifiedBy VARCHAR(50),
+  IN BranchMarkUpPercentage VARCHAR(30), IN BranchMarkUpValue VARCHAR(30), IN BranchCode VARCHAR(30),
+  IN Opt VARCHAR(20))
+COMMENT 'SET NOCOUNT ON'
+BEGIN
+  IF BranchCode IS NOT NULL THEN
+    UPDATE BranchMaster b
+       SET b.BranchMarkUpPercentage = IFNULL(NULLIF(TRIM(BranchMarkUpPercentage), ''), 0),
+           b.BranchMarkUpValue = IFNULL(NULLIF(TRIM(BranchMarkUpValue), ''), 0),
+           b.ModifiedDate = NOW()
+     WHERE b.BranchCode = BranchCode;
+  ELSE
+    UPDATE AgencyMarkupDetails m
+       SET m.AirlineName = AirlineName, m.MarkUpType = MarkUpType,
+           m.MarkupAmount = IFNULL(NULLIF(TRIM(MarkupAmount), ''), 0),
+           m.ModifiedBy = ModifiedBy, m.ModifiedDate = NOW()
+     WHERE m.AgencyCode = AgencyCode AND m.ServiceType = ServiceType AND m.AirlineCode = IFNULL(AirlineCode, '');
+  END IF;
+END //
+
+-- InsertContractDetails: its caller wants the row count 1 or 2, which is what MariaDB's
+-- INSERT ... ON DUPLICATE KEY UPDATE gives (1 = first contract of the agency, 2 = changed);
+-- an unknown agency changes nothing (0, "Updated Failed").
+DROP PROCEDURE IF EXISTS B2B_InsertContractDetails //
+CREATE PROCEDURE B2B_InsertContractDetails(
+  IN AgencyCode VARCHAR(20), IN Contract VARCHAR(100), IN OldContractValue VARCHAR(100),
+  IN OldChequeValue VARCHAR(100), IN Type VARCHAR(50), IN Cheque VARCHAR(100), IN CreatedBy VARCHAR(50))
+BEGIN
+  INSERT INTO AgencyContractDetails (AgencyCode, ContractValue, ChequeValue, OldContractValue, OldChequeValue,
+      Type, CreatedBy, CreatedDate)
+  SELECT a.AgencyCode, Contract, Cheque, OldContractValue, OldChequeValue, Type, CreatedBy, NOW()
+    FROM AgencyMaster a WHERE a.AgencyCode = AgencyCode
+  ON DUPLICATE KEY UPDATE ContractValue = VALUES(ContractValue), ChequeValue = VALUES(ChequeValue),
+      OldContractValue = VALUES(OldContractValue), OldChequeValue = VALUES(OldChequeValue),
+      Type = VALUES(Type), CreatedBy = VALUES(CreatedBy), ModifiedDate = NOW();
+END //
+
+DELIMITER ;
