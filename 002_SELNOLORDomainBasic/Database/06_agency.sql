@@ -197,6 +197,30 @@ BEGIN
    WHERE a.AgencyID = AgencyID;
 END //
 
+-- GetAgencyDetails: one agency (AgencyID given) or all, with its settings and contract.
+DROP PROCEDURE IF EXISTS B2B_GetAgencyMaster //
+CREATE PROCEDURE B2B_GetAgencyMaster(IN AgencyID VARCHAR(20), IN UserID VARCHAR(20), IN Opt VARCHAR(20))
+BEGIN
+  SELECT a.*, a.Status AS AgencyStatus, c.ContractValue, c.ChequeValue
+    FROM AgencyMaster a LEFT JOIN AgencyContractDetails c ON c.AgencyCode = a.AgencyCode
+   WHERE IFNULL(AgencyID, '') IN ('', '0') OR a.AgencyID = AgencyID
+   ORDER BY a.AgencyName;
+END //
+
+-- GetAgencyandBranchDetails: table 0 the agency (as B2B_GetAgencyMaster), table 1 its branches,
+-- table 2 its markups.
+DROP PROCEDURE IF EXISTS GetAgencyandBranchDetails //
+CREATE PROCEDURE GetAgencyandBranchDetails(IN AgencyID VARCHAR(20))
+BEGIN
+  SELECT a.*, a.Status AS AgencyStatus, c.ContractValue, c.ChequeValue
+    FROM AgencyMaster a LEFT JOIN AgencyContractDetails c ON c.AgencyCode = a.AgencyCode
+   WHERE a.AgencyID = AgencyID;
+  SELECT b.* FROM BranchMaster b WHERE b.AgencyID = AgencyID ORDER BY b.BranchID;
+  SELECT m.MarkupID, m.AgencyCode, m.ServiceType, m.AirlineCode, m.AirlineName, m.MarkUpType, m.MarkupAmount
+    FROM AgencyMarkupDetails m JOIN AgencyMaster a ON a.AgencyCode = m.AgencyCode
+   WHERE a.AgencyID = AgencyID ORDER BY m.ServiceType, m.AirlineCode;
+END //
+
 -- AgencyNameDuplicateCheck: column 0 is the number of agencies of that name ("0" = free).
 DROP PROCEDURE IF EXISTS B2B_AgencyNameDuplicateCheck //
 CREATE PROCEDURE B2B_AgencyNameDuplicateCheck(IN AgencyName VARCHAR(200))
@@ -221,8 +245,8 @@ END //
 
 -- ===================================================================== branches
 
--- InsertBranch: the branch of an existing agency and its code; the new BranchID comes back in @id
--- (NULL, nothing stored, when the agency is unknown).
+-- InsertBranch: the branch of an existing agency and its code; the new BranchID comes back in @id.
+-- An unknown agency is refused with an error (the caller replies with its message).
 DROP PROCEDURE IF EXISTS B2B_InsertBranchMaster //
 CREATE PROCEDURE B2B_InsertBranchMaster(
   IN AgencyID VARCHAR(20), IN AgencyAdminID VARCHAR(20), IN BranchName VARCHAR(200), IN ContactName VARCHAR(200),
@@ -236,19 +260,20 @@ COMMENT 'SET NOCOUNT ON'
 BEGIN
   DECLARE newID INT;
   SET id = NULL;
-  IF EXISTS (SELECT 1 FROM AgencyMaster a WHERE a.AgencyID = AgencyID) THEN
-    INSERT INTO BranchMaster (AgencyID, AgencyAdminID, BranchName, ContactName, Address1, Address2, City, State,
-        Country, Zipcode, PrimaryEmailID, SecondaryEmailID, PhoneNo1, PhoneNo2, MobileNo, FaxNo, BranchCurrency,
-        Status, BalanceType, BalanceCheck, BranchLogo, EmailSignature, Website, PAN_Number, ServiceTaxRegNo,
-        CreatedBy, CreatedDate)
-    VALUES (AgencyID, AgencyAdminID, BranchName, ContactName, Address1, Address2, City, State,
-        Country, Zipcode, PrimaryEmailID, SecondaryEmailID, PhoneNo1, PhoneNo2, MobileNo, FaxNo, BranchCurrency,
-        Status, IF(LOWER(TRIM(BalanceType)) IN ('true', '1'), 1, 0), BalanceCheck, BranchLogo, EmailSignature,
-        Website, PAN_Number, ServiceTaxRegNo, CreatedBy, NOW());
-    SET newID = LAST_INSERT_ID();
-    UPDATE BranchMaster SET BranchCode = CONCAT('BR', LPAD(newID, 5, '0')) WHERE BranchMaster.BranchID = newID;
-    SET id = CAST(newID AS CHAR);
+  IF NOT EXISTS (SELECT 1 FROM AgencyMaster a WHERE a.AgencyID = AgencyID) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Agency not found';
   END IF;
+  INSERT INTO BranchMaster (AgencyID, AgencyAdminID, BranchName, ContactName, Address1, Address2, City, State,
+      Country, Zipcode, PrimaryEmailID, SecondaryEmailID, PhoneNo1, PhoneNo2, MobileNo, FaxNo, BranchCurrency,
+      Status, BalanceType, BalanceCheck, BranchLogo, EmailSignature, Website, PAN_Number, ServiceTaxRegNo,
+      CreatedBy, CreatedDate)
+  VALUES (AgencyID, AgencyAdminID, BranchName, ContactName, Address1, Address2, City, State,
+      Country, Zipcode, PrimaryEmailID, SecondaryEmailID, PhoneNo1, PhoneNo2, MobileNo, FaxNo, BranchCurrency,
+      Status, IF(LOWER(TRIM(BalanceType)) IN ('true', '1'), 1, 0), BalanceCheck, BranchLogo, EmailSignature,
+      Website, PAN_Number, ServiceTaxRegNo, CreatedBy, NOW());
+  SET newID = LAST_INSERT_ID();
+  UPDATE BranchMaster SET BranchCode = CONCAT('BR', LPAD(newID, 5, '0')) WHERE BranchMaster.BranchID = newID;
+  SET id = CAST(newID AS CHAR);
 END //
 
 -- UpdateBranchDetails (@GolbalAccountUsage, sic, is the branch's BalanceType)
@@ -281,6 +306,19 @@ CREATE PROCEDURE B2B_BranchNameDuplicateCheck(IN BranchName VARCHAR(200), IN Age
 BEGIN
   SELECT COUNT(*) AS NameCount FROM BranchMaster b
    WHERE b.BranchName = TRIM(BranchName) AND b.AgencyID = AgencyID;
+END //
+
+-- GetBranchDetails (BranchID, UserID, AgencyID, Opt) and GetBranchDetails_Insert (BranchID, Opt):
+-- one branch (BranchID given), else the agency's branches (AgencyID given), else all; with the agency's code and name.
+DROP PROCEDURE IF EXISTS B2B_GetBranchMaster //
+CREATE PROCEDURE B2B_GetBranchMaster(IN BranchID VARCHAR(20), IN UserID VARCHAR(20), IN AgencyID VARCHAR(20),
+                                     IN Opt VARCHAR(20))
+BEGIN
+  SELECT b.*, a.AgencyCode, a.AgencyName
+    FROM BranchMaster b JOIN AgencyMaster a ON a.AgencyID = b.AgencyID
+   WHERE (IFNULL(BranchID, '') IN ('', '0') OR b.BranchID = BranchID)
+     AND (IFNULL(AgencyID, '') IN ('', '0') OR b.AgencyID = AgencyID)
+   ORDER BY b.BranchID;
 END //
 
 -- GetBranchDetailsByAgencyID: the agency's branches for a drop-down.
