@@ -145,7 +145,7 @@ namespace SELNOLOR.Domain.Basic
                        else
                        {
                            decDepositBalance = (Math.Abs(decDepositBalance) + Math.Abs(decCycleHoldBalance)) * -1;
-                           decBalance = decDepositBalance * -1;
+                           decBalance = decDepositBalance;
                        }
                    }
 
@@ -241,12 +241,12 @@ namespace SELNOLOR.Domain.Basic
                    string strReplacedBranchName = BranchName.Replace("and_", "&");
 
                    XDocument xDocBalance = XDocument.Parse(DisplayMyBalance(AgencyCode, strReplacedAgencyName, BranchCode, strReplacedBranchName).Replace("&", "and"));
-                   if (xDocBalance.Descendants("Error").Any())
+                   if (xDocBalance.Element("Response").Element("Status").Value == "Error")
                    {
                        string StatusCode = xDocBalance.Element("Response").Element("StatusCode").Value.ToString();
                        string Desc = xDocBalance.Element("Response").Element("Description").Value.ToString();
                        string SMSDesc = "Error Code: " + StatusCode + ". " + Desc;
-                       string eBossDesc = xDocBalance.Element("Response").Element("eBossDescription").Value.ToString();
+                       string eBossDesc = (string)xDocBalance.Element("Response").Element("eBossDescription") ?? "";
 
                        strXmlResponse.Append("<Response>");
                        strXmlResponse.Append("<Status>Error</Status>");
