@@ -143,7 +143,6 @@ class Session
 
     bool Login(byte[] data)
     {
-        var r = new TdsReader(data);
         int requested = BitConverter.ToInt32(data, 8);
         string Field(int at)
         {
@@ -239,9 +238,9 @@ class Session
             if (affected >= 0) w.DoneToken(TdsWriter.Done, TdsWriter.DoneCount, TdsWriter.CmdInsert, affected);
             else w.DoneToken(TdsWriter.Done, 0, 0, 0);
         }
-        catch (MySqlException e)
+        catch (Exception e) when (e is not IOException && e is not SocketException)
         {
-            ErrorReply(w, e, null, TdsWriter.Done);
+            w = ErrorReply(e, null, TdsWriter.Done);
         }
         Send(0x04, w.Buf.ToArray());
     }
@@ -299,11 +298,15 @@ class Session
         return reader.RecordsAffected;
     }
 
-    void ErrorReply(TdsWriter w, MySqlException e, string proc, byte doneToken)
+    /// A reply holding only the error (result sets already read are dropped; the caller throws anyway).
+    TdsWriter ErrorReply(Exception e, string proc, byte doneToken)
     {
-        int number = e.Number > 0 ? e.Number : 50000;
+        int number = e is MySqlException m && m.Number > 0 ? m.Number : e is StandInException s ? s.Number : 50000;
+        Console.Error.WriteLine(e is MySqlException || e is StandInException ? $"error {number} in {proc ?? "batch"}: {e.Message}" : "request failed: " + e);
+        var w = new TdsWriter();
         w.Error(number, 16, e.Message, proc);
         w.DoneToken(doneToken, TdsWriter.DoneError, 0, 0);
+        return w;
     }
 
     // ---- RPC: stored procedure by name, or sp_executesql ----
@@ -319,44 +322,39 @@ class Session
         int procId = 0;
         if (nameLen == 0xFFFF) procId = r.UShort(); else name = r.Ucs2(nameLen);
         r.UShort();   // option flags
-        var pars = new List<Param>();
-        while (!r.AtEnd && r.Peek() != 0xFF && r.Peek() != 0x80 && r.Peek() != 0xFE)
-        {
-            var p = new Param { Name = r.BVarChar() };
-            p.Output = (r.Byte() & 0x01) != 0;
-            p.Value = r.TypedValue();
-            p.Type = r.LastType;
-            p.Scale = r.LastScale;
-            pars.Add(p);
-        }
         string bare = name == null ? null : BareName(name);
         var w = new TdsWriter();
         try
         {
+            var pars = new List<Param>();
+            while (!r.AtEnd && r.Peek() != 0xFF && r.Peek() != 0x80 && r.Peek() != 0xFE)   // only the first RPC of a batch
+            {
+                var p = new Param { Name = r.BVarChar() };
+                p.Output = (r.Byte() & 0x01) != 0;
+                p.Value = r.TypedValue();
+                p.Type = r.LastType;
+                p.Scale = r.LastScale;
+                pars.Add(p);
+            }
             EnsureOpen();
             if (procId == 10 || string.Equals(bare, "sp_executesql", StringComparison.OrdinalIgnoreCase))
                 ExecuteSql(pars, w);
             else if (procId != 0)
-                throw new MySqlExceptionLike(2812, $"Procedure id {procId} is not supported by the stand-in.");
+                throw new StandInException(2812, $"Procedure id {procId} is not supported by the stand-in.");
             else
                 CallProcedure(bare, pars, w);
         }
-        catch (MySqlException e)
+        catch (Exception e) when (e is not IOException && e is not SocketException)
         {
-            ErrorReply(w, e, bare, TdsWriter.DoneProc);
-        }
-        catch (MySqlExceptionLike e)
-        {
-            w.Error(e.Number, 16, e.Message, bare);
-            w.DoneToken(TdsWriter.DoneProc, TdsWriter.DoneError, 0, 0);
+            w = ErrorReply(e, bare, TdsWriter.DoneProc);
         }
         Send(0x04, w.Buf.ToArray());
     }
 
-    class MySqlExceptionLike : Exception
+    class StandInException : Exception
     {
         public int Number;
-        public MySqlExceptionLike(int number, string message) : base(message) { Number = number; }
+        public StandInException(int number, string message) : base(message) { Number = number; }
     }
 
     /// "dbo.[Name] " -> "Name"
@@ -393,7 +391,7 @@ class Session
             using var rd = q.ExecuteReader();
             if (rd.Read()) { realName = rd.GetString(0); comment = rd.IsDBNull(1) ? "" : rd.GetString(1); }
         }
-        if (realName == null) throw new MySqlExceptionLike(2812, $"Could not find stored procedure '{name}'.");
+        if (realName == null) throw new StandInException(2812, $"Could not find stored procedure '{name}'.");
         var declared = new List<(string name, string mode)>();
         using (var q = new MySqlCommand("SELECT PARAMETER_NAME, PARAMETER_MODE FROM information_schema.PARAMETERS " +
                                         "WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @n AND ROUTINE_TYPE = 'PROCEDURE' " +

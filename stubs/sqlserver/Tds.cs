@@ -225,7 +225,8 @@ class ColType
         if (t == typeof(byte)) k = K.TinyInt;
         else if (t == typeof(short) || t == typeof(sbyte)) k = K.SmallInt;
         else if (t == typeof(int) || t == typeof(ushort)) k = K.Int;
-        else if (t == typeof(long) || t == typeof(uint) || t == typeof(ulong)) k = K.BigInt;
+        else if (t == typeof(ulong)) k = values.Any(v => v is ulong u && u > long.MaxValue) ? K.Decimal : K.BigInt;
+        else if (t == typeof(long) || t == typeof(uint)) k = K.BigInt;
         else if (t == typeof(bool)) k = K.Bit;
         else if (t == typeof(decimal)) k = K.Decimal;
         else if (t == typeof(float)) k = K.Real;
@@ -238,7 +239,7 @@ class ColType
         var ct = new ColType { Kind = k };
         if (k == K.Decimal)
         {
-            int scale = schemaScale ?? values.OfType<decimal>().Select(d => (int)d.Scale).DefaultIfEmpty(0).Max();
+            int scale = t == typeof(ulong) ? 0 : schemaScale ?? values.OfType<decimal>().Select(d => (int)d.Scale).DefaultIfEmpty(0).Max();
             ct.Scale = (byte)Math.Clamp(scale, 0, 28);
         }
         return ct;
