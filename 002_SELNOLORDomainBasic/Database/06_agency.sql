@@ -84,16 +84,16 @@ CREATE TABLE IF NOT EXISTS BranchMaster (
   Website              VARCHAR(300),
   PAN_Number           VARCHAR(50),
   ServiceTaxRegNo      VARCHAR(50),
-  -- basic settings (the given SQL of UpdateBasicSettingsForBranch)
-  DisplayLogoOnVoucher VARCHAR(10) DEFAULT 'false',
-  DisplayLogoOnETicket VARCHAR(10) DEFAULT 'false',
+  -- basic settings (the given SQL of UpdateBasicSettingsForBranch); NULL = as the agency
+  DisplayLogoOnVoucher VARCHAR(10) NULL,
+  DisplayLogoOnETicket VARCHAR(10) NULL,
   SearchResultRate     VARCHAR(20),
   HotelPriceDisplay    VARCHAR(20),
   -- branch markup (UpdateMarkupDetailsForBranch)
   BranchMarkUpPercentage DECIMAL(18,2) DEFAULT 0,
   BranchMarkUpValue      DECIMAL(18,2) DEFAULT 0,
-  -- low balance alert (written by 08_balance's B2B_UpdateLowBalance)
-  LowBalanceAmount     DECIMAL(18,2) DEFAULT 0,
+  -- low balance alert (written by 08_balance's B2B_UpdateLowBalance); NULL = as the agency
+  LowBalanceAmount     DECIMAL(18,2) NULL,
   LowBalanceAlertTo    VARCHAR(500),
   CreatedBy            VARCHAR(50),
   CreatedDate          DATETIME DEFAULT CURRENT_TIMESTAMP,
@@ -136,8 +136,10 @@ DELIMITER //
 
 -- ===================================================================== agencies
 
--- InsertAgencyDetails: the agency, its code, and its admin user; the new AgencyID comes back in @id.
+-- InsertAgencyDetails: the agency, its code, and its admin user (UserMaster, RoleType 1 = Agency Admin, when an
+-- e-mail is given); the new AgencyID comes back in @id.
 -- No country given: nothing is stored and @id stays NULL (the caller's "Country unavailability" reply).
+-- An admin e-mail some user already has is refused with an error before anything is stored.
 DROP PROCEDURE IF EXISTS B2B_InsertAgencyMaster //
 CREATE PROCEDURE B2B_InsertAgencyMaster(
   IN AgencyName VARCHAR(200), IN AgencyLogo VARCHAR(500), IN ContactName VARCHAR(200),
@@ -155,6 +157,9 @@ COMMENT 'SET NOCOUNT ON'
 BEGIN
   DECLARE newID INT;
   SET id = NULL;
+  IF EXISTS (SELECT 1 FROM UserMaster u WHERE u.EMailID = TRIM(A_EmailID)) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Admin e-mail ID already exists';
+  END IF;
   IF TRIM(IFNULL(Country, '')) <> '' THEN
     INSERT INTO AgencyMaster (AgencyName, AgencyLogo, ContactName, Address1, Address2, State, City, Country, Zipcode,
         PrimaryEmailID, SecondaryEmailID, PhoneNo1, PhoneNo2, MobileNo, FaxNo, FlagLogo, EmailSignature, Website,
@@ -166,7 +171,14 @@ BEGIN
         SupplierList, CreatedBy, NOW());
     SET newID = LAST_INSERT_ID();
     UPDATE AgencyMaster SET AgencyCode = CONCAT('AG', LPAD(newID, 5, '0')) WHERE AgencyMaster.AgencyID = newID;
-    -- ADMIN USER INSERT
+    IF TRIM(IFNULL(A_EmailID, '')) <> '' THEN
+      INSERT INTO UserMaster (UserType, FirstName, LastName, PhoneNo, MobileNo, EMailID, Password, RoleType,
+          AgencyID, Status, IsTripmakerUser, CreatedBy, CreatedDate)
+      VALUES ('B2B', A_FirstName, A_LastName, A_Phone, A_Mobile, TRIM(A_EmailID), IFNULL(A_Password, ''), 1,
+          newID, IFNULL(NULLIF(TRIM(A_Status), ''), '1'), IF(LOWER(TRIM(A_ISTripMakerUser)) IN ('1', 'true'), 1, 0),
+          CreatedBy, NOW());
+      UPDATE AgencyMaster SET AgencyAdminID = LAST_INSERT_ID() WHERE AgencyMaster.AgencyID = newID;
+    END IF;
     SET id = CAST(newID AS CHAR);
   END IF;
 END //
@@ -198,12 +210,47 @@ BEGIN
 END //
 
 -- GetAgencyDetails: one agency (AgencyID given) or all, with its settings and contract.
+-- Without an AgencyID, a UserID of agency staff gives that user's agency; operator staff see all.
 DROP PROCEDURE IF EXISTS B2B_GetAgencyMaster //
 CREATE PROCEDURE B2B_GetAgencyMaster(IN AgencyID VARCHAR(20), IN UserID VARCHAR(20), IN Opt VARCHAR(20))
 BEGIN
+  DECLARE vAgency INT DEFAULT NULL;
+  IF IFNULL(AgencyID, '') NOT IN ('', '0') THEN
+    SET vAgency = AgencyID;
+  ELSEIF IFNULL(UserID, '') NOT IN ('', '0') THEN
+    SET vAgency = (SELECT u.AgencyID FROM UserMaster u WHERE u.UserID = UserID);
+  END IF;
   SELECT a.*, a.Status AS AgencyStatus, c.ContractValue, c.ChequeValue
     FROM AgencyMaster a LEFT JOIN AgencyContractDetails c ON c.AgencyCode = a.AgencyCode
-   WHERE IFNULL(AgencyID, '') IN ('', '0') OR a.AgencyID = AgencyID
+   WHERE vAgency IS NULL OR a.AgencyID = vAgency
+   ORDER BY a.AgencyName;
+END //
+
+-- GetAgencyAdminDetails: agency admins (RoleType 1) by AgencyAdminID (their UserID) and/or AgencyID.
+DROP PROCEDURE IF EXISTS B2B_GetAdminMaster //
+CREATE PROCEDURE B2B_GetAdminMaster(IN AgencyAdminID VARCHAR(20), IN UserID VARCHAR(20), IN Opt VARCHAR(20),
+                                    IN AgencyID VARCHAR(20))
+BEGIN
+  SELECT u.UserID, u.UserID AS AdminID, a.AgencyID, a.AgencyCode, a.AgencyName, u.EMailID, u.Password,
+         u.FirstName, u.LastName, u.PhoneNo, u.MobileNo, a.Address1 AS Address, a.City, a.State, a.Country,
+         a.Zipcode, u.Status, a.AgencyCurrency, u.IsTripmakerUser
+    FROM UserMaster u JOIN AgencyMaster a ON a.AgencyID = u.AgencyID
+   WHERE u.RoleType = 1
+     AND (IFNULL(AgencyAdminID, '') IN ('', '0') OR u.UserID = AgencyAdminID)
+     AND (IFNULL(AgencyID, '') IN ('', '0') OR u.AgencyID = AgencyID)
+   ORDER BY a.AgencyName, u.UserID;
+END //
+
+-- GetAgency: the agencies a user works for: agency staff their own, a sales manager those assigned to
+-- them, other operator staff all. An unknown user gets none.
+DROP PROCEDURE IF EXISTS B2B_GetAgency //
+CREATE PROCEDURE B2B_GetAgency(IN UserID INT)
+BEGIN
+  SELECT a.AgencyID, a.AgencyCode, a.AgencyName, a.AgencyCurrency, a.Status
+    FROM AgencyMaster a JOIN UserMaster u ON u.UserID = UserID
+   WHERE (u.AgencyID IS NOT NULL AND a.AgencyID = u.AgencyID)
+      OR (u.AgencyID IS NULL AND u.RoleType = 6 AND a.SalesManagerID = CAST(u.UserID AS CHAR))
+      OR (u.AgencyID IS NULL AND IFNULL(u.RoleType, 0) <> 6)
    ORDER BY a.AgencyName;
 END //
 
@@ -310,15 +357,134 @@ END //
 
 -- GetBranchDetails (BranchID, UserID, AgencyID, Opt) and GetBranchDetails_Insert (BranchID, Opt):
 -- one branch (BranchID given), else the agency's branches (AgencyID given), else all; with the agency's code and name.
+-- A UserID of agency staff limits the list to that user's agency (and branch, for branch staff).
 DROP PROCEDURE IF EXISTS B2B_GetBranchMaster //
 CREATE PROCEDURE B2B_GetBranchMaster(IN BranchID VARCHAR(20), IN UserID VARCHAR(20), IN AgencyID VARCHAR(20),
                                      IN Opt VARCHAR(20))
 BEGIN
+  DECLARE vUserAgency INT DEFAULT NULL;
+  DECLARE vUserBranch INT DEFAULT NULL;
+  IF IFNULL(UserID, '') NOT IN ('', '0') THEN
+    SET vUserAgency = (SELECT u.AgencyID FROM UserMaster u WHERE u.UserID = UserID);
+    SET vUserBranch = (SELECT u.BranchID FROM UserMaster u WHERE u.UserID = UserID AND u.RoleType IN (2, 3, 4));
+  END IF;
   SELECT b.*, a.AgencyCode, a.AgencyName
     FROM BranchMaster b JOIN AgencyMaster a ON a.AgencyID = b.AgencyID
    WHERE (IFNULL(BranchID, '') IN ('', '0') OR b.BranchID = BranchID)
      AND (IFNULL(AgencyID, '') IN ('', '0') OR b.AgencyID = AgencyID)
+     AND (vUserAgency IS NULL OR b.AgencyID = vUserAgency)
+     AND (vUserBranch IS NULL OR b.BranchID = vUserBranch)
    ORDER BY b.BranchID;
+END //
+
+-- GetAgencyBranch: the agency's branches a role may pick from: branch staff (roles 2-4) their own branch,
+-- the agency admin and operator staff all of them.
+DROP PROCEDURE IF EXISTS B2B_GetAgencyBranch //
+CREATE PROCEDURE B2B_GetAgencyBranch(IN AgencyID INT, IN RoleID INT, IN UserID INT)
+BEGIN
+  SELECT b.BranchID, b.BranchCode, b.BranchName, b.BranchCurrency, b.AgencyID, b.Status
+    FROM BranchMaster b
+   WHERE b.AgencyID = AgencyID
+     AND (IFNULL(RoleID, 0) NOT IN (2, 3, 4)
+          OR b.BranchID = (SELECT u.BranchID FROM UserMaster u WHERE u.UserID = UserID))
+   ORDER BY b.BranchName;
+END //
+
+-- ===================================================================== branch staff (UserMaster, 07_users.sql)
+-- RoleType 2 Branch Manager, 3 Branch Supervisor (reports to a manager), 4 Branch User (reports to a supervisor);
+-- UserMaster.BranchSupervisorID is the user one reports to. The lists below share one column set.
+
+-- GetBranchManagerDetails
+DROP PROCEDURE IF EXISTS B2B_GetBranchManager //
+CREATE PROCEDURE B2B_GetBranchManager(IN AgencyID VARCHAR(20), IN BranchID VARCHAR(20), IN UserID VARCHAR(20),
+    IN BranchManagerID VARCHAR(20), IN AgencyAdminID VARCHAR(20), IN Opt VARCHAR(20))
+BEGIN
+  SELECT u.UserID, u.AgencyID, u.BranchID, a.AgencyAdminID AS AdminID, u.UserID AS BranchManagerID,
+         0 AS BranchSupervisorID, u.RoleType, r.RoleName AS Role, u.EMailID, u.Password, u.FirstName, u.LastName,
+         a.AgencyName AS CompanyName, b.Address1 AS Address, b.City, b.State, b.Country, b.Zipcode, u.PhoneNo,
+         u.MobileNo, u.Status, CONCAT_WS(' ', adm.FirstName, adm.LastName) AS AdminName, b.BranchCode,
+         b.BranchName, b.BranchCurrency
+    FROM UserMaster u
+    JOIN BranchMaster b ON b.BranchID = u.BranchID
+    JOIN AgencyMaster a ON a.AgencyID = b.AgencyID
+    LEFT JOIN UserMaster adm ON adm.UserID = a.AgencyAdminID
+    LEFT JOIN RoleMaster r ON r.RoleID = u.RoleType
+   WHERE u.RoleType = 2
+     AND (IFNULL(AgencyID, '') IN ('', '0') OR b.AgencyID = AgencyID)
+     AND (IFNULL(BranchID, '') IN ('', '0') OR u.BranchID = BranchID)
+     AND (IFNULL(BranchManagerID, '') IN ('', '0') OR u.UserID = BranchManagerID)
+     AND (IFNULL(AgencyAdminID, '') IN ('', '0') OR a.AgencyAdminID = AgencyAdminID)
+   ORDER BY b.BranchName, u.FirstName;
+END //
+
+-- GetBranchSupervisorDetails (7 strings) and GetBranchSupervisor (@AgencyID, @BranchID ints, 0 = any; @Opt)
+DROP PROCEDURE IF EXISTS B2B_GetBranchSupervisor //
+CREATE PROCEDURE B2B_GetBranchSupervisor(IN AgencyID VARCHAR(20), IN BranchID VARCHAR(20), IN UserID VARCHAR(20),
+    IN AgencyAdminID VARCHAR(20), IN BranchManagerID VARCHAR(20), IN BranchSupervisorID VARCHAR(20),
+    IN Opt VARCHAR(20))
+BEGIN
+  SELECT u.UserID, u.AgencyID, u.BranchID, a.AgencyAdminID AS AdminID, u.BranchSupervisorID AS BranchManagerID,
+         u.UserID AS BranchSupervisorID, u.RoleType, r.RoleName AS Role, u.EMailID, u.Password, u.FirstName,
+         u.LastName, a.AgencyName AS CompanyName, b.Address1 AS Address, b.City, b.State, b.Country, b.Zipcode,
+         u.PhoneNo, u.MobileNo, u.Status, CONCAT_WS(' ', adm.FirstName, adm.LastName) AS AdminName, b.BranchCode,
+         b.BranchName, b.BranchCurrency
+    FROM UserMaster u
+    JOIN BranchMaster b ON b.BranchID = u.BranchID
+    JOIN AgencyMaster a ON a.AgencyID = b.AgencyID
+    LEFT JOIN UserMaster adm ON adm.UserID = a.AgencyAdminID
+    LEFT JOIN RoleMaster r ON r.RoleID = u.RoleType
+   WHERE u.RoleType = 3
+     AND (IFNULL(AgencyID, '') IN ('', '0') OR b.AgencyID = AgencyID)
+     AND (IFNULL(BranchID, '') IN ('', '0') OR u.BranchID = BranchID)
+     AND (IFNULL(BranchManagerID, '') IN ('', '0') OR u.BranchSupervisorID = BranchManagerID)
+     AND (IFNULL(BranchSupervisorID, '') IN ('', '0') OR u.UserID = BranchSupervisorID)
+     AND (IFNULL(AgencyAdminID, '') IN ('', '0') OR a.AgencyAdminID = AgencyAdminID)
+   ORDER BY b.BranchName, u.FirstName;
+END //
+
+-- GetBranchUserDetails: branch users; UserID picks one of them.
+DROP PROCEDURE IF EXISTS B2B_GetBranchUser //
+CREATE PROCEDURE B2B_GetBranchUser(IN AgencyID VARCHAR(20), IN BranchID VARCHAR(20), IN AgencyAdminID VARCHAR(20),
+    IN BranchManagerID VARCHAR(20), IN BranchSupervisorID VARCHAR(20), IN Opt VARCHAR(20), IN UserID VARCHAR(20))
+BEGIN
+  SELECT u.UserID, u.AgencyID, u.BranchID, a.AgencyAdminID AS AdminID, sup.BranchSupervisorID AS BranchManagerID,
+         u.BranchSupervisorID, u.UserID AS BranchUserID, u.RoleType, r.RoleName AS Role, u.EMailID, u.Password,
+         u.FirstName, u.LastName, a.AgencyName AS CompanyName, b.Address1 AS Address, b.City, b.State, b.Country,
+         b.Zipcode, u.PhoneNo, u.MobileNo, u.Status, CONCAT_WS(' ', adm.FirstName, adm.LastName) AS AdminName,
+         b.BranchCode, b.BranchName, b.BranchCurrency
+    FROM UserMaster u
+    JOIN BranchMaster b ON b.BranchID = u.BranchID
+    JOIN AgencyMaster a ON a.AgencyID = b.AgencyID
+    LEFT JOIN UserMaster sup ON sup.UserID = u.BranchSupervisorID
+    LEFT JOIN UserMaster adm ON adm.UserID = a.AgencyAdminID
+    LEFT JOIN RoleMaster r ON r.RoleID = u.RoleType
+   WHERE u.RoleType = 4
+     AND (IFNULL(AgencyID, '') IN ('', '0') OR b.AgencyID = AgencyID)
+     AND (IFNULL(BranchID, '') IN ('', '0') OR u.BranchID = BranchID)
+     AND (IFNULL(BranchSupervisorID, '') IN ('', '0') OR u.BranchSupervisorID = BranchSupervisorID)
+     AND (IFNULL(BranchManagerID, '') IN ('', '0') OR sup.BranchSupervisorID = BranchManagerID)
+     AND (IFNULL(AgencyAdminID, '') IN ('', '0') OR a.AgencyAdminID = AgencyAdminID)
+     AND (IFNULL(UserID, '') IN ('', '0') OR u.UserID = UserID)
+   ORDER BY b.BranchName, u.FirstName;
+END //
+
+-- GetBranchManagerDetailsByBranchID: the branch's managers for a drop-down.
+DROP PROCEDURE IF EXISTS B2B_GetBranchManagerNameByBranchID //
+CREATE PROCEDURE B2B_GetBranchManagerNameByBranchID(IN BranchID VARCHAR(20))
+BEGIN
+  SELECT u.UserID AS BranchManagerID, CONCAT_WS(' ', u.FirstName, u.LastName) AS BranchManagerName, u.EMailID
+    FROM UserMaster u WHERE u.RoleType = 2 AND u.BranchID = BranchID ORDER BY u.FirstName;
+END //
+
+-- GetBranchSupervisorDetailsByBranchManagerID: the supervisors under a manager in the branch.
+DROP PROCEDURE IF EXISTS B2B_GetBranchSupervisorNameByBranchID //
+CREATE PROCEDURE B2B_GetBranchSupervisorNameByBranchID(IN BranchManagerID VARCHAR(20), IN BranchID VARCHAR(20))
+BEGIN
+  SELECT u.UserID AS BranchSupervisorID, CONCAT_WS(' ', u.FirstName, u.LastName) AS BranchSupervisorName, u.EMailID
+    FROM UserMaster u
+   WHERE u.RoleType = 3 AND u.BranchID = BranchID
+     AND (IFNULL(BranchManagerID, '') IN ('', '0') OR u.BranchSupervisorID = BranchManagerID)
+   ORDER BY u.FirstName;
 END //
 
 -- GetBranchDetailsByAgencyID: the agency's branches for a drop-down.
