@@ -50,9 +50,7 @@ namespace SELNOLOR.Domain.Basic
             {
                 foreach (DataRow tRow in XmlOutput.Rows)
                 {
-                    // Convert.ToInt16 accepts only -32768..32767. A PMI_PAYINFOSEQ outside that
-                    // range throws OverflowException, and nothing in this method catches it.
-                    Output = Convert.ToInt16(tRow["PMI_PAYINFOSEQ"].ToString());
+                    Output = Convert.ToInt32(tRow["PMI_PAYINFOSEQ"].ToString());
                 }
             }
             return Output;

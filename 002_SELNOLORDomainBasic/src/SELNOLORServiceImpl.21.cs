@@ -229,7 +229,7 @@ namespace SELNOLOR.Domain.Basic
             DataSet dsPrivilegeDetailsDataSet = new DataSet();
             try
             {
-                dsPrivilegeDetailsDataSet = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "sp_PrivilegeDetails",
+                dsPrivilegeDetailsDataSet = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "Sp_CheckPayment",
                 new SqlParameter("@OrderId", managePayment.OrderId)
             , new SqlParameter("@PaymentId", managePayment.PaymentId)
                , new SqlParameter("@BookingId", managePayment.BookingId)
