@@ -364,13 +364,14 @@ END //
 -- ===================================================================== login
 
 -- GetLoginDetails / CUGGetLoginDetails: the active user with this e-mail and password, with the agency and
--- branch settings the front end keeps for the session. @UserType 'CUG' finds closed-user-group sign-ups
--- only; any other value finds the B2B and operator users.
+-- branch settings the front end keeps for the session; the balances are what the account can still spend
+-- (08_balance.sql; a branch on its agency's balance shows the agency's).
+-- @UserType 'CUG' finds closed-user-group sign-ups only; any other value finds the B2B and operator users.
 DROP PROCEDURE IF EXISTS B2B_GetLoginDetails //
 CREATE PROCEDURE B2B_GetLoginDetails(IN EMailID VARCHAR(200), IN Password VARCHAR(200), IN UserType VARCHAR(20))
 BEGIN
   SELECT u.RoleType, u.UserID,
-         IF(u.RoleType = 1, u.UserID, 0) AS AgencyAdminID,
+         IF(u.RoleType = 1, u.UserID, IFNULL(a.AgencyAdminID, 0)) AS AgencyAdminID,
          u.AgencyID, u.BranchID,
          CASE u.RoleType WHEN 2 THEN u.UserID WHEN 3 THEN IFNULL(u.BranchSupervisorID, 0)
                          WHEN 4 THEN IFNULL(sup.BranchSupervisorID, 0) ELSE 0 END AS BranchManagerID,
@@ -380,12 +381,13 @@ BEGIN
          u.EMailID, u.LastLoginDate, u.FirstName, u.LastName, u.PhoneNo, u.MobileNo,
          IFNULL(a.Country, c.CountryName) AS Country, IFNULL(a.State, s.StateName) AS State,
          a.AgencyName AS PageTitle, a.AgencyLogo,
-         0 AS AgencyAvailableBalance,
+         IFNULL(B2B_fnAvailableBalance(a.AgencyCode, ''), 0) AS AgencyAvailableBalance,
          a.AgencyCurrency, a.PccSlabID,
          IFNULL((SELECT cm.BranchCurrencyValue FROM CurrencyMaster cm WHERE cm.BranchCurrency = a.AgencyCurrency
                   ORDER BY cm.CurrencyID LIMIT 1), 1) AS AgencyCurrencyValue,
          b.BranchLogo,
-         0 AS BranchAvailableBalance,
+         IFNULL(B2B_fnAvailableBalance(a.AgencyCode, IF(b.BalanceType = 1, '', b.BranchCode)), 0)
+           AS BranchAvailableBalance,
          b.BranchCurrency,
          IFNULL((SELECT cm.BranchCurrencyValue FROM CurrencyMaster cm WHERE cm.BranchCurrency = b.BranchCurrency
                   ORDER BY cm.CurrencyID LIMIT 1), 1) AS BranchCurrencyValue,
