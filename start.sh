@@ -16,7 +16,7 @@ URL=http://127.0.0.1:$HTTP_PORT/SELNOLORServiceImpl.svc
 stop() {
     for name in nginx fastcgi eboss sqlserver mariadb; do
         if [ -f "$RUN/$name.pid" ]; then
-            kill "$(cat "$RUN/$name.pid")" 2>/dev/null || true
+            kill -- -"$(cat "$RUN/$name.pid")" 2>/dev/null || kill "$(cat "$RUN/$name.pid")" 2>/dev/null || true
             rm -f "$RUN/$name.pid"
         fi
     done
@@ -88,7 +88,8 @@ if [ -d "$ROOT/stubs/eboss" ]; then
     wait_for "eBoss stand-in" bash -c "exec 3<>/dev/tcp/127.0.0.1/$EBOSS_PORT"
 fi
 
-launch fastcgi fastcgi-mono-server4 /applications=/:"$WEB" /socket=tcp:127.0.0.1:$FCGI_PORT
+# Mono's WCF crashes the server when ASP.NET recycles the app after a rebuild changes bin/: start it again then
+launch fastcgi bash -c "while true; do fastcgi-mono-server4 /applications=/:'$WEB' /socket=tcp:127.0.0.1:$FCGI_PORT; sleep 1; done"
 sed -e "s#@RUN@#$RUN#g" -e "s#@WEB@#$WEB#g" -e "s#@HTTP_PORT@#$HTTP_PORT#g" -e "s#@FCGI_PORT@#$FCGI_PORT#g" \
     "$ROOT/nginx.conf" >"$RUN/nginx/nginx.conf"
 launch nginx nginx -p "$RUN/nginx" -c "$RUN/nginx/nginx.conf" -g "daemon off;"
