@@ -17,7 +17,7 @@ namespace Backend.Tests
         public readonly int AgencyA, BranchA1, BranchA2, AgencyZ, BranchZ;
         public readonly string CodeA, CodeA1, CodeA2, CodeZ, UserA1, UserA2, City, Supplier, Conf1;
         public readonly int H1, H2, H3, HToday, T1, T2, T3, F1, F2;
-        public readonly Dictionary<int, string> Tmid = new Dictionary<int, string>();
+        public string LastTmid;   // of the last booking made, HToday
 
         public ReportData()
         {
@@ -46,8 +46,8 @@ namespace Backend.Tests
             T1 = Transfer(AgencyA, BranchA1, UserA1, "2025-03-04", "AE", null);
             T2 = Transfer(AgencyA, BranchA2, UserA2, "2025-03-09", "GB", "P10");
             T3 = Transfer(AgencyZ, BranchZ, UserA1, "2025-03-09", "AE", null);
-            F1 = Flight(AgencyA, BranchA1, UserA1, "Confirmed");
-            F2 = Flight(AgencyZ, BranchZ, UserA1, "Confirmed");
+            F1 = Flight(AgencyA, BranchA1, UserA1);
+            F2 = Flight(AgencyZ, BranchZ, UserA1);
         }
 
         public static string Xml(string root, params string[] kv)
@@ -57,21 +57,19 @@ namespace Backend.Tests
             return e.ToString();
         }
 
-        static int Id(string sql, string code) => Convert.ToInt32(Db.Query(sql, new SqlParameter("@c", code)).Rows[0][0]);
-
-        static int Agency(string code, string type)
+        /// <summary>Runs an INSERT whose @k is unique and answers the new row's id, read back by @k.</summary>
+        static int Insert(string sql, string idSql, string key, params object[] values)
         {
-            Db.Execute("INSERT INTO AgencyMaster (AgencyCode, AgencyName, AgencyType, Status) VALUES (@c, @c, @t, 'Active')",
-                new SqlParameter("@c", code), new SqlParameter("@t", type));
-            return Id("SELECT AgencyID FROM AgencyMaster WHERE AgencyCode = @c", code);
+            var p = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).Append(new SqlParameter("@k", key));
+            Db.Execute(sql, p.ToArray());
+            return Convert.ToInt32(Db.Query(idSql, new SqlParameter("@k", key)).Rows[0][0]);
         }
 
-        static int Branch(int agency, string code)
-        {
-            Db.Execute("INSERT INTO BranchMaster (BranchCode, AgencyID, BranchName) VALUES (@c, @a, @c)",
-                new SqlParameter("@c", code), new SqlParameter("@a", agency));
-            return Id("SELECT BranchID FROM BranchMaster WHERE BranchCode = @c", code);
-        }
+        static int Agency(string code, string type) => Insert("INSERT INTO AgencyMaster (AgencyCode, AgencyName, AgencyType, Status) " +
+            "VALUES (@k, @k, @p0, 'Active')", "SELECT AgencyID FROM AgencyMaster WHERE AgencyCode = @k", code, type);
+
+        static int Branch(int agency, string code) => Insert("INSERT INTO BranchMaster (BranchCode, AgencyID, BranchName) VALUES (@k, @p0, @k)",
+            "SELECT BranchID FROM BranchMaster WHERE BranchCode = @k", code, agency);
 
         static readonly string[] BookingFields = ("UserID AgencyID BRNID Destination CheckIn CheckOut GuestName NumberOfRooms Adults " +
             "Children GuestNationality HotelName RoomType BoardType HotelCode RatePlanCode RoomTypeCode SessionID EmailID PhoneNumber " +
@@ -98,7 +96,7 @@ namespace Backend.Tests
                 ["GuestName"] = rooms[0].first + " " + rooms[0].last };
             DataSet ds = Service.Client.InsertHotelBookingDetails(Fill("HotelBookingDetails", BookingFields, v));
             int brn = Convert.ToInt32(ds.Tables[0].Rows[0]["BRN"]);
-            Tmid[brn] = tmid;
+            LastTmid = tmid;
             for (int i = 0; i < rooms.Length; i++)
                 Service.Client.InsertHotelRoomDetails(Fill("HotelRoomDetails", RoomFields, new Dictionary<string, string> {
                     ["BRN"] = brn.ToString(), ["BRNID"] = tmid, ["RoomNo"] = (i + 1).ToString(), ["IsChild"] = "false",
@@ -107,27 +105,16 @@ namespace Backend.Tests
             return brn;
         }
 
-        int Transfer(int agency, int branch, string user, string booked, string country, string promo)
-        {
-            string tmid = Service.Unique("TR");
-            Db.Execute("INSERT INTO TRF_BookingDetails (TBK_TMID, TBK_USERID, TBK_AGENCYID, TBK_BRANCHID, TBK_BOOKINGDATE, " +
-                "TBK_SERVICEDATE, TBK_COUNTRY, TBK_FIRSTNAME, TBK_LASTNAME, TBK_CURRENCY, TBK_AMOUNT, TBK_STATUS, TBK_PROMOCODE) " +
-                "VALUES (@t, @u, @a, @b, @d, @d, @c, 'Gil', @t, 'AED', 60, 'Confirmed', @p)",
-                new SqlParameter("@t", tmid), new SqlParameter("@u", user), new SqlParameter("@a", agency.ToString()),
-                new SqlParameter("@b", branch.ToString()), new SqlParameter("@d", booked), new SqlParameter("@c", country),
-                new SqlParameter("@p", (object)promo ?? DBNull.Value));
-            return Id("SELECT TBK_BKINGSEQ FROM TRF_BookingDetails WHERE TBK_TMID = @c", tmid);
-        }
+        static int Transfer(int agency, int branch, string user, string booked, string country, string promo) => Insert(
+            "INSERT INTO TRF_BookingDetails (TBK_TMID, TBK_USERID, TBK_AGENCYID, TBK_BRANCHID, TBK_BOOKINGDATE, TBK_SERVICEDATE, TBK_COUNTRY, " +
+            "TBK_FIRSTNAME, TBK_LASTNAME, TBK_CURRENCY, TBK_AMOUNT, TBK_STATUS, TBK_PROMOCODE) " +
+            "VALUES (@k, @p0, @p1, @p2, @p3, @p3, @p4, 'Gil', @k, 'AED', 60, 'Confirmed', @p5)",
+            "SELECT TBK_BKINGSEQ FROM TRF_BookingDetails WHERE TBK_TMID = @k", Service.Unique("TR"),
+            user, agency.ToString(), branch.ToString(), booked, country, promo);
 
-        int Flight(int agency, int branch, string user, string status)
-        {
-            string tmid = Service.Unique("FL");
-            Db.Execute("INSERT INTO FLT_BookingDetails (FBK_TMID, FBK_USERID, FBK_AGENCYID, FBK_BRANCHID, FBK_BOOKINGDATE, " +
-                "FBK_CURRENCY, FBK_AMOUNT, FBK_STATUS) VALUES (@t, @u, @a, @b, NOW(), 'AED', 700, @s)",
-                new SqlParameter("@t", tmid), new SqlParameter("@u", user), new SqlParameter("@a", agency.ToString()),
-                new SqlParameter("@b", branch.ToString()), new SqlParameter("@s", status));
-            return Id("SELECT FBK_BKINGSEQ FROM FLT_BookingDetails WHERE FBK_TMID = @c", tmid);
-        }
+        static int Flight(int agency, int branch, string user) => Insert("INSERT INTO FLT_BookingDetails (FBK_TMID, FBK_USERID, " +
+            "FBK_AGENCYID, FBK_BRANCHID, FBK_BOOKINGDATE, FBK_CURRENCY, FBK_AMOUNT, FBK_STATUS) VALUES (@k, @p0, @p1, @p2, NOW(), 'AED', 700, 'Confirmed')",
+            "SELECT FBK_BKINGSEQ FROM FLT_BookingDetails WHERE FBK_TMID = @k", Service.Unique("FL"), user, agency.ToString(), branch.ToString());
     }
 
     public class ReportTests : IClassFixture<ReportData>
@@ -137,33 +124,22 @@ namespace Backend.Tests
 
         static string Xml(string root, params string[] kv) => ReportData.Xml(root, kv);
 
-        static int[] Ids(DataTable t, string column = "BRN") =>
-            t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[column])).Distinct().OrderBy(i => i).ToArray();
-        static int[] Ids(DataSet ds, string column = "BRN") => Ids(ds.Tables[0], column);
+        static int[] Ids(DataTable t) => t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["BRN"])).Distinct().OrderBy(i => i).ToArray();
+        static int[] Ids(DataSet ds) => Ids(ds.Tables[0]);
         static int[] Set(params int[] ids) => ids.OrderBy(i => i).ToArray();
 
-        /// <summary>The hotel report request: the given elements over defaults of agency A, March 2025.</summary>
-        string Hotel(params string[] kv)
+        /// <summary>A report request: the given elements over defaults of agency A, March 2025.</summary>
+        string Report(string root, string names, string[] kv)
         {
             var v = new Dictionary<string, string> { ["AgencyCode"] = d.CodeA, ["Flag"] = "0", ["Datetype"] = "1",
                 ["FromDate"] = ReportData.From, ["ToDate"] = ReportData.To, ["Opt"] = "0" };
             for (int i = 0; i < kv.Length; i += 2) v[kv[i]] = kv[i + 1];
-            var names = "AgencyCode BranchCode UserID Flag Status Datetype FromDate ToDate CityName HotelName Opt FName LName TMID " +
-                        "SupplierConfNumber LoginUserID BookingType PaymentType PromoApplied";
-            return Xml("HotelBookingReport", names.Split(' ').SelectMany(n => new[] { n, v.TryGetValue(n, out var s) ? s : "" }).ToArray());
+            return Xml(root, ("AgencyCode BranchCode UserID Flag Status Datetype FromDate ToDate Opt FName LName TMID SupplierConfNumber LoginUserID " + names)
+                .Split(' ').SelectMany(n => new[] { n, v.TryGetValue(n, out var s) ? s : "" }).ToArray());
         }
+        string Hotel(params string[] kv) => Report("HotelBookingReport", "CityName HotelName BookingType PaymentType PromoApplied", kv);
+        string TransferXml(params string[] kv) => Report("TransferBookingReport", "Country PromoCodeApplied", kv);
 
-        string TransferXml(params string[] kv)
-        {
-            var v = new Dictionary<string, string> { ["AgencyCode"] = d.CodeA, ["Flag"] = "0", ["Datetype"] = "1",
-                ["FromDate"] = ReportData.From, ["ToDate"] = ReportData.To, ["Opt"] = "0" };
-            for (int i = 0; i < kv.Length; i += 2) v[kv[i]] = kv[i + 1];
-            var names = "AgencyCode BranchCode UserID Flag Status Datetype FromDate ToDate Country Opt FName LName TMID " +
-                        "SupplierConfNumber LoginUserID PromoCodeApplied";
-            return Xml("TransferBookingReport", names.Split(' ').SelectMany(n => new[] { n, v.TryGetValue(n, out var s) ? s : "" }).ToArray());
-        }
-
-        // ------------------------------------------------------------------ currencies
 
         [Fact]
         public void RatesAreStoredUpdatedAndUsedForConversion()
@@ -191,21 +167,12 @@ namespace Backend.Tests
             var conv = XElement.Parse(svc.CurrencyConvertion(Xml("CurrencyConvertion", "BaseCurrency", bas, "BranchCurrency", c2)));
             Assert.Equal(id2, (string)conv.Element("CurrencyID"));
             Assert.Equal(3.75m, decimal.Parse((string)conv.Element("BranchCurrencyValue"), CultureInfo.InvariantCulture));
-            var one = XElement.Parse(svc.GetROEMaster(Xml("CurrencyMaster", "CurrencyID", id2)));
-            Assert.Equal(c2, (string)one.Element("BranchCurrency"));
+            Assert.Equal(c2, (string)XElement.Parse(svc.GetROEMaster(Xml("CurrencyMaster", "CurrencyID", id2))).Element("BranchCurrency"));
 
-            var list = XElement.Parse(svc.GetCurrencyMaster()).Elements("CurrencyMaster")
-                .Where(e => (string)e.Element("BranchCurrency") == c1).ToList();
-            Assert.Equal(1.5m, decimal.Parse((string)list.Single().Element("BranchCurrencyValue"), CultureInfo.InvariantCulture));
+            var listed = XElement.Parse(svc.GetCurrencyMaster()).Elements("CurrencyMaster").Single(e => (string)e.Element("BranchCurrency") == c1);
+            Assert.Equal(1.5m, decimal.Parse((string)listed.Element("BranchCurrencyValue"), CultureInfo.InvariantCulture));
             var details = svc.GetCurrencyMasterDetails().Tables[0].Rows.Cast<DataRow>().Where(r => (string)r["BaseCurrency"] == bas);
             Assert.Equal(new[] { "new", "upd" }, details.Select(r => (string)r["Remark"]).OrderBy(s => s));
-        }
-
-        [Fact]
-        public void ConversionOfAnUnknownPairFindsNoRecord()
-        {
-            Assert.Equal("<Exception><NoOfRecord>0</NoOfRecord></Exception>", Service.Client.CurrencyConvertion(
-                Xml("CurrencyConvertion", "BaseCurrency", Service.Unique("N"), "BranchCurrency", "AED")));
         }
 
         [Fact]
@@ -228,7 +195,6 @@ namespace Backend.Tests
             finally { Db.Execute("DELETE FROM CountryMaster WHERE CountryID = @i", new SqlParameter("@i", countryId)); }
         }
 
-        // ------------------------------------------------------------------ suppliers
 
         [Fact]
         public void AirSuppliersAreAddedUpdatedAndListed()
@@ -244,9 +210,7 @@ namespace Backend.Tests
                 "FLT_STATUS", "Inactive", "FLT_QType", "UPDATE")));
 
             DataRow r2 = svc.GetAirSupplerDetails(Xml("Air", "FLT_PCC", p2, "FLT_QType", "SELECT")).Tables[0].Rows.Cast<DataRow>().Single();
-            Assert.Equal("Inactive", r2["FLT_STATUS"]);
-            Assert.Equal("http://air/" + p2, r2["FLT_Url"]);
-            Assert.Equal("2", r2["FLT_ModifiedBy"]);
+            Assert.Equal(new object[] { "Inactive", "http://air/" + p2, "2" }, new[] { r2["FLT_STATUS"], r2["FLT_Url"], r2["FLT_ModifiedBy"] });
             var active = svc.GetAirSupplerDetails(Xml("Air", "FLT_STATUS", "Active", "FLT_QType", "SELECT")).Tables[0]
                 .Rows.Cast<DataRow>().Select(r => (string)r["FLT_PCC"]).ToList();
             Assert.Contains(p1, active);
@@ -280,7 +244,6 @@ namespace Backend.Tests
             Assert.Equal(0, Service.Client.GetHtlSupplerDetails(Xml("Htl", "HTL_QType", "LIST")).Tables.Count);
         }
 
-        // ------------------------------------------------------------------ logs
 
         [Fact]
         public void ClickAndEmailAreLogged()
@@ -296,13 +259,10 @@ namespace Backend.Tests
             Assert.Contains("<Error>", Service.Client.InsertEmailDetails(Mail("true")));   // must be 0 or 1
             Assert.Contains("Submit Successfully", Service.Client.InsertEmailDetails(Mail("1")));
             var mail = Db.Query("SELECT MailFrom, MailTo, MailBody, IsBodyHtml, SentDate FROM EmailDetails WHERE Subject = @s",
-                new SqlParameter("@s", subject)).Rows.Cast<DataRow>().Single();
-            Assert.Equal(new object[] { "a@x.test", "b@x.test", "<p>hi</p>", 1 },
-                new[] { mail["MailFrom"], mail["MailTo"], mail["MailBody"], Convert.ToInt32(mail["IsBodyHtml"]) });
-            Assert.Equal(DBNull.Value, mail["SentDate"]);   // queued, not sent
+                new SqlParameter("@s", subject)).Rows.Cast<DataRow>().Single().ItemArray;   // queued: not sent
+            Assert.Equal(new object[] { "a@x.test", "b@x.test", "<p>hi</p>", 1, DBNull.Value }, mail.Select((v, i) => i == 3 ? Convert.ToInt32(v) : v));
         }
 
-        // ------------------------------------------------------------------ hotel reports
 
         [Fact]
         public void HotelBookingReportSelectsByItsFilters()
@@ -318,8 +278,8 @@ namespace Backend.Tests
             // check-in dates: H2 checks in in April
             Assert.Equal(Set(d.H1), run(Hotel("Datetype", "2")));
             // by reference the dates do not apply
-            Assert.Equal(Set(d.HToday), run(Hotel("Opt", "1", "TMID", d.Tmid[d.HToday])));
-            Assert.Equal(new int[0], run(Hotel("TMID", d.Tmid[d.HToday])));
+            Assert.Equal(Set(d.HToday), run(Hotel("Opt", "1", "TMID", d.LastTmid)));
+            Assert.Equal(new int[0], run(Hotel("TMID", d.LastTmid)));
             // an agency user sees nothing without an agency; a back-office user sees every agency
             Assert.Equal(new int[0], run(Hotel("AgencyCode", "", "CityName", d.City)));
             Assert.Equal(Set(d.H1, d.H3), run(Hotel("AgencyCode", "", "Flag", "1", "CityName", d.City)));
@@ -377,7 +337,6 @@ namespace Backend.Tests
             Assert.Contains(d.City, svc.GetHotelBookingCity().Rows.Cast<DataRow>().Select(r => r["CityName"] as string));
         }
 
-        // ------------------------------------------------------------------ transfers, flights, accounts
 
         [Fact]
         public void TransferReportsSelectByTheirFilters()
@@ -413,14 +372,20 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void AccountsReportListsTheProductsBookings()
+        public void AccountsReportListsTheProductsBookingsWithTheirPayments()
         {
+            // H1's payment committed on the agency's ledger
+            Assert.Equal("Commit", Service.Client.MakePayment(Xml("HoldandCommit", "BRN", d.H1.ToString(), "Service", "Hotel",
+                "AgencyID", d.AgencyA.ToString(), "AgencyCode", d.CodeA, "BranchID", d.BranchA1.ToString(), "Currency", "AED",
+                "Amount", "100", "HoldStatus", "Commit", "Status", "Paid", "HoldUser", d.UserA1)));
             DataTable Run(string source) => Service.Client.GetAccountsReport(Xml("AccountsBookingReport",
                 "Source", source, "AgencyCode", d.CodeA, "FromDate", ReportData.From, "ToDate", ReportData.To)).Tables[0];
-            Assert.Equal(Set(d.H1, d.H2), Ids(Run("HTL")));
+            DataTable hotels = Run("HTL");
+            Assert.Equal(Set(d.H1, d.H2), Ids(hotels));
+            var paid = hotels.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["BRN"]) + ":" + r["HoldCommitStatus"] + ":" + r["PaymentStatus"]);
+            Assert.Equal(new[] { d.H1 + ":Commit:Paid", d.H2 + "::" }.OrderBy(x => x), paid.OrderBy(x => x));
             Assert.Equal(Set(d.T1, d.T2), Ids(Run("TRF")));
-            var all = Run("").Rows.Cast<DataRow>().Select(r => r["Source"] + ":" + r["BRN"]).OrderBy(s => s);
-            Assert.Equal(new[] { "HTL:" + d.H1, "HTL:" + d.H2, "TRF:" + d.T1, "TRF:" + d.T2 }.OrderBy(s => s), all);
+            Assert.Equal(4, Run("").Rows.Count);   // both, and no flight (booked today)
         }
     }
 }

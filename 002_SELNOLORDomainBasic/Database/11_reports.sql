@@ -663,17 +663,25 @@ BEGIN
    ORDER BY d.Day;
 END //
 
--- Accounts report: the bookings of one product (Source HTL/Hotel, FLT/Flight/Air, TRF/Transfer;
--- any other value = all three) made by AgencyCode (any = every agency) within the booking dates.
+-- The product a Source or ledger service names: HTL (Hotel), FLT (Flight, Air), TRF (Transfer), else ''.
+DROP FUNCTION IF EXISTS RPT_Product //
+CREATE FUNCTION RPT_Product(p VARCHAR(50)) RETURNS VARCHAR(3) DETERMINISTIC
+  RETURN CASE WHEN UPPER(TRIM(IFNULL(p, ''))) IN ('HTL', 'HOTEL') THEN 'HTL'
+              WHEN UPPER(TRIM(IFNULL(p, ''))) IN ('FLT', 'FLIGHT', 'AIR') THEN 'FLT'
+              WHEN UPPER(TRIM(IFNULL(p, ''))) IN ('TRF', 'TRANSFER') THEN 'TRF'
+              ELSE '' END //
+
+-- Accounts report: the bookings of one product (Source; any other value = all three) made by
+-- AgencyCode (any = every agency) within the booking dates, each with its latest payment on the
+-- agency's ledger (AgencyTransactionDetails, 08_balance.sql), if any.
 DROP PROCEDURE IF EXISTS B2B_GetAccountsReport //
 CREATE PROCEDURE B2B_GetAccountsReport(Source VARCHAR(20), AgencyCode VARCHAR(50), FromDate DATETIME, ToDate DATETIME)
 BEGIN
-  DECLARE src VARCHAR(3) DEFAULT CASE WHEN UPPER(TRIM(IFNULL(Source, ''))) IN ('HTL', 'HOTEL') THEN 'HTL'
-                                      WHEN UPPER(TRIM(IFNULL(Source, ''))) IN ('FLT', 'FLIGHT', 'AIR') THEN 'FLT'
-                                      WHEN UPPER(TRIM(IFNULL(Source, ''))) IN ('TRF', 'TRANSFER') THEN 'TRF'
-                                      ELSE '' END;
+  DECLARE src VARCHAR(3) DEFAULT RPT_Product(Source);
   SELECT x.Source, x.BRN, x.TMID, x.BookingDate, a.AgencyCode, a.AgencyName, br.BranchCode, br.BranchName,
-         x.UserID, x.Currency, x.Amount, x.Status, x.PaymentType
+         x.UserID, x.Currency, x.Amount, x.Status, x.PaymentType,
+         l.ATD_CURRENCY AS PaymentCurrency, l.ATD_AMOUNT AS PaymentAmount,
+         l.ATD_HOLDCOMMITSTATUS AS HoldCommitStatus, l.ATD_STATUS AS PaymentStatus, l.ATD_INVOICESTATUS AS Invoiced
     FROM (SELECT 'HTL' AS Source, b.HBK_BKINGSEQ AS BRN, b.HBK_TMID AS TMID, b.HBK_BOOKINGDATE AS BookingDate,
                  b.HBK_AGENCYID AS AgencyID, b.HBK_BRANCHID AS BranchID, b.HBK_USERID AS UserID,
                  b.HBK_BRANCHCURRENCY AS Currency, b.HBK_BOOKINGAMOUNT AS Amount, b.HBK_STATUS AS Status,
@@ -689,6 +697,9 @@ BEGIN
             FROM TRF_BookingDetails t WHERE src IN ('', 'TRF')) x
     LEFT JOIN AgencyMaster a ON a.AgencyID = x.AgencyID
     LEFT JOIN BranchMaster br ON br.BranchID = x.BranchID
+    LEFT JOIN AgencyTransactionDetails l ON l.ATD_TXNID =
+         (SELECT MAX(t.ATD_TXNID) FROM AgencyTransactionDetails t
+           WHERE t.ATD_BRN = CAST(x.BRN AS CHAR) AND RPT_Product(t.ATD_SERVICE) = x.Source)
    WHERE RPT_InDays(x.BookingDate, FromDate, ToDate)
      AND (RPT_IsAny(AgencyCode) OR a.AgencyCode = AgencyCode)
    ORDER BY x.BookingDate, x.Source, x.BRN;
