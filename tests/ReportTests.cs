@@ -267,7 +267,7 @@ namespace Backend.Tests
         [Fact]
         public void HotelBookingReportSelectsByItsFilters()
         {
-            Func<string, int[]> run = x => Ids(Service.Client.GetHotelBookingReport(x));
+            int[] run(string x) => Ids(Service.Client.GetHotelBookingReport(x));
             Assert.Equal(Set(d.H1, d.H2), run(Hotel()));
             Assert.Equal(Set(d.H2), run(Hotel("BranchCode", d.CodeA2)));
             Assert.Equal(Set(d.H1), run(Hotel("UserID", d.UserA1)));
@@ -279,9 +279,9 @@ namespace Backend.Tests
             Assert.Equal(Set(d.H1), run(Hotel("Datetype", "2")));
             // by reference the dates do not apply
             Assert.Equal(Set(d.HToday), run(Hotel("Opt", "1", "TMID", d.LastTmid)));
-            Assert.Equal(new int[0], run(Hotel("TMID", d.LastTmid)));
+            Assert.Equal(Set(), run(Hotel("TMID", d.LastTmid)));
             // an agency user sees nothing without an agency; a back-office user sees every agency
-            Assert.Equal(new int[0], run(Hotel("AgencyCode", "", "CityName", d.City)));
+            Assert.Equal(Set(), run(Hotel("AgencyCode", "", "CityName", d.City)));
             Assert.Equal(Set(d.H1, d.H3), run(Hotel("AgencyCode", "", "Flag", "1", "CityName", d.City)));
             Assert.Equal(Set(d.H3), run(Hotel("AgencyCode", "", "Flag", "1", "CityName", d.City, "BookingType", "CUG")));
             // Flag 2: only what the login user booked
@@ -289,8 +289,7 @@ namespace Backend.Tests
             // an unreadable Flag is caught: no tables
             Assert.Equal(0, Service.Client.GetHotelBookingReport(Hotel("Flag", "x")).Tables.Count);
 
-            var hotels = Service.Client.GetHotelBookingReportHotels(Hotel("Flag", "1", "AgencyCode", "", "CityName", d.City)).Tables[0];
-            var sea = hotels.Rows.Cast<DataRow>().Single();
+            var sea = Service.Client.GetHotelBookingReportHotels(Hotel("Flag", "1", "AgencyCode", "", "CityName", d.City)).Tables[0].Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { "Sea View", 2L, 3m }, new[] { sea["HotelName"], Convert.ToInt64(sea["Bookings"]), Convert.ToDecimal(sea["Rooms"]) });
         }
 
@@ -341,12 +340,12 @@ namespace Backend.Tests
         [Fact]
         public void TransferReportsSelectByTheirFilters()
         {
-            Func<string, int[]> run = x => Ids(Service.Client.GetTransferBookingReport(x));
+            int[] run(string x) => Ids(Service.Client.GetTransferBookingReport(x));
             Assert.Equal(Set(d.T1, d.T2), run(TransferXml()));
             Assert.Equal(Set(d.T1), run(TransferXml("Country", "AE")));
             Assert.Equal(Set(d.T2), run(TransferXml("BranchCode", d.CodeA2)));
             Assert.Equal(Set(d.T1, d.T3), run(TransferXml("AgencyCode", "", "Flag", "1", "UserID", d.UserA1)));
-            Assert.Equal(new int[0], run(TransferXml("FromDate", "2025-03-10")));
+            Assert.Equal(Set(), run(TransferXml("FromDate", "2025-03-10")));
             var impl = Service.Impl();
             Assert.Equal(Set(d.T2), Ids(impl.CUGGetTransferBookingReport(TransferXml("PromoCodeApplied", "Yes"))));
             Assert.Equal(Set(d.T1), Ids(impl.CUGGetTransfeReportUserWise(Xml("TransferBookingReport",
@@ -358,8 +357,8 @@ namespace Backend.Tests
         {
             var svc = Service.Client;
             Assert.Equal(Set(d.F1), Ids(svc.GetFLTReport_DashBoard(d.AgencyA.ToString(), "", "", "", "false")));
-            Assert.Equal(new int[0], Ids(svc.GetFLTReport_DashBoard(d.AgencyA.ToString(), "Cancelled", "", "", "false")));
-            Assert.Equal(new int[0], Ids(svc.GetFLTReport_DashBoard("", "", "", d.UserA1, "false")));
+            Assert.Equal(Set(), Ids(svc.GetFLTReport_DashBoard(d.AgencyA.ToString(), "Cancelled", "", "", "false")));
+            Assert.Equal(Set(), Ids(svc.GetFLTReport_DashBoard("", "", "", d.UserA1, "false")));
             Assert.Equal(Set(d.F1, d.F2), Ids(svc.GetFLTReport_DashBoard("", "", "", d.UserA1, "true"))
                 .Where(i => i == d.F1 || i == d.F2).ToArray());
 
