@@ -516,12 +516,10 @@ END //
 -- GetPrivilegeDetails / ManagePrivilegeDetails, by @QType:
 --   'Select' the privileges (filtered by PrivilegeID and PrivilegeGroupID when given), 'Insert' a new one,
 --   'Update' one by PrivilegeID, 'Delete' one by PrivilegeID (and its role links). Another QType is an error.
--- @OrderId, @PaymentId, @BookingId are what CheckPayment sends; they are not used.
 DROP PROCEDURE IF EXISTS sp_PrivilegeDetails //
 CREATE PROCEDURE sp_PrivilegeDetails(
   IN PrivilegeID VARCHAR(20), IN PrivilegeName VARCHAR(100), IN PrivilegeDescription VARCHAR(500),
-  IN PrivilegeGroupID VARCHAR(20), IN LinkText VARCHAR(100), IN LinkURL VARCHAR(500), IN QType VARCHAR(20),
-  IN OrderId VARCHAR(50), IN PaymentId VARCHAR(50), IN BookingId VARCHAR(50))
+  IN PrivilegeGroupID VARCHAR(20), IN LinkText VARCHAR(100), IN LinkURL VARCHAR(500), IN QType VARCHAR(20))
 COMMENT 'SET NOCOUNT ON'
 BEGIN
   IF QType = 'Select' THEN
