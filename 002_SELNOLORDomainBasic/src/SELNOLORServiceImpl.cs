@@ -36,7 +36,7 @@ namespace SELNOLOR.Domain.Basic
                string strPassword = System.Configuration.ConfigurationSettings.AppSettings["eBossPWD"].ToString();
 
                string strBalancePath = System.Configuration.ConfigurationSettings.AppSettings["eBossBalancePath"].ToString();
-               strRequest = string.Format(XDocument.Load(HttpContext.Current.Server.MapPath(strBalancePath)).ToString(), strUserName, strPassword, AGNNAME, AGNCODE, BRNNAME, BRNCODE).Replace("&", "&amp;");
+               strRequest = string.Format(XDocument.Load(Path.Combine(HttpRuntime.AppDomainAppPath, strBalancePath.TrimStart('~', '/'))).ToString(), strUserName, strPassword, AGNNAME, AGNCODE, BRNNAME, BRNCODE).Replace("&", "&amp;");
 
                byte[] requestBytes = System.Text.Encoding.ASCII.GetBytes(strRequest);
                HttpWebRequest objRequest = (HttpWebRequest)System.Net.WebRequest.Create(strURL);
