@@ -1,7 +1,8 @@
 -- 06_agency.sql: agencies, branches, their basic settings, markups and contracts.
 -- Owns AgencyMaster and BranchMaster (other areas read them; later files may ALTER-add columns).
 -- Ids: AgencyMaster.AgencyID and BranchMaster.BranchID are INT AUTO_INCREMENT; AgencyCode / BranchCode
--- are the text codes other services use (eBoss, markups, balances), made on insert.
+-- are the text codes other services use (eBoss, markups, balances), made on insert ('AG' / 'BR' + 5 digits).
+-- Inside a procedure a parameter hides a column of the same name, so columns are qualified by table or alias.
 -- The C# reads BranchMaster and AGENCYMASTER / BRANCHMASTER in given SQL (lower_case_table_names=1).
 
 CREATE TABLE IF NOT EXISTS AgencyMaster (
