@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using Xunit;
+using static Backend.Tests.Requests;
 
 namespace Backend.Tests
 {
@@ -11,13 +12,6 @@ namespace Backend.Tests
     public class AgencyTests
     {
         // ---------------------------------------------------------------- request builders
-
-        private static string Xml(string root, params (string Name, object Value)[] fields)
-        {
-            var sb = new StringBuilder("<" + root + ">");
-            foreach (var f in fields) sb.Append("<" + f.Name + ">" + f.Value + "</" + f.Name + ">");
-            return sb.Append("</" + root + ">").ToString();
-        }
 
         private static string AgencyXml(string name, string country = "AE", string adminEmail = null) =>
             Xml("AgencyMaster", ("AgencyName", name), ("AgencyLogo", "logo.png"), ("ContactName", "Ann Lee"),

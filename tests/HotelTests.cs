@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using Xunit;
+using static Backend.Tests.Requests;
 
 namespace Backend.Tests
 {
@@ -13,13 +14,6 @@ namespace Backend.Tests
         private static readonly Random random = new Random();
 
         // ---------------------------------------------------------------- request builders
-
-        private static string Xml(string root, params (string Name, object Value)[] fields)
-        {
-            var sb = new StringBuilder("<" + root + ">");
-            foreach (var f in fields) sb.Append("<" + f.Name + ">" + f.Value + "</" + f.Name + ">");
-            return sb.Append("</" + root + ">").ToString();
-        }
 
         /// <summary>A unique numeric agency id: the agency listing takes the agency as an int.</summary>
         private static int NewAgency()

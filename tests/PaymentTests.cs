@@ -6,19 +6,13 @@ using System.ServiceModel;
 using System.Text;
 using SELNOLOR.Interface.Basic;
 using Xunit;
+using static Backend.Tests.Requests;
 
 namespace Backend.Tests
 {
     /// <summary>Payment gateway attempts, payment records, ManagePayment/CheckPayment, affiliate and account deposits.</summary>
     public class PaymentTests
     {
-        private static string Xml(string root, params (string Name, object Value)[] fields)
-        {
-            var sb = new StringBuilder("<" + root + ">");
-            foreach (var f in fields) sb.Append("<" + f.Name + ">" + f.Value + "</" + f.Name + ">");
-            return sb.Append("</" + root + ">").ToString();
-        }
-
         // ---------------------------------------------------------------- payment gateway
 
         private static string PgInsertXml(string tmid, string amount = "250.75") =>

@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.ServiceModel;
+using System.Text;
 using SELNOLOR.Domain.Basic;
 using SELNOLOR.Interface.Basic;
 using Xunit;
@@ -64,6 +65,17 @@ namespace Backend.Tests
                 connection.Open();
                 return command.ExecuteNonQuery();
             }
+        }
+    }
+
+    /// <summary>A request as the front end writes it: a root element holding one element per field.</summary>
+    public static class Requests
+    {
+        public static string Xml(string root, params (string Name, object Value)[] fields)
+        {
+            var sb = new StringBuilder("<" + root + ">");
+            foreach (var f in fields) sb.Append("<" + f.Name + ">" + f.Value + "</" + f.Name + ">");
+            return sb.Append("</" + root + ">").ToString();
         }
     }
 }
