@@ -6,6 +6,7 @@
 #   ./start.sh stop       stop what a detached start started
 # Ports: the same values stand in 002_SELNOLORDomainBasic/Web.config.
 set -euo pipefail
+export PATH="$PATH:/usr/sbin:/sbin"
 ROOT=$(cd "$(dirname "$0")" && pwd)
 RUN=$ROOT/.run
 WEB=$ROOT/002_SELNOLORDomainBasic
