@@ -124,6 +124,12 @@ namespace Backend.Tests
                 Assert.Equal(1, System.Convert.ToInt32(ledger.Rows[0][3]));
             }
             Assert.Equal(0, Service.Client.UpdateBookingStatus("0", "none"));         // no such booking
+
+            var shared = NewBranch(agency.Id, balanceType: 1);                         // spends from its agency's account
+            StoreBalance(agency.Code, "", 1000, 0, 0);
+            Assert.Equal("Hold", Service.Client.MakePayment($"<HoldandCommit><BRN>{Service.Unique("9")}</BRN><Service>Hotel</Service><AgencyID>{agency.Id}</AgencyID>" +
+                $"<AgencyCode>{agency.Code}</AgencyCode><BranchID>{shared.Id}</BranchID><Currency>AED</Currency><Amount>900</Amount><HoldStatus>Hold</HoldStatus><Status>Pending</Status><HoldUser>u1</HoldUser></HoldandCommit>"));
+            Assert.Equal("AED 100.00", Service.Client.GetBranchBalance(shared.Id));
         }
 
         [Fact]

@@ -153,7 +153,7 @@ BEGIN
   DECLARE vBranchCode VARCHAR(30);
   SET vAgencyCode = IFNULL(NULLIF(TRIM(ATD_AGENCYCODE), ''),
                            (SELECT a.AgencyCode FROM AgencyMaster a WHERE a.AgencyID = ATD_AGENCYID LIMIT 1));
-  SET vBranchCode = IFNULL((SELECT b.BranchCode FROM BranchMaster b WHERE b.BranchID = ATD_BRANCHID LIMIT 1), '');
+  SET vBranchCode = IFNULL((SELECT IF(b.BalanceType = 1, '', b.BranchCode) FROM BranchMaster b WHERE b.BranchID = ATD_BRANCHID LIMIT 1), '');
   SET vTxn = (SELECT t.ATD_TXNID FROM AgencyTransactionDetails t
                WHERE t.ATD_BRN = ATD_BRN AND t.ATD_HOLDCOMMITSTATUS IN ('Hold', 'Commit') AND t.ATD_INVOICESTATUS = 0 LIMIT 1);
   IF vTxn IS NULL THEN
