@@ -48,6 +48,10 @@ namespace Backend.Tests
             $"<MakeMyPayment><BRN>{brn}</BRN><Service>Hotel</Service><AgencyCode>{agencyCode}</AgencyCode><AgencyName>Agency {agencyCode}</AgencyName>" +
             $"<BranchCode></BranchCode><BranchName></BranchName><Currency>AED</Currency><Amount>{amount}</Amount><HoldUser>u1</HoldUser></MakeMyPayment>", "Hold");
 
+        static string BookingPayment(string brn, (int Id, string Code) agency, int branchId, decimal amount) =>
+            $"<HoldandCommit><BRN>{brn}</BRN><Service>Hotel</Service><AgencyID>{agency.Id}</AgencyID><AgencyCode>{agency.Code}</AgencyCode>" +
+            $"<BranchID>{branchId}</BranchID><Currency>AED</Currency><Amount>{amount}</Amount><HoldStatus>Hold</HoldStatus><Status>Pending</Status><HoldUser>u1</HoldUser></HoldandCommit>";
+
         static string Mode(string brn, string mode) => Service.Client.MakeMyPayment($"<MakeMyPayment><BRN>{brn}</BRN></MakeMyPayment>", mode);
 
         static decimal Balance(string agencyCode) =>
@@ -108,8 +112,7 @@ namespace Backend.Tests
                 Db.Execute("INSERT INTO HTL_BookingDetails (HBK_TMID, HBK_AGENCYID, HBK_STATUS) VALUES (@t, @a, 'Hold')",
                     new SqlParameter("@t", tmid), new SqlParameter("@a", agency.Id.ToString()));
                 string brn = Db.Query("SELECT HBK_BKINGSEQ FROM HTL_BookingDetails WHERE HBK_TMID = @t", new SqlParameter("@t", tmid)).Rows[0][0].ToString();
-                string payment = $"<HoldandCommit><BRN>{brn}</BRN><Service>Hotel</Service><AgencyID>{agency.Id}</AgencyID><AgencyCode>{agency.Code}</AgencyCode>" +
-                    $"<BranchID>{branch.Id}</BranchID><Currency>AED</Currency><Amount>{n * 75}</Amount><HoldStatus>Hold</HoldStatus><Status>Pending</Status><HoldUser>u1</HoldUser></HoldandCommit>";
+                string payment = BookingPayment(brn, agency, branch.Id, n * 75);
                 Assert.Equal("Hold", Service.Client.MakePayment(payment));
                 Assert.Equal("Commit", Service.Client.MakePayment(payment.Replace(">Hold<", ">Commit<")));   // the same booking moves on
                 Assert.Equal(1, Service.Client.UpdatePayment(
@@ -127,8 +130,7 @@ namespace Backend.Tests
 
             var shared = NewBranch(agency.Id, balanceType: 1);                         // spends from its agency's account
             StoreBalance(agency.Code, "", 1000, 0, 0);
-            Assert.Equal("Hold", Service.Client.MakePayment($"<HoldandCommit><BRN>{Service.Unique("9")}</BRN><Service>Hotel</Service><AgencyID>{agency.Id}</AgencyID>" +
-                $"<AgencyCode>{agency.Code}</AgencyCode><BranchID>{shared.Id}</BranchID><Currency>AED</Currency><Amount>900</Amount><HoldStatus>Hold</HoldStatus><Status>Pending</Status><HoldUser>u1</HoldUser></HoldandCommit>"));
+            Assert.Equal("Hold", Service.Client.MakePayment(BookingPayment(Service.Unique("9"), agency, shared.Id, 900)));
             Assert.Equal("AED 100.00", Service.Client.GetBranchBalance(shared.Id));
         }
 
