@@ -127,6 +127,10 @@ namespace Backend.Tests
             Assert.Equal(agency.Code, marina["AgencyCode"]);
             Assert.Equal("Deira", Branch(b1).Rows[0]["BranchName"]);
             Assert.Equal("Deira", Service.Client.GetBranchDetails_Insert(Xml("BranchMaster", ("BranchID", b1), ("Opt", ""))).Rows[0]["BranchName"]);
+            // a read without its ids is refused with the error, not answered as an empty list
+            foreach (Func<DataTable> read in new Func<DataTable>[] { () => Service.Client.GetBranchDetailsByAgencyID("<BranchMaster/>"),
+                () => Service.Client.GetBranchDetails("<BranchMaster/>"), () => Service.Client.GetBranchDetails_Insert("<BranchMaster/>") })
+                Assert.Contains("<Error>", Service.Fault(() => read()));
 
             var both = Service.Client.GetAgencyandBranchDetails(agency.Id);
             Assert.Equal(agency.Name, both.Tables[0].Rows[0]["AgencyName"]);
@@ -211,6 +215,10 @@ namespace Backend.Tests
                 ("BranchManagerID", manager), ("BranchSupervisorID", ""), ("Opt", ""), ("UserID", "")));
             Assert.Equal(new[] { user2, user1 }, Ids(users, "UserID").Split(','));   // by first name
             Assert.Equal(supervisor, users.Rows[0]["BranchSupervisorID"].ToString());
+            foreach (Func<DataTable> read in new Func<DataTable>[] { () => Service.Client.GetBranchManagerDetails("<UserDetails/>"),
+                () => Service.Client.GetBranchSupervisorDetails("<UserDetails/>"), () => Service.Client.GetBranchManagerDetailsByBranchID("<UserDetails/>"),
+                () => Service.Client.GetBranchSupervisorDetailsByBranchManagerID("<UserDetails/>") })
+                Assert.Contains("<Error>", Service.Fault(() => read()));
 
             // the agency, and the branches a role may pick: the admin all, a branch user their own
             int adminId = Convert.ToInt32(Service.Client.GetAgencyAdminDetails(

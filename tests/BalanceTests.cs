@@ -138,9 +138,9 @@ namespace Backend.Tests
         public void BadPaymentRequestsAreLoggedAsExceptions()
         {
             int make = ExceptionRows("MakePayment"), update = ExceptionRows("UpdatePayment");
-            Assert.Equal("", Service.Client.MakePayment("<HoldandCommit><BRN>1</BRN></HoldandCommit>"));
-            Assert.Equal(0, Service.Client.UpdatePayment(
-                "<UpdatePayment><BKINGSEQ>1</BKINGSEQ><STATUS>x</STATUS><AGENCYID>1</AGENCYID><BRANCHID>1</BRANCHID><INVOICESTATUS>1</INVOICESTATUS></UpdatePayment>"));
+            Assert.StartsWith("<Exception><Error>", Service.Client.MakePayment("<HoldandCommit><BRN>1</BRN></HoldandCommit>"));
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.UpdatePayment(
+                "<UpdatePayment><BKINGSEQ>1</BKINGSEQ><STATUS>x</STATUS><AGENCYID>1</AGENCYID><BRANCHID>1</BRANCHID><INVOICESTATUS>1</INVOICESTATUS></UpdatePayment>")));
             Assert.StartsWith("<Response><Status>Error</Status><StatusCode>ER-305</StatusCode>", Service.Client.MakeMyPayment("<MakeMyPayment/>", "Commit"));
             Assert.Equal(make + 2, ExceptionRows("MakePayment"));
             Assert.Equal(update + 1, ExceptionRows("UpdatePayment"));
@@ -208,6 +208,9 @@ namespace Backend.Tests
             Assert.Equal("", Service.Client.AgencyBranchFundAllocation(id, name, first.Id.ToString(), "first", "50"));   // added
             Assert.Equal("", Service.Client.AgencyBranchFundAllocation(id, name, second.Id.ToString(), "second", "100"));
             Assert.Equal("", Service.Client.AgencyBranchFundUpdate(id, name, second.Id.ToString(), "second", "300"));    // replaced
+            // an amount that is no number is an error, not the empty success answer
+            Assert.StartsWith("<Exception><Error>", Service.Client.AgencyBranchFundAllocation(id, name, first.Id.ToString(), "first", "abc"));
+            Assert.StartsWith("<Exception><Error>", Service.Client.AgencyBranchFundUpdate(id, name, second.Id.ToString(), "second", "abc"));
 
             var list = Service.Client.GetBranchFundAllocation(id).Tables[0].Rows.Cast<DataRow>().ToList();
             Assert.Equal(new[] { 250m, 300m }, list.Select(r => (decimal)r["AllocatedAmount"]).ToArray());
@@ -223,6 +226,7 @@ namespace Backend.Tests
             Assert.Equal("Invalid Transaction", Move("Refund", "1")["Status"]);
             Assert.Equal("Invalid Transaction", Move("Credit", "1", "999999999")["Status"]);
             Assert.Equal(170m, Service.Client.GetBranchFundAllocation(id).Tables[0].Rows[0]["AllocatedAmount"]);
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.UpdateFundAllocation("<UpdateFundAllocation/>")));
         }
     }
 }

@@ -77,7 +77,9 @@ namespace Backend.Tests
             Assert.Equal("0", Call("receipt", agency, $"<AgencyCode>{agency}</AgencyCode><Amount>5</Amount>"));
             Assert.StartsWith("AED/0.00/0.00/0/", Call("creditcheck", agency, $"<AgencyCode>{agency}</AgencyCode>"));
             Assert.Equal(new[] { "0", "0" }, Exchanges(agency).Select(x => x[1]));
-            Assert.Equal("", Service.Client.CallEBoss("<Request/>", Url, "agency", agency, User, "wrong"));   // refused credentials
+            // refused credentials: the error, not an empty answer
+            Assert.StartsWith("<Exception><Error>", Service.Client.CallEBoss("<Request/>", Url, "agency", agency, User, "wrong"));
+            Assert.StartsWith("<Exception><Error>", Service.Impl().CallEBossNew("<Request/>", Url, "agency", agency, User, "wrong"));
         }
 
         [Fact]

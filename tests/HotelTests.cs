@@ -92,8 +92,9 @@ namespace Backend.Tests
             int brn = Convert.ToInt32(inserted.Tables[0].Rows[0]["BRN"]);
             Service.Client.InsertHotelRoomDetails(RoomXml(brn, brnId, 1, "Ann"));
             Service.Client.InsertHotelRoomDetails(RoomXml(brn, brnId, 2, "Bo", isChild: "True"));
-            // IsChild must be true or false: "yes" stops the room before the database, with an empty answer
-            Assert.Empty(Service.Client.InsertHotelRoomDetails(RoomXml(brn, brnId, 3, "Cy", isChild: "yes")).Tables);
+            // IsChild must be true or false: "yes" stops the room before the database, with the error
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.InsertHotelRoomDetails(RoomXml(brn, brnId, 3, "Cy", isChild: "yes"))));
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.InsertHotelBookingDetails("<HotelBookingDetails/>")));
 
             DataSet read = Booking(brn);
             DataRow b = read.Tables[0].Rows.Cast<DataRow>().Single();
@@ -108,6 +109,7 @@ namespace Backend.Tests
             DataRow listed = Service.Client.GetHotelBookingDetailsForAgency(Xml("HotelBookingDetails", ("Id", agency)))
                 .Tables[0].Rows.Cast<DataRow>().Single();
             Assert.Equal(brn, Convert.ToInt32(listed["BRN"]));
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.GetHotelBookingDetailsForAgency(Xml("HotelBookingDetails", ("Id", "x")))));
 
             string update = Xml("UpdateHotelRoomDetails", ("BRN", brn), ("RoomNo", 1), ("BookingID", "SB-1"),
                 ("ConfirmationNumber", "SC-1"), ("PaymentMethod", "Credit"), ("Status", "Confirmed"), ("Count", 1),
@@ -223,6 +225,9 @@ namespace Backend.Tests
             Assert.Empty(HoldList(24, "Alert", past.Brn));      // deadline gone: no alert any more
             Assert.Single(HoldList(0, "Cancel", past.Brn));     // but it is due for cancelling
             Assert.Empty(HoldList(24, "Cancel", confirmed.Brn)); // not on hold
+            // a buffer that is no number is an error, not "nothing due"
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.GetHoldBookingsCancellationData(Xml("Request", ("HTL_BookingDetails",
+                Xml("Filter", ("CancellationAlertBuffer", "x"), ("Type", "Cancel")))))));
         }
 
         [Fact]
@@ -241,6 +246,7 @@ namespace Backend.Tests
                 ("HBK_RESAMOUNT", "1200"), ("HBK_COSTTOAGN", "1100"), ("HBK_COSTTOCUS", "1300")))));
 
             DataSet read = Service.Client.GetHTL_BookingDetails(Xml("HTL_BookingDetails", ("HBK_BKINGSEQ", brn)));
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.GetHTL_BookingDetails(Xml("HTL_BookingDetails", ("HBK_BKINGSEQ", "x")))));
             DataRow b = read.Tables[0].Rows[0];
             Assert.Equal(1315.5m, Convert.ToDecimal(b["HBK_BOOKINGAMOUNT"]));
             Assert.Equal(12.5m, Convert.ToDecimal(b["HBK_BANKCHARGESVALUE"]));
@@ -255,7 +261,7 @@ namespace Backend.Tests
             var booking = NewBooking(NewAgency(), 1);
             int none = booking.Brn + 1000000;
             // rooms and policies only for a stored booking
-            Assert.Empty(Service.Client.InsertHotelRoomDetails(RoomXml(none, "TMX", 1, "Ann")).Tables);
+            Assert.Contains("No hotel booking", Service.Fault(() => Service.Client.InsertHotelRoomDetails(RoomXml(none, "TMX", 1, "Ann"))));
             Assert.Contains("<Error>", Service.Client.InsertCancellationDetails(CancellationXml(none, "TMX", booking.Rooms[0], "20/12/2031")));
             // updates name a room the booking has
             Assert.Contains("<Error>", Service.Client.UpdateHTL_RoomDetails(RoomUpdateXml(booking.Brn, 2, "Hold")));

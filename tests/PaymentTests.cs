@@ -48,8 +48,8 @@ namespace Backend.Tests
             int paid = svc.InsertPGTransaction(PgInsertXml(tmPaid, "99"));
             Assert.True(failed > 0 && paid > failed, $"sequences {failed}, {paid}");
 
-            // a close request missing an element is caught and changes nothing
-            Assert.Equal(0, svc.UpdateFailedPGTransaction(PgFailedXml(failed).Replace("<PMI_SHASIGN>AB12</PMI_SHASIGN>", "")));
+            // a close request missing an element is refused and changes nothing
+            Assert.ThrowsAny<FaultException>(() => svc.UpdateFailedPGTransaction(PgFailedXml(failed).Replace("<PMI_SHASIGN>AB12</PMI_SHASIGN>", "")));
             Assert.Equal(1, svc.UpdateFailedPGTransaction(PgFailedXml(failed)));
             Assert.Equal(1, svc.UpdateSuccessPGTransaction(PgSuccessXml(paid, order)));
 
@@ -74,7 +74,7 @@ namespace Backend.Tests
             Assert.Equal(("Success", "O1"), (PgRow(seq)["PMI_RESULT"], PgRow(seq)["PMI_ORDERID"]));
 
             Assert.Equal(0, svc.UpdateFailedPGTransaction(PgFailedXml(int.MaxValue))); // no such attempt
-            Assert.Equal(0, svc.UpdateFailedPGTransaction("<PGTransaction>"));         // bad XML is swallowed
+            Assert.ThrowsAny<FaultException>(() => svc.UpdateFailedPGTransaction("<PGTransaction>"));   // bad XML is refused
             // InsertPGTransaction has no catch: a non-numeric amount comes back as a fault, nothing stored
             string tm = Service.Unique("TM");
             Assert.ThrowsAny<FaultException>(() => svc.InsertPGTransaction(PgInsertXml(tm, "abc")));

@@ -186,6 +186,7 @@ namespace Backend.Tests
             {
                 string request = Xml("Currency", "CountryCode", country);
                 Assert.Equal("", Service.Client.GetCurrencyCode(request));
+                Assert.StartsWith("<Exception><Error>", Service.Client.GetCurrencyCode("<Currency/>"));   // an error, not "no currency"
                 Assert.Equal("", Service.Impl().Currency(request));
                 Assert.Contains("Submit Successfully", Service.Client.InsertROEMaster(Xml("CurrencyMaster",
                     "BaseCurrency", "AED", "BranchCurrency", cur, "BranchCurrencyValue", "2", "Remark", "")));
@@ -241,7 +242,7 @@ namespace Backend.Tests
         {
             Assert.Contains("<Error>", Service.Client.ManageAirSupplerDetails(Xml("Air", "FLT_PCC", "X", "FLT_QType", "DELETE")));
             Assert.Contains("<Error>", Service.Client.ManageHtlSupplerDetails(Xml("Htl", "HTL_SuppName", "X", "HTL_QType", "")));
-            Assert.Equal(0, Service.Client.GetHtlSupplerDetails(Xml("Htl", "HTL_QType", "LIST")).Tables.Count);
+            Assert.Contains("Unknown HTL_QType", Service.Fault(() => Service.Client.GetHtlSupplerDetails(Xml("Htl", "HTL_QType", "LIST"))));
         }
 
 
@@ -286,8 +287,9 @@ namespace Backend.Tests
             Assert.Equal(Set(d.H3), run(Hotel("AgencyCode", "", "Flag", "1", "CityName", d.City, "BookingType", "CUG")));
             // Flag 2: only what the login user booked
             Assert.Equal(Set(d.H2), run(Hotel("Flag", "2", "LoginUserID", d.UserA2)));
-            // an unreadable Flag is caught: no tables
-            Assert.Equal(0, Service.Client.GetHotelBookingReport(Hotel("Flag", "x")).Tables.Count);
+            // an unreadable Flag is refused with the error, not answered as an empty report
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.GetHotelBookingReport(Hotel("Flag", "x"))));
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.GetHotelBookingReportHotels(Hotel("Flag", "x"))));
 
             var sea = Service.Client.GetHotelBookingReportHotels(Hotel("Flag", "1", "AgencyCode", "", "CityName", d.City)).Tables[0].Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { "Sea View", 2L, 3m }, new[] { sea["HotelName"], Convert.ToInt64(sea["Bookings"]), Convert.ToDecimal(sea["Rooms"]) });
@@ -305,6 +307,8 @@ namespace Backend.Tests
             Assert.Equal(Set(d.HToday), Ids(impl.CUGGetHotelBookingReportUserWise(UserWise(d.CodeA, "1", d.UserA1))));
             Assert.Equal(Set(d.H1), Ids(impl.CUGGetHotelBookingReportUserWise(UserWise(d.CodeA, "2", d.UserA1))));
             Assert.Equal(Set(d.H3), Ids(impl.CUGGetHotelBookingReportUserWise(UserWise(d.CodeZ, "0", d.UserA1))));
+            Assert.Contains("<Error>", Service.Fault(() => impl.GetCUGHotelBookingReport(Hotel("Flag", "x"))));
+            Assert.Contains("<Error>", Service.Fault(() => impl.CUGGetHotelBookingReportUserWise(UserWise(d.CodeA, "x", d.UserA1))));
         }
 
         [Fact]
@@ -318,6 +322,7 @@ namespace Backend.Tests
             Assert.Equal(Set(d.H1), Ids(svc.GetAdminReport(Admin(d.BranchA1.ToString(), "0", ""))));
             Assert.Equal(Set(d.H2), Ids(svc.GetAdminReport(Admin("", d.UserA2, ""))));
             Assert.Equal(Set(d.H2), Ids(svc.GetAdminReport(Admin("", "0", "Confirmed"))));
+            Assert.Contains("<Error>", Service.Fault(() => svc.GetAdminReport(Admin("", "x", ""))));
 
             // support: one row a room, of the supplier's bookings
             var rooms = svc.GetSupportReport(Admin("", "0", "", d.Supplier)).Tables[0];
@@ -332,6 +337,7 @@ namespace Backend.Tests
             Assert.Equal(Set(d.H2), Ids(confirmed));
             Assert.Equal(30m, Convert.ToDecimal(confirmed.Rows[0]["CostToSupplier"]));
             Assert.Equal(Set(d.H1), Ids(svc.GetVendorReportDetails(Vendor(d.Supplier, "4"))));   // 4 = Pending
+            Assert.Contains("<Error>", Service.Fault(() => svc.GetVendorReportDetails(Vendor(d.Supplier, "x"))));
 
             Assert.Contains(d.City, svc.GetHotelBookingCity().Rows.Cast<DataRow>().Select(r => r["CityName"] as string));
         }
@@ -350,6 +356,7 @@ namespace Backend.Tests
             Assert.Equal(Set(d.T2), Ids(impl.CUGGetTransferBookingReport(TransferXml("PromoCodeApplied", "Yes"))));
             Assert.Equal(Set(d.T1), Ids(impl.CUGGetTransfeReportUserWise(Xml("TransferBookingReport",
                 "AgencyCode", d.CodeA, "BranchCode", "", "LoginUserID", d.UserA1))));
+            Assert.Contains("<Error>", Service.Fault(() => impl.CUGGetTransfeReportUserWise("<TransferBookingReport/>")));
         }
 
         [Fact]
@@ -385,6 +392,8 @@ namespace Backend.Tests
             Assert.Equal(new[] { d.H1 + ":Commit:Paid", d.H2 + "::" }.OrderBy(x => x), paid.OrderBy(x => x));
             Assert.Equal(Set(d.T1, d.T2), Ids(Run("TRF")));
             Assert.Equal(4, Run("").Rows.Count);   // both, and no flight (booked today)
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.GetAccountsReport(Xml("AccountsBookingReport",
+                "Source", "HTL", "AgencyCode", d.CodeA, "FromDate", "x", "ToDate", ReportData.To))));
         }
     }
 }

@@ -37,6 +37,9 @@ namespace Backend.Tests
         public static SELNOLORServiceImpl Impl() => new SELNOLORServiceImpl();
 
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        /// <summary>A call that must end in a fault; answers the fault's text.</summary>
+        public static string Fault(Action call) => Assert.ThrowsAny<FaultException>(call).Message;
     }
 
     /// <summary>Plain SQL on the project's database, through the SQL Server stand-in.</summary>

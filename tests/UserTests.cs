@@ -47,7 +47,7 @@ namespace Backend.Tests
             string agencyCode = Service.Unique("UA"), branchCode = Service.Unique("UB");
             Db.Execute("INSERT INTO AgencyMaster (AgencyName, AgencyCode, Country, State, AgencyCurrency, Status, PGOption) " +
                        "VALUES (@n, @c, 'United Arab Emirates', 'Dubai', 'AED', 'Active', 'Both')",
-                new SqlParameter("@n", "Users agency " + agencyCode), new SqlParameter("@c", agencyCode));
+                new SqlParameter("@n", "Users & agency " + agencyCode), new SqlParameter("@c", agencyCode));
             string agencyId = Db.Query("SELECT AgencyID FROM AgencyMaster WHERE AgencyCode = @c",
                 new SqlParameter("@c", agencyCode)).Rows[0][0].ToString();
             Db.Execute("INSERT INTO BranchMaster (AgencyID, BranchName, BranchCode, BranchCurrency, BalanceCheck) " +
@@ -74,6 +74,7 @@ namespace Backend.Tests
                 Service.Client.InsertUserDetails(UserXml("Bob", clerk, "Usr-Pw2", "4", agency.AgencyId, agency.BranchId, adminId)));
             // the e-mail is now taken: the check finds it and a second user with it is refused
             Assert.Equal(1, Service.Client.B2B_CheckEmailID(Xml("UserDetails", "EMailID", admin)).Rows.Count);
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.B2B_CheckEmailID("<UserDetails/>")));   // not "the e-mail is free"
             Assert.StartsWith("<Exception><Error>",
                 Service.Client.InsertUserDetails(UserXml("Dup", admin, "x", "4", agency.AgencyId, agency.BranchId)));
 
@@ -84,6 +85,7 @@ namespace Backend.Tests
             Assert.Equal(agency.AgencyCode, (string)a.Element("AgencyCode"));
             Assert.Equal(agency.BranchCode, (string)a.Element("BranchCode"));
             Assert.Equal("0", (string)a.Element("IsMeldavoUser"));
+            Assert.Equal("Users & agency " + agency.AgencyCode, (string)a.Element("PageTitle"));   // markup in a value is escaped
             Assert.Equal("", (string)a.Element("LastLoginDate"));
 
             // the agency's balance as eBoss last gave it (05_eboss's mirror)
@@ -135,7 +137,8 @@ namespace Backend.Tests
             DataRow after = Service.Client.GetProfileDetails(Xml("ProfileDetails", "UserID", id)).Rows[0];
             Assert.Equal(new[] { "Carla", "Moss", newEmail, "3", "Pune", "India" },
                 new[] { "FirstName", "LastName", "EMailID", "RoleType", "CityName", "CountryName" }.Select(c => after[c].ToString()));
-            Assert.Equal("Old-Pw", after["Password"].ToString());
+            Assert.False(after.Table.Columns.Contains("Password"));   // the stored password is not sent back
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.GetProfileDetails("<ProfileDetails/>")));
             Assert.StartsWith("<LoginDetails>", Login(newEmail, "Old-Pw"));
             Assert.Equal("Carla", Db.Query("SELECT NewValue FROM UserChangeLog WHERE UserID = @u AND TypeOfChange = 'Update'",
                 new SqlParameter("@u", id)).Rows[0][0].ToString());
@@ -226,6 +229,7 @@ namespace Backend.Tests
             string pune = Email("smp"), mumbai = Email("smm");
 
             Assert.Equal("1", check("2", "6"));
+            Assert.Contains("<Error>", Service.Fault(() => Service.Client.CheckMultiUserAllowed("<UserDetails/>")));   // no status of 0
             Service.Client.InsertUserDetails(UserXml("Priya", pune, "Sm-Pw", "6", "", "", department: department, designation: "2",
                 geography: "2", country: "3", state: "4", city: "6", operatorStaff: "1"));
             Service.Client.InsertUserDetails(UserXml("Ravi", mumbai, "Sm-Pw", "6", "", "", department: department, designation: "2",

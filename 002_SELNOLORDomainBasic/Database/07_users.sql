@@ -238,11 +238,12 @@ BEGIN
   SELECT u.UserID, u.EMailID, u.UserType FROM UserMaster u WHERE u.EMailID = TRIM(EMailID);
 END //
 
--- GetProfileDetails: the user's profile, with the fields UpdateProfileDetails sends under the same names.
+-- GetProfileDetails: the user's profile, with the fields UpdateProfileDetails sends under the same names;
+-- the stored password is not sent back (a blank one keeps it on update).
 DROP PROCEDURE IF EXISTS B2BGetProfileDetails //
 CREATE PROCEDURE B2BGetProfileDetails(IN UserID VARCHAR(20))
 BEGIN
-  SELECT u.UserID, u.EMailID, u.Password, u.FirstName, u.LastName, u.PhoneNo, u.MobileNo, u.RoleType,
+  SELECT u.UserID, u.EMailID, u.FirstName, u.LastName, u.PhoneNo, u.MobileNo, u.RoleType,
          r.RoleName, u.Status, u.AgencyID, u.BranchID, u.BranchSupervisorID, u.DepartmentID, u.DesignationID,
          u.BusinessTypeID, u.IsTripmakerUser, u.GeographyID AS GeographyId, u.CountryID AS CountryId,
          u.StateID AS StateId, u.CityID AS CityId, c.CountryName, s.StateName, ci.CityName,

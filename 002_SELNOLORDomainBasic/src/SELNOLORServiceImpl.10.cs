@@ -16,8 +16,8 @@ namespace SELNOLOR.Domain.Basic
 
         /// <summary>
         /// Reads a HotelBookingDetails request, reformats its four date fields, and passes all
-        /// values to B2B_InsertHotelBookingDetails. Returns whatever the procedure returns, or an
-        /// empty DataSet if parsing or the database call fails.
+        /// values to B2B_InsertHotelBookingDetails. Returns whatever the procedure returns; if parsing
+        /// or the database call fails, the caller gets a fault carrying the error text.
         /// </summary>
         public DataSet InsertHotelBookingDetails(string xmlRequest)
         {
@@ -93,7 +93,7 @@ namespace SELNOLOR.Domain.Basic
                 // Reorders the slash-separated parts as third/second/first and drops any time
                 // part. For example "25/12/2015 14:30" splits on '/' and ' ' into
                 // ["25","12","2015","14:30"], giving "2015/12/25 00:00:00". Input with fewer than
-                // three parts throws IndexOutOfRangeException here, which the catch swallows.
+                // three parts throws IndexOutOfRangeException here, which the catch reports.
                 string strDateFormatCheckIn = straDate[2] + "/" + straDate[1] + "/" + straDate[0] + " 00:00:00";
 
                 string[] straDate1 = xCheckOut.Descendants("CheckOut").First().Value.Split('/', ' ');
@@ -207,12 +207,12 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception ex)
             {
-                // The error text built here is never returned or logged; on any failure the caller
-                // gets the empty DataSet created at the start, which looks the same as a lookup
-                // that found nothing.
+                // The error text built here reaches the caller as the fault's reason, so a failure
+                // is not taken for a lookup that found nothing.
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
             }
 
             return result;
@@ -220,7 +220,7 @@ namespace SELNOLOR.Domain.Basic
 
         /// <summary>
         /// Looks up one booking by the integer Id found under the first HotelBookingDetails element
-        /// and returns the procedure's result sets, or an empty DataSet on any failure.
+        /// and returns the procedure's result sets, or a fault with the error text on any failure.
         /// </summary>
         public DataSet GetHotelBookingDetails(string xmlRequest)
         {
@@ -236,7 +236,7 @@ namespace SELNOLOR.Domain.Basic
                 XDocument xId = XDocument.Parse(xdoc.Descendants("HotelBookingDetails").Elements("Id").First().ToString());
 
                 // int.Parse throws FormatException on empty, non-numeric or out-of-range text;
-                // that and a missing Id element both end in the catch below and an empty result.
+                // that and a missing Id element both end in the catch below and a fault.
                 int sourceId = int.Parse(xId.Descendants("Id").First().Value);
 
                 result = SqlHelper.ExecuteDataset(new SqlConnection(constr.ToString()), CommandType.StoredProcedure, "B2B_GetHotelBookingDetails",
@@ -247,10 +247,11 @@ namespace SELNOLOR.Domain.Basic
             catch (Exception ex)
             {
 
-                // As in the insert method, this message is built but never reaches the caller.
+                // As in the insert method, this message reaches the caller as the fault's reason.
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
 
             }
 

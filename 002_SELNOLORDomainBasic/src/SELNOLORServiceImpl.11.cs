@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Xml.Linq;
 using System.Web.Configuration;
+using System.ServiceModel;
 using SELNOLOR.Interface.Basic;
 using SELNOLOR.Domain.Basic.DAL;
 
@@ -39,10 +40,10 @@ namespace SELNOLOR.Domain.Basic
                 // up inside the returned text.
                 sbXML.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sbXML.Append("</Exception>");
+                throw new FaultException(sbXML.ToString());
             }
 
-            // On any failure this is still the empty DataSet created above, with no tables, so
-            // callers have to check Tables.Count before reading Tables[0].
+            // Any failure has ended in the fault above, so this is the procedure's result.
             return dsHotelBookingDetailsForAgency;
         }
 
@@ -263,6 +264,7 @@ namespace SELNOLOR.Domain.Basic
                 sbXML.Append("<Exception>");
                 sbXML.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sbXML.Append("</Exception>");
+                throw new FaultException(sbXML.ToString());
             }
 
             return dsCurrencyMasterDetails;
@@ -343,6 +345,7 @@ namespace SELNOLOR.Domain.Basic
                 sbXML.Append("<Exception>");
                 sbXML.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sbXML.Append("</Exception>");
+                throw new FaultException(sbXML.ToString());
             }
 
             return dsSupplierReport;

@@ -46,6 +46,7 @@ namespace SELNOLOR.Domain.Basic
                 strb.Append("<Exception>");
                 strb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 strb.Append("</Exception>");
+                throw new FaultException(strb.ToString());
             }
             return dsResult;
         }

@@ -384,6 +384,7 @@ namespace SELNOLOR.Domain.Basic
                 sbXml.Append("<Exception>");
                 sbXml.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbXml.Append("</Exception>");
+                throw new FaultException(sbXml.ToString());
             }
             return dsResult;
         }
@@ -403,6 +404,7 @@ namespace SELNOLOR.Domain.Basic
                 sbXml.Append("<Exception>");
                 sbXml.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbXml.Append("</Exception>");
+                throw new FaultException(sbXml.ToString());
             }
             return dsResult;
         }
@@ -420,7 +422,7 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception)
             {
-                return dsResult;
+                throw;
             }
             return dsResult;
         }
@@ -442,6 +444,7 @@ namespace SELNOLOR.Domain.Basic
                 sbXml.Append("<Exception>");
                 sbXml.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbXml.Append("</Exception>");
+                throw new FaultException(sbXml.ToString());
             }
             return dsResult;
         }
@@ -463,6 +466,7 @@ namespace SELNOLOR.Domain.Basic
                 sbXml.Append("<Exception>");
                 sbXml.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbXml.Append("</Exception>");
+                throw new FaultException(sbXml.ToString());
             }
             return dsResult;
         }
@@ -497,6 +501,7 @@ namespace SELNOLOR.Domain.Basic
                 sbXml.Append("<Exception>");
                 sbXml.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbXml.Append("</Exception>");
+                throw new FaultException(sbXml.ToString());
             }
             return dsResult;
         }
@@ -522,6 +527,7 @@ namespace SELNOLOR.Domain.Basic
                 sbXml.Append("<Exception>");
                 sbXml.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbXml.Append("</Exception>");
+                throw new FaultException(sbXml.ToString());
             }
             return dsResult;
         }

@@ -27,6 +27,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -44,6 +45,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -60,6 +62,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -76,6 +79,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -92,6 +96,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -114,6 +119,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return result;
         }
@@ -137,6 +143,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                return error.ToString();
             }
             return currencyCode;
         }
@@ -155,6 +162,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -173,6 +181,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -190,6 +199,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -207,6 +217,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -249,6 +260,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -266,6 +278,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }
@@ -287,6 +300,7 @@ namespace SELNOLOR.Domain.Basic
                 error.Append("<Exception>");
                 error.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 error.Append("</Exception>");
+                throw new FaultException(error.ToString());
             }
             return ds;
         }

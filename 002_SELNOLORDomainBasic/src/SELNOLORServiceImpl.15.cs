@@ -7,7 +7,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Security;
 using System.Xml.Linq;
+using System.ServiceModel;
 
 
 namespace SELNOLOR.Domain.Basic
@@ -80,10 +82,10 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception ex)
             {
-                // The exception message is inserted as raw text. Characters such as '<' or '&' in
-                // the message pass through unescaped into the returned XML.
+                // The exception message is escaped, so characters such as '<' or '&' in it keep
+                // the returned XML well-formed.
                 strReturnData.Append("<Exception>");
-                strReturnData.Append("<Error>" + ex.Message.ToString() + "</Error>");
+                strReturnData.Append("<Error>" + SecurityElement.Escape(ex.Message.ToString()) + "</Error>");
                 strReturnData.Append("</Exception>");
 
             }
@@ -275,8 +277,8 @@ namespace SELNOLOR.Domain.Basic
         }
         /// <summary>
         /// Returns the procedure's result set for one sales manager. On any failure the caller gets
-        /// an empty DataSet with no tables. The error text built in the catch block is discarded,
-        /// so a failure cannot be told apart from "no data" by the caller.
+        /// a fault carrying the error text built in the catch block, so a failure is not taken for
+        /// "no data".
         /// </summary>
         public System.Data.DataSet GetSalesManagerDetails(int SalesManagerId)
         {
@@ -293,6 +295,7 @@ namespace SELNOLOR.Domain.Basic
                 strReturnData.Append("<Exception>");
                 strReturnData.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 strReturnData.Append("</Exception>");
+                throw new FaultException(strReturnData.ToString());
             }
             return dsResult;
         }
@@ -375,7 +378,7 @@ namespace SELNOLOR.Domain.Basic
                             DataSet ds = ConvertXMLToDataSet(docXML.ToString());
                             // The creditcheck fields are read by fixed column positions. If the
                             // reply's element order changes, the wrong values are picked up
-                            // silently. If a table is missing, the method throws.
+                            // silently. If a table is missing, the call ends in the catch.
                             DepositBalanceCurrency = ds.Tables["DepositBalance"].Rows[0][0].ToString();
                             DepositBalance = ds.Tables["DepositBalance"].Rows[0][1].ToString();
                             AvailableCreditBalance = ds.Tables["AvailableCreditBalance"].Rows[0][1].ToString();
@@ -493,9 +496,7 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception ex)
             {
-                // strReturnData is never returned, so the error detail is lost. The method falls
-                // through to return docXML, which is empty if the failure happened before the
-                // reply was read.
+                // The failure is answered with its error detail in place of the status.
                 strReturnData.Append("<Exception>");
                 strReturnData.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 strReturnData.Append("</Exception>");
@@ -509,9 +510,8 @@ namespace SELNOLOR.Domain.Basic
                 if (httpRes != null)
                     httpRes.Close();
             }            
-            // Reached only after an exception. The caller receives whatever reply text was read,
-            // possibly an empty string.
-            return docXML;
+            // Reached only after an exception. The caller receives the error detail.
+            return strReturnData.ToString();
         }        
         #endregion EBOSS Service
     }

@@ -177,7 +177,7 @@ namespace SELNOLOR.Domain.Basic
                 if (objWebResp != null)
                     objWebResp.Close();
             }
-            return vEBossRespJson;
+            return objSB1.ToString();
         }
 
         public string UpdateAgencyBranchBalance(string AGNCODE, string BRNCODE, string AGNCUR, string AVLBLNC, string CRDBLNC, string ABB_CYCDAYS, 
@@ -220,7 +220,7 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception e)
             {
-                return "";
+                return string.Empty + "<Exception><Error>" + e.Message.ToString() + "</Error></Exception>";
             }
         }
 
@@ -234,7 +234,7 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception e)
             {
-                return "";
+                return string.Empty + "<Exception><Error>" + e.Message.ToString() + "</Error></Exception>";
             }
         }
 
@@ -255,6 +255,7 @@ namespace SELNOLOR.Domain.Basic
                 objSB1.Append("<Exception>");
                 objSB1.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 objSB1.Append("</Exception>");
+                throw new FaultException(objSB1.ToString());
             }
             return ds;
         }
@@ -295,7 +296,7 @@ namespace SELNOLOR.Domain.Basic
             }
             catch
             {
-                return false;
+                throw;
             }
             return result;
         }
@@ -317,7 +318,7 @@ namespace SELNOLOR.Domain.Basic
             }
             catch
             {
-                return false;
+                throw;
             }
             return result;
         }
@@ -342,6 +343,7 @@ namespace SELNOLOR.Domain.Basic
                 objSB1.Append("<Exception>");
                 objSB1.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 objSB1.Append("</Exception>");
+                throw new FaultException(objSB1.ToString());
             }
             return ds.Tables[0];
         }
@@ -364,6 +366,7 @@ namespace SELNOLOR.Domain.Basic
                 objSB1.Append("<Exception>");
                 objSB1.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 objSB1.Append("</Exception>");
+                throw new FaultException(objSB1.ToString());
             }
             return ds;
         }
@@ -394,6 +397,7 @@ namespace SELNOLOR.Domain.Basic
                 objSB1.Append("<Exception>");
                 objSB1.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 objSB1.Append("</Exception>");
+                throw new FaultException(objSB1.ToString());
             }
 
             return dt;
@@ -418,6 +422,7 @@ namespace SELNOLOR.Domain.Basic
                 objSB1.Append("<Exception>");
                 objSB1.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 objSB1.Append("</Exception>");
+                throw new FaultException(objSB1.ToString());
             }
             return ds;
         }

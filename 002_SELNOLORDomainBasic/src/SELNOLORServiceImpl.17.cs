@@ -4,6 +4,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.Text;
+using System.Security;
 using System.Net.Mail;
 
 
@@ -96,7 +97,7 @@ namespace SELNOLOR.Domain.Basic
             catch (Exception ex)
             {
                 strbuilder.Append("<Exception>");
-                strbuilder.Append("<Error>" + ex.Message.ToString() + "</Error>");
+                strbuilder.Append("<Error>" + SecurityElement.Escape(ex.Message.ToString()) + "</Error>");
                 strbuilder.Append("</Exception>");
             }
             return strbuilder.ToString();
@@ -176,8 +177,7 @@ namespace SELNOLOR.Domain.Basic
         #region GetSupportReport
         /// <summary>
         /// Runs the hotel support booking report for the filters in &lt;AdminReport&gt;. On any
-        /// parse or database failure the caller gets the empty DataSet created above, with no
-        /// tables, and no error text. Callers must check Tables.Count before reading Tables[0].
+        /// parse or database failure the caller gets a fault carrying the error text.
         /// </summary>
         public DataSet GetSupportReport(string xmlRequest)
         {
@@ -212,6 +212,7 @@ namespace SELNOLOR.Domain.Basic
                 strbuilder.Append("<Exception>");
                 strbuilder.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 strbuilder.Append("</Exception>");
+                throw new FaultException(strbuilder.ToString());
             }
             return ds;
         }
@@ -364,8 +365,9 @@ namespace SELNOLOR.Domain.Basic
             return strbuilder.ToString();
         }
         /// <summary>
-        /// Lists the cities that have hotel bookings. The method never throws: on failure, or when
-        /// the procedure returns no result set, it returns an empty DataTable with no columns.
+        /// Lists the cities that have hotel bookings. On failure the caller gets a fault carrying the
+        /// error text; when the procedure returns no result set, it returns an empty DataTable with
+        /// no columns.
         /// </summary>
         public DataTable GetHotelBookingCity()
         {
@@ -396,6 +398,7 @@ namespace SELNOLOR.Domain.Basic
                 strbuilder.Append("<Exception>");
                 strbuilder.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 strbuilder.Append("</Exception>");
+                throw new FaultException(strbuilder.ToString());
             }
             return dtHotelBookingCity;
         }

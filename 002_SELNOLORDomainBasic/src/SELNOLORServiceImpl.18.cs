@@ -20,7 +20,7 @@ namespace SELNOLOR.Domain.Basic
         /// <summary>
         /// Reads the filters from a request whose filter elements sit under a HotelBookingReport
         /// element and returns what B2B_HotelBookingReportNew yields. On any failure the caller
-        /// gets an empty DataSet with no tables, not an exception.
+        /// gets a fault carrying the error text.
         /// </summary>
         public DataSet GetHotelBookingReport(string xmlRequest)
         {
@@ -30,8 +30,7 @@ namespace SELNOLOR.Domain.Basic
             try
             {
 
-                // Malformed XML throws here and ends in the catch, so the method returns the empty
-                // DataSet.
+                // Malformed XML throws here and ends in the catch, so the method ends in a fault.
                 XDocument requestXML = XDocument.Parse(xmlRequest);
                 // Every filter element is required: First() throws if any of them is missing, even
                 // when the procedure could ignore that filter. If several HotelBookingReport
@@ -113,14 +112,14 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception Ex)
             {
-                // This builds the error text only inside the method. The returned DataSet carries
-                // no sign that parsing or the query failed.
+                // The error text reaches the caller as the fault's reason.
                 strErr.Append("<Exception>");
                 strErr.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 strErr.Append("</Exception>");
+                throw new FaultException(strErr.ToString());
             }
-            // An empty DataSet here means either a failure or a procedure that returned no result
-            // sets. Callers that need to tell these apart have to check Tables.Count.
+            // An empty DataSet here means a procedure that returned no result sets; a failure has
+            // ended in the fault above.
             return dataSet;
         }
 
@@ -136,11 +135,10 @@ namespace SELNOLOR.Domain.Basic
             try
             {
 
-                // Malformed XML throws here and the method returns the empty DataSet from the line
-                // above.
+                // Malformed XML throws here and the method ends in a fault.
                 XDocument requestXML = XDocument.Parse(xmlRequest);
                 // As in the booking report, every filter element is required. A missing element
-                // makes First() throw and yields an empty result rather than an error.
+                // makes First() throw and yields a fault.
                 XDocument agencycode = XDocument.Parse(requestXML.Descendants("HotelBookingReport").Elements("AgencyCode").First().ToString());
                 XDocument branchcode = XDocument.Parse(requestXML.Descendants("HotelBookingReport").Elements("BranchCode").First().ToString());
                 XDocument userID = XDocument.Parse(requestXML.Descendants("HotelBookingReport").Elements("UserID").First().ToString());
@@ -162,7 +160,7 @@ namespace SELNOLOR.Domain.Basic
                 string parmBranchCode = branchcode.Descendants("BranchCode").First().Value;
                 string parmUserID = userID.Descendants("UserID").First().Value;
                 // Flag, Datetype and Opt must be integers in the current culture's format.
-                // Otherwise the report fails silently.
+                // Otherwise the report fails with a fault.
                 int parmFlag = int.Parse(flag.Descendants("Flag").First().Value);
                 string parmStatus = status.Descendants("Status").First().Value;
                 int parmDatetype = int.Parse(datetype.Descendants("Datetype").First().Value);
@@ -214,8 +212,9 @@ namespace SELNOLOR.Domain.Basic
                 strErr.Append("<Exception>");
                 strErr.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 strErr.Append("</Exception>");
+                throw new FaultException(strErr.ToString());
             }
-            // On failure this is the same table-less DataSet created at the start of the method.
+            // A failure has ended in the fault above.
             return dataSet;
         }
     }

@@ -86,6 +86,7 @@ namespace SELNOLOR.Domain.Basic
                 resXml.Append("<Exception>");
                 resXml.Append("<Error>" + ee.Message.ToString() + "</Error>");
                 resXml.Append("</Exception>");
+                throw new FaultException(resXml.ToString());
             }
             return dst;
         }
@@ -119,6 +120,7 @@ namespace SELNOLOR.Domain.Basic
                 resXml.Append("<Exception>");
                 resXml.Append("<Error>" + ee.Message.ToString() + "</Error>");
                 resXml.Append("</Exception>");
+                throw new FaultException(resXml.ToString());
             }
             return dst;
         }
@@ -259,6 +261,7 @@ namespace SELNOLOR.Domain.Basic
                 resXml.Append("<Exception>");
                 resXml.Append("<Error>" + ee.Message.ToString() + "</Error>");
                 resXml.Append("</Exception>");
+                throw new FaultException(resXml.ToString());
             }
             return dt;
         }

@@ -61,8 +61,8 @@ namespace SELNOLOR.Domain.Basic
 
 
         /// <summary>
-        /// Returns the row count from ExecuteNonQuery. It also returns 0 for any exception,
-        /// including bad XML or a missing element, so 0 can mean "nothing updated" or "failed".
+        /// Returns the row count from ExecuteNonQuery. Any exception, including bad XML or a
+        /// missing element, reaches the caller, so 0 means "nothing updated".
         /// </summary>
         public int UpdateFailedPGTransaction(string xmlRequest)
         {
@@ -73,8 +73,8 @@ namespace SELNOLOR.Domain.Basic
             {
                 XDocument xmlReqDoc = XDocument.Parse(xmlRequest);
                 // All fifteen child elements must be present under PGTransaction, otherwise
-                // First() throws and the method returns 0. Values are passed as strings, and the
-                // stored procedure does any conversion.
+                // First() throws and the caller gets the exception. Values are passed as strings,
+                // and the stored procedure does any conversion.
                 SqlParameter[] param = { new SqlParameter("@PMI_PAYINFOSEQ",Convert.ToString(xmlReqDoc.Descendants("PGTransaction").Elements("PMI_PAYINFOSEQ").First().Value.ToString())),
                                    new SqlParameter("@PMI_CARDTYPE", Convert.ToString(xmlReqDoc.Descendants("PGTransaction").Elements("PMI_CARDTYPE").First().Value.ToString())),
                                    new SqlParameter("@PMI_CARDNO",Convert.ToString(xmlReqDoc.Descendants("PGTransaction").Elements("PMI_CARDNO").First().Value.ToString())),
@@ -96,7 +96,7 @@ namespace SELNOLOR.Domain.Basic
             }           
             catch (Exception ex)
             {
-                return 0;
+                throw;
             }
             finally
             {
@@ -109,7 +109,7 @@ namespace SELNOLOR.Domain.Basic
 
         /// <summary>
         /// Mirrors UpdateFailedPGTransaction but also sends PMI_ALIAS, PMI_ORDERID and PMI_PAYID. A
-        /// return of 0 means either no row was affected or an exception was swallowed.
+        /// return of 0 means no row was affected; an exception reaches the caller.
         /// </summary>
         public int UpdateSuccessPGTransaction(string xmlRequest)
         {
@@ -144,7 +144,7 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception ex)
             {
-                return 0;
+                throw;
             }
             finally
             {
@@ -274,8 +274,7 @@ namespace SELNOLOR.Domain.Basic
         }
 
         /// <summary>
-        /// On any exception this returns the empty DataSet created above, with no tables. Callers
-        /// should check Tables.Count before reading Tables[0].
+        /// Any exception reaches the caller.
         /// </summary>
         public DataSet GetAffiliateDepositDetails(string DEPOSITSEQ)
         {
@@ -288,7 +287,7 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception ex)
             {
-                return output;
+                throw;
             }
 
             return output;           

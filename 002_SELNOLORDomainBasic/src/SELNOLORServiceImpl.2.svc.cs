@@ -169,6 +169,7 @@ namespace SELNOLOR.Domain.Basic
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
             }
             return dt;
         }
@@ -219,6 +220,7 @@ namespace SELNOLOR.Domain.Basic
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
             }
             return dt;
         }
@@ -271,6 +273,7 @@ namespace SELNOLOR.Domain.Basic
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
             }
             return dt;
         }

@@ -1,10 +1,12 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Security;
 using System.Web;
 using System.Data;
 using System.Xml;
 using System.Xml.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using System.Net.Mail;
 using System.ServiceModel;
@@ -42,10 +44,10 @@ namespace SELNOLOR.Domain.Basic
                     foreach (DataRow row in dt.Rows)
                     {
                         sb.Append("<PasswordDetails>");
-                        sb.Append("<EmailID>" + EMailID + "</EmailID>");
-                        sb.Append("<FirstName>" + row["FirstName"].ToString() + "</FirstName>");
-                        sb.Append("<LastName>" + row["LastName"].ToString() + "</LastName>");
-                        sb.Append("<Password>" + row["Password"].ToString() + "</Password>");
+                        sb.Append("<EmailID>" + SecurityElement.Escape(EMailID) + "</EmailID>");
+                        sb.Append("<FirstName>" + SecurityElement.Escape(row["FirstName"].ToString()) + "</FirstName>");
+                        sb.Append("<LastName>" + SecurityElement.Escape(row["LastName"].ToString()) + "</LastName>");
+                        sb.Append("<Password>" + SecurityElement.Escape(row["Password"].ToString()) + "</Password>");
                         sb.Append("</PasswordDetails>");
                     }
                 }
@@ -115,12 +117,12 @@ namespace SELNOLOR.Domain.Basic
                         if (Convert.ToString(iResult) == "-1")
                         {
                             sb.Append("<Status>Submitted Successfully</Status>");
-                            sb.Append("<FirstName>" + FirstName + "</FirstName>");
-                            sb.Append("<LastName>" + LastName + "</LastName>");
-                            sb.Append("<EmailId>" + Email + "</EmailId>");
-                            sb.Append("<Password>" + Password + "</Password>");
-                            sb.Append("<AGENCY>" + AGENCY + "</AGENCY>");
-                            sb.Append("<BRANCH>" + BRANCH + "</BRANCH>");
+                            sb.Append("<FirstName>" + SecurityElement.Escape(FirstName) + "</FirstName>");
+                            sb.Append("<LastName>" + SecurityElement.Escape(LastName) + "</LastName>");
+                            sb.Append("<EmailId>" + SecurityElement.Escape(Email) + "</EmailId>");
+                            sb.Append("<Password>" + SecurityElement.Escape(Password) + "</Password>");
+                            sb.Append("<AGENCY>" + SecurityElement.Escape(AGENCY) + "</AGENCY>");
+                            sb.Append("<BRANCH>" + SecurityElement.Escape(BRANCH) + "</BRANCH>");
                         }
                         else
                         {
@@ -230,6 +232,7 @@ namespace SELNOLOR.Domain.Basic
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
             }
 
             return ds;
@@ -256,6 +259,7 @@ namespace SELNOLOR.Domain.Basic
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
             }
 
             return ds;

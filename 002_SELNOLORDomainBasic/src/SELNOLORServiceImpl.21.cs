@@ -35,6 +35,7 @@ namespace SELNOLOR.Domain.Basic
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
             }
             return ds;
         }
@@ -77,6 +78,7 @@ namespace SELNOLOR.Domain.Basic
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
             }
             return ds;
         }
@@ -120,6 +122,7 @@ namespace SELNOLOR.Domain.Basic
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
             }
             return ds;
         }
@@ -243,6 +246,7 @@ namespace SELNOLOR.Domain.Basic
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
 
             }
             return dsPrivilegeDetailsDataSet;

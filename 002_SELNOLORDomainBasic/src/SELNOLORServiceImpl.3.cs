@@ -2,12 +2,14 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
+using System.Security;
 using SELNOLOR.Interface.Basic;
 using SELNOLOR.Domain.Basic.DAL;
 using System.Xml;
 using System.Xml.Linq;
 using System.IO;
 using System.Linq;
+using System.ServiceModel;
 
 namespace SELNOLOR.Domain.Basic
 {
@@ -29,6 +31,7 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception)
             {
+                throw;
             }
             return dstransaction;
         }
@@ -90,53 +93,53 @@ namespace SELNOLOR.Domain.Basic
                     foreach (DataRow drow in dtLoginDetails.Rows)
                     {
                         sb.Append("<LoginDetails>");
-                        sb.Append("<RoleType>" + drow["RoleType"].ToString() + "</RoleType>");
-                        sb.Append("<UserID>" + drow["UserID"].ToString() + "</UserID>");
-                        sb.Append("<AgencyAdminID>" + drow["AgencyAdminID"].ToString() + "</AgencyAdminID>");
-                        sb.Append("<AgencyID>" + drow["AgencyID"].ToString() + "</AgencyID>");
-                        sb.Append("<BranchID>" + drow["BranchID"].ToString() + "</BranchID>");
-                        sb.Append("<BranchManagerID>" + drow["BranchManagerID"].ToString() + "</BranchManagerID>");
-                        sb.Append("<BranchSupervisorID>" + drow["BranchSupervisorID"].ToString() + "</BranchSupervisorID>");
-                        sb.Append("<BranchUserID>" + drow["BranchUserID"].ToString() + "</BranchUserID>");
-                        sb.Append("<EMailID>" + drow["EMailID"].ToString() + "</EMailID>");
-                        sb.Append("<LastLoginDate>" + drow["LastLoginDate"].ToString() + "</LastLoginDate>");
-                        sb.Append("<FirstName>" + drow["FirstName"].ToString() + "</FirstName>");
-                        sb.Append("<LastName>" + drow["LastName"].ToString() + "</LastName>");
-                        sb.Append("<Name>" + drow["FirstName"].ToString() + " " + drow["LastName"].ToString() + "</Name>");
-                        sb.Append("<DisplayName>" + drow["FirstName"].ToString() + "</DisplayName>"); ;
-                        sb.Append("<PhoneNo>" + drow["PhoneNo"].ToString() + "</PhoneNo>");
-                        sb.Append("<MobileNo>" + drow["MobileNo"].ToString() + "</MobileNo>");
-                        sb.Append("<Country>" + drow["Country"].ToString() + "</Country>");
-                        sb.Append("<State>" + drow["State"].ToString() + "</State>");
-                        sb.Append("<PageTitle>" + drow["PageTitle"].ToString() + "</PageTitle>");
-                        sb.Append("<AgencyLogo>" + drow["AgencyLogo"].ToString() + "</AgencyLogo>");
-                        sb.Append("<AgencyAvailableBalance>" + drow["AgencyAvailableBalance"].ToString() + "</AgencyAvailableBalance>");
-                        sb.Append("<AgencyCurrency>" + drow["AgencyCurrency"].ToString() + "</AgencyCurrency>");
-                        sb.Append("<PccSlabID>" + drow["PccSlabID"].ToString() + "</PccSlabID>");
-                        sb.Append("<AgencyCurrencyValue>" + drow["AgencyCurrencyValue"].ToString() + "</AgencyCurrencyValue>");
-                        sb.Append("<BranchLogo>" + drow["BranchLogo"].ToString() + "</BranchLogo>");
-                        sb.Append("<BranchAvailableBalance>" + drow["BranchAvailableBalance"].ToString() + "</BranchAvailableBalance>");
-                        sb.Append("<BranchCurrency>" + drow["BranchCurrency"].ToString() + "</BranchCurrency>");
-                        sb.Append("<BranchCurrencyValue>" + drow["BranchCurrencyValue"].ToString() + "</BranchCurrencyValue>");
-                        sb.Append("<MarkUpType>" + drow["MarkUpType"].ToString() + "</MarkUpType>");
-                        sb.Append("<MarkupAmount>" + drow["MarkupAmount"].ToString() + "</MarkupAmount>");
-                        sb.Append("<LowBalanceAmount>" + drow["LowBalanceAmount"].ToString() + "</LowBalanceAmount>");
-                        sb.Append("<displaylogoonvoucher>" + drow["displaylogoonvoucher"].ToString() + "</displaylogoonvoucher>");// For Hotel Voucher
-                        sb.Append("<displaylogooneticket>" + drow["displaylogooneticket"].ToString() + "</displaylogooneticket>");// For Flight Ticket
-                        sb.Append("<LowBalanceAlertTo>" + drow["LowBalanceAlertTo"].ToString() + "</LowBalanceAlertTo>");
-                        sb.Append("<IsMeldavoUser>" + drow["IsSuperAdmin"].ToString() + "</IsMeldavoUser>");
-                        sb.Append("<AgencyCode>" + drow["AgencyCode"].ToString() + "</AgencyCode>");
-                        sb.Append("<AgencyStatus>" + drow["AgencyStatus"].ToString() + "</AgencyStatus>");
-                        sb.Append("<BranchCode>" + drow["BranchCode"].ToString() + "</BranchCode>");
-                        sb.Append("<BalanceCheck>" + drow["BalanceCheck"].ToString() + "</BalanceCheck>");
-                        sb.Append("<PGOption>" + drow["PGOption"].ToString() + "</PGOption>");
-                        sb.Append("<IsCMTUser>" + drow["IsCMTUser"].ToString() + "</IsCMTUser>");
-                        sb.Append("<ImportpnrStatus>" + drow["ImportpnrStatus"].ToString() + "</ImportpnrStatus>");
-                        sb.Append("<EnabledSupplierList>" + drow["EnabledSupplierList"].ToString() + "</EnabledSupplierList>");
-                        sb.Append("<RequestTimeFlag>" + drow["RequestTimeFlag"].ToString() + "</RequestTimeFlag>");
-                        sb.Append("<IsEnableUserMarkup>" + drow["IsEnableUserMarkup"].ToString() + "</IsEnableUserMarkup>");
-                        sb.Append("<IsShowUserMarkup>" + drow["IsShowUserMarkup"].ToString() + "</IsShowUserMarkup>");
-                        sb.Append("<AgencyType>" + drow["AgencyType"].ToString() + "</AgencyType>");
+                        sb.Append("<RoleType>" + SecurityElement.Escape(drow["RoleType"].ToString()) + "</RoleType>");
+                        sb.Append("<UserID>" + SecurityElement.Escape(drow["UserID"].ToString()) + "</UserID>");
+                        sb.Append("<AgencyAdminID>" + SecurityElement.Escape(drow["AgencyAdminID"].ToString()) + "</AgencyAdminID>");
+                        sb.Append("<AgencyID>" + SecurityElement.Escape(drow["AgencyID"].ToString()) + "</AgencyID>");
+                        sb.Append("<BranchID>" + SecurityElement.Escape(drow["BranchID"].ToString()) + "</BranchID>");
+                        sb.Append("<BranchManagerID>" + SecurityElement.Escape(drow["BranchManagerID"].ToString()) + "</BranchManagerID>");
+                        sb.Append("<BranchSupervisorID>" + SecurityElement.Escape(drow["BranchSupervisorID"].ToString()) + "</BranchSupervisorID>");
+                        sb.Append("<BranchUserID>" + SecurityElement.Escape(drow["BranchUserID"].ToString()) + "</BranchUserID>");
+                        sb.Append("<EMailID>" + SecurityElement.Escape(drow["EMailID"].ToString()) + "</EMailID>");
+                        sb.Append("<LastLoginDate>" + SecurityElement.Escape(drow["LastLoginDate"].ToString()) + "</LastLoginDate>");
+                        sb.Append("<FirstName>" + SecurityElement.Escape(drow["FirstName"].ToString()) + "</FirstName>");
+                        sb.Append("<LastName>" + SecurityElement.Escape(drow["LastName"].ToString()) + "</LastName>");
+                        sb.Append("<Name>" + SecurityElement.Escape(drow["FirstName"].ToString() + " " + drow["LastName"].ToString()) + "</Name>");
+                        sb.Append("<DisplayName>" + SecurityElement.Escape(drow["FirstName"].ToString()) + "</DisplayName>"); ;
+                        sb.Append("<PhoneNo>" + SecurityElement.Escape(drow["PhoneNo"].ToString()) + "</PhoneNo>");
+                        sb.Append("<MobileNo>" + SecurityElement.Escape(drow["MobileNo"].ToString()) + "</MobileNo>");
+                        sb.Append("<Country>" + SecurityElement.Escape(drow["Country"].ToString()) + "</Country>");
+                        sb.Append("<State>" + SecurityElement.Escape(drow["State"].ToString()) + "</State>");
+                        sb.Append("<PageTitle>" + SecurityElement.Escape(drow["PageTitle"].ToString()) + "</PageTitle>");
+                        sb.Append("<AgencyLogo>" + SecurityElement.Escape(drow["AgencyLogo"].ToString()) + "</AgencyLogo>");
+                        sb.Append("<AgencyAvailableBalance>" + SecurityElement.Escape(drow["AgencyAvailableBalance"].ToString()) + "</AgencyAvailableBalance>");
+                        sb.Append("<AgencyCurrency>" + SecurityElement.Escape(drow["AgencyCurrency"].ToString()) + "</AgencyCurrency>");
+                        sb.Append("<PccSlabID>" + SecurityElement.Escape(drow["PccSlabID"].ToString()) + "</PccSlabID>");
+                        sb.Append("<AgencyCurrencyValue>" + SecurityElement.Escape(drow["AgencyCurrencyValue"].ToString()) + "</AgencyCurrencyValue>");
+                        sb.Append("<BranchLogo>" + SecurityElement.Escape(drow["BranchLogo"].ToString()) + "</BranchLogo>");
+                        sb.Append("<BranchAvailableBalance>" + SecurityElement.Escape(drow["BranchAvailableBalance"].ToString()) + "</BranchAvailableBalance>");
+                        sb.Append("<BranchCurrency>" + SecurityElement.Escape(drow["BranchCurrency"].ToString()) + "</BranchCurrency>");
+                        sb.Append("<BranchCurrencyValue>" + SecurityElement.Escape(drow["BranchCurrencyValue"].ToString()) + "</BranchCurrencyValue>");
+                        sb.Append("<MarkUpType>" + SecurityElement.Escape(drow["MarkUpType"].ToString()) + "</MarkUpType>");
+                        sb.Append("<MarkupAmount>" + SecurityElement.Escape(drow["MarkupAmount"].ToString()) + "</MarkupAmount>");
+                        sb.Append("<LowBalanceAmount>" + SecurityElement.Escape(drow["LowBalanceAmount"].ToString()) + "</LowBalanceAmount>");
+                        sb.Append("<displaylogoonvoucher>" + SecurityElement.Escape(drow["displaylogoonvoucher"].ToString()) + "</displaylogoonvoucher>");// For Hotel Voucher
+                        sb.Append("<displaylogooneticket>" + SecurityElement.Escape(drow["displaylogooneticket"].ToString()) + "</displaylogooneticket>");// For Flight Ticket
+                        sb.Append("<LowBalanceAlertTo>" + SecurityElement.Escape(drow["LowBalanceAlertTo"].ToString()) + "</LowBalanceAlertTo>");
+                        sb.Append("<IsMeldavoUser>" + SecurityElement.Escape(drow["IsSuperAdmin"].ToString()) + "</IsMeldavoUser>");
+                        sb.Append("<AgencyCode>" + SecurityElement.Escape(drow["AgencyCode"].ToString()) + "</AgencyCode>");
+                        sb.Append("<AgencyStatus>" + SecurityElement.Escape(drow["AgencyStatus"].ToString()) + "</AgencyStatus>");
+                        sb.Append("<BranchCode>" + SecurityElement.Escape(drow["BranchCode"].ToString()) + "</BranchCode>");
+                        sb.Append("<BalanceCheck>" + SecurityElement.Escape(drow["BalanceCheck"].ToString()) + "</BalanceCheck>");
+                        sb.Append("<PGOption>" + SecurityElement.Escape(drow["PGOption"].ToString()) + "</PGOption>");
+                        sb.Append("<IsCMTUser>" + SecurityElement.Escape(drow["IsCMTUser"].ToString()) + "</IsCMTUser>");
+                        sb.Append("<ImportpnrStatus>" + SecurityElement.Escape(drow["ImportpnrStatus"].ToString()) + "</ImportpnrStatus>");
+                        sb.Append("<EnabledSupplierList>" + SecurityElement.Escape(drow["EnabledSupplierList"].ToString()) + "</EnabledSupplierList>");
+                        sb.Append("<RequestTimeFlag>" + SecurityElement.Escape(drow["RequestTimeFlag"].ToString()) + "</RequestTimeFlag>");
+                        sb.Append("<IsEnableUserMarkup>" + SecurityElement.Escape(drow["IsEnableUserMarkup"].ToString()) + "</IsEnableUserMarkup>");
+                        sb.Append("<IsShowUserMarkup>" + SecurityElement.Escape(drow["IsShowUserMarkup"].ToString()) + "</IsShowUserMarkup>");
+                        sb.Append("<AgencyType>" + SecurityElement.Escape(drow["AgencyType"].ToString()) + "</AgencyType>");
                         sb.Append("</LoginDetails>");
                     }
                 }
@@ -150,7 +153,7 @@ namespace SELNOLOR.Domain.Basic
             catch (Exception ex)
             {
                 sb.Append("<Exception>");
-                sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
+                sb.Append("<Error>" + SecurityElement.Escape(ex.Message.ToString()) + "</Error>");
                 sb.Append("</Exception>");
             }
             return sb.ToString();
@@ -262,6 +265,7 @@ namespace SELNOLOR.Domain.Basic
                 sb.Append("<Exception>");
                 sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 sb.Append("</Exception>");
+                throw new FaultException(sb.ToString());
             }
             return dtcountrymaster;
         }

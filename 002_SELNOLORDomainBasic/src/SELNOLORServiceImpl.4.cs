@@ -5,6 +5,7 @@ namespace SELNOLOR.Domain.Basic
     using System;
     using System.Linq;
     using System.Text;
+    using System.Security;
     using System.Data;
     using System.Data.SqlClient;
     using SELNOLOR.Domain.Basic.DAL;
@@ -26,23 +27,23 @@ namespace SELNOLOR.Domain.Basic
                 foreach (DataRow dtRow in dt.Rows)
                 {
                     strXML.Append("<BranchUserProfile>");
-                    strXML.Append("<UserID>" + dtRow["UserID"].ToString() + "</UserID>");
-                    strXML.Append("<BranchID>" + dtRow["BranchID"].ToString() + "</BranchID>");
-                    strXML.Append("<AdminID>" + dtRow["AdminID"].ToString() + "</AdminID>");
-                    strXML.Append("<BranchManagerID>" + dtRow["BranchManagerID"].ToString() + "</BranchManagerID>");
-                    strXML.Append("<BranchUserID>" + dtRow["BranchUserID"].ToString() + "</BranchUserID>");
-                    strXML.Append("<BranchCode>" + dtRow["BranchCode"].ToString() + "</BranchCode>");
-                    strXML.Append("<AdminName>" + dtRow["AdminName"].ToString() + "</AdminName>");
-                    strXML.Append("<BranchName>" + dtRow["BranchName"].ToString() + "</BranchName>");
-                    strXML.Append("<EMailID>" + dtRow["EMailID"].ToString() + "</EMailID>");
-                    strXML.Append("<Password>" + dtRow["Password"].ToString() + "</Password>");
-                    strXML.Append("<FirstName>" + dtRow["FirstName"].ToString() + "</FirstName>");
-                    strXML.Append("<LastName>" + dtRow["LastName"].ToString() + "</LastName>");
-                    strXML.Append("<MobileNo>" + dtRow["MobileNo"].ToString() + "</MobileNo>");
-                    strXML.Append("<Status>" + dtRow["Status"].ToString() + "</Status>");
-                    strXML.Append("<BranchCurrency>" + dtRow["BranchCurrency"].ToString() + "</BranchCurrency>");
-                    strXML.Append("<BranchCurrencyValue>" + dtRow["BranchCurrencyValue"].ToString() + "</BranchCurrencyValue>");
-                    strXML.Append("<PhoneNo>" + dtRow["PhoneNo"].ToString() + "</PhoneNo>");
+                    strXML.Append("<UserID>" + SecurityElement.Escape(dtRow["UserID"].ToString()) + "</UserID>");
+                    strXML.Append("<BranchID>" + SecurityElement.Escape(dtRow["BranchID"].ToString()) + "</BranchID>");
+                    strXML.Append("<AdminID>" + SecurityElement.Escape(dtRow["AdminID"].ToString()) + "</AdminID>");
+                    strXML.Append("<BranchManagerID>" + SecurityElement.Escape(dtRow["BranchManagerID"].ToString()) + "</BranchManagerID>");
+                    strXML.Append("<BranchUserID>" + SecurityElement.Escape(dtRow["BranchUserID"].ToString()) + "</BranchUserID>");
+                    strXML.Append("<BranchCode>" + SecurityElement.Escape(dtRow["BranchCode"].ToString()) + "</BranchCode>");
+                    strXML.Append("<AdminName>" + SecurityElement.Escape(dtRow["AdminName"].ToString()) + "</AdminName>");
+                    strXML.Append("<BranchName>" + SecurityElement.Escape(dtRow["BranchName"].ToString()) + "</BranchName>");
+                    strXML.Append("<EMailID>" + SecurityElement.Escape(dtRow["EMailID"].ToString()) + "</EMailID>");
+                    strXML.Append("<Password></Password>");
+                    strXML.Append("<FirstName>" + SecurityElement.Escape(dtRow["FirstName"].ToString()) + "</FirstName>");
+                    strXML.Append("<LastName>" + SecurityElement.Escape(dtRow["LastName"].ToString()) + "</LastName>");
+                    strXML.Append("<MobileNo>" + SecurityElement.Escape(dtRow["MobileNo"].ToString()) + "</MobileNo>");
+                    strXML.Append("<Status>" + SecurityElement.Escape(dtRow["Status"].ToString()) + "</Status>");
+                    strXML.Append("<BranchCurrency>" + SecurityElement.Escape(dtRow["BranchCurrency"].ToString()) + "</BranchCurrency>");
+                    strXML.Append("<BranchCurrencyValue>" + SecurityElement.Escape(dtRow["BranchCurrencyValue"].ToString()) + "</BranchCurrencyValue>");
+                    strXML.Append("<PhoneNo>" + SecurityElement.Escape(dtRow["PhoneNo"].ToString()) + "</PhoneNo>");
                     strXML.Append("</BranchUserProfile>");
                 }
             }
@@ -65,22 +66,22 @@ namespace SELNOLOR.Domain.Basic
                 foreach (DataRow dtRow in dt.Rows)
                 {
                     strXML.Append("<ProductUserProfile>");
-                    strXML.Append("<UserID>" + dtRow["UserID"].ToString() + "</UserID>");
-                    strXML.Append("<BranchID>" + dtRow["BranchID"].ToString() + "</BranchID>");
-                    strXML.Append("<AdminID>" + dtRow["AdminID"].ToString() + "</AdminID>");
-                    strXML.Append("<BranchManagerID>" + dtRow["BranchManagerID"].ToString() + "</BranchManagerID>");
-                    strXML.Append("<ProductUserID>" + dtRow["ProductUserID"].ToString() + "</ProductUserID>");
-                    strXML.Append("<BranchCode>" + dtRow["BranchCode"].ToString() + "</BranchCode>");
-                    strXML.Append("<AdminName>" + dtRow["AdminName"].ToString() + "</AdminName>");
-                    strXML.Append("<BranchName>" + dtRow["BranchName"].ToString() + "</BranchName>");
-                    strXML.Append("<EMailID>" + dtRow["EMailID"].ToString() + "</EMailID>");
-                    strXML.Append("<Password>" + dtRow["Password"].ToString() + "</Password>");
-                    strXML.Append("<FirstName>" + dtRow["FirstName"].ToString() + "</FirstName>");
-                    strXML.Append("<LastName>" + dtRow["LastName"].ToString() + "</LastName>");
-                    strXML.Append("<MobileNo>" + dtRow["MobileNo"].ToString() + "</MobileNo>");
-                    strXML.Append("<Status>" + dtRow["Status"].ToString() + "</Status>");
-                    strXML.Append("<BranchCurrency>" + dtRow["BranchCurrency"].ToString() + "</BranchCurrency>");
-                    strXML.Append("<BranchCurrencyValue>" + dtRow["BranchCurrencyValue"].ToString() + "</BranchCurrencyValue>");
+                    strXML.Append("<UserID>" + SecurityElement.Escape(dtRow["UserID"].ToString()) + "</UserID>");
+                    strXML.Append("<BranchID>" + SecurityElement.Escape(dtRow["BranchID"].ToString()) + "</BranchID>");
+                    strXML.Append("<AdminID>" + SecurityElement.Escape(dtRow["AdminID"].ToString()) + "</AdminID>");
+                    strXML.Append("<BranchManagerID>" + SecurityElement.Escape(dtRow["BranchManagerID"].ToString()) + "</BranchManagerID>");
+                    strXML.Append("<ProductUserID>" + SecurityElement.Escape(dtRow["ProductUserID"].ToString()) + "</ProductUserID>");
+                    strXML.Append("<BranchCode>" + SecurityElement.Escape(dtRow["BranchCode"].ToString()) + "</BranchCode>");
+                    strXML.Append("<AdminName>" + SecurityElement.Escape(dtRow["AdminName"].ToString()) + "</AdminName>");
+                    strXML.Append("<BranchName>" + SecurityElement.Escape(dtRow["BranchName"].ToString()) + "</BranchName>");
+                    strXML.Append("<EMailID>" + SecurityElement.Escape(dtRow["EMailID"].ToString()) + "</EMailID>");
+                    strXML.Append("<Password></Password>");
+                    strXML.Append("<FirstName>" + SecurityElement.Escape(dtRow["FirstName"].ToString()) + "</FirstName>");
+                    strXML.Append("<LastName>" + SecurityElement.Escape(dtRow["LastName"].ToString()) + "</LastName>");
+                    strXML.Append("<MobileNo>" + SecurityElement.Escape(dtRow["MobileNo"].ToString()) + "</MobileNo>");
+                    strXML.Append("<Status>" + SecurityElement.Escape(dtRow["Status"].ToString()) + "</Status>");
+                    strXML.Append("<BranchCurrency>" + SecurityElement.Escape(dtRow["BranchCurrency"].ToString()) + "</BranchCurrency>");
+                    strXML.Append("<BranchCurrencyValue>" + SecurityElement.Escape(dtRow["BranchCurrencyValue"].ToString()) + "</BranchCurrencyValue>");
                     strXML.Append("</ProductUserProfile>");
                 }
             }
@@ -157,7 +158,7 @@ namespace SELNOLOR.Domain.Basic
             catch (Exception ex)
             {
                 strXML.Append("<Exception>");
-                strXML.Append("<Error>" + ex.Message.ToString() + "</Error>");
+                strXML.Append("<Error>" + SecurityElement.Escape(ex.Message.ToString()) + "</Error>");
                 strXML.Append("</Exception>");
             }
             return strXML.ToString();

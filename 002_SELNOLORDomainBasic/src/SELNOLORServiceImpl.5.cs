@@ -7,6 +7,7 @@ namespace SELNOLOR.Domain.Basic
     using System.Data.SqlClient;
     using System.Linq;
     using System.Text;
+    using System.Security;
     using System.Xml.Linq;
     using System.ServiceModel.Activation;
     using System.ServiceModel;
@@ -177,7 +178,7 @@ namespace SELNOLOR.Domain.Basic
             catch (Exception ex)
             {
                 sb.Append("<Exception>");
-                sb.Append("<Error>" + ex.Message.ToString() + "</Error>");
+                sb.Append("<Error>" + SecurityElement.Escape(ex.Message.ToString()) + "</Error>");
                 sb.Append("</Exception>");
             }
             returnvalue = sb.ToString();

@@ -142,6 +142,7 @@ namespace SELNOLOR.Domain.Basic
                 stb.Append("<Exception>");
                 stb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 stb.Append("</Exception>");
+                throw new FaultException(stb.ToString());
             }
             return dt;
         }
@@ -175,6 +176,7 @@ namespace SELNOLOR.Domain.Basic
                 stb.Append("<Exception>");
                 stb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 stb.Append("</Exception>");
+                throw new FaultException(stb.ToString());
             }
             return dt;
         }
@@ -220,6 +222,7 @@ namespace SELNOLOR.Domain.Basic
                 stb.Append("<Exception>");
                 stb.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 stb.Append("</Exception>");
+                throw new FaultException(stb.ToString());
             }
             return dt;
 

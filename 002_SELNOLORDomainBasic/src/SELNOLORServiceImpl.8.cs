@@ -21,14 +21,13 @@ namespace SELNOLOR.Domain.Basic
         /// <returns></returns>
         public DataTable GetBranchUserDetails(string xmlRequest)
         {
-            // Failures are written only to this builder, so callers see an empty table both when
-            // the procedure returns no result set and when parsing or the query throws.
+            // Failures are written to this builder and reach the caller as a fault, so an empty
+            // table means no users or no result set.
             StringBuilder stbError = new StringBuilder("");
             DataTable dtUserDetail = new DataTable();
             try
             {
-                // Any malformed request throws here and is caught below, which yields the empty
-                // table.
+                // Any malformed request throws here and is caught below, which yields the fault.
                 XDocument xDoc = XDocument.Parse(xmlRequest);
                 //To pass connection string
                 DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetBranchUser",
@@ -63,6 +62,7 @@ namespace SELNOLOR.Domain.Basic
                 stbError.Append("<Exception>");
                 stbError.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 stbError.Append("</Exception>");
+                throw new FaultException(stbError.ToString());
             }
             return dtUserDetail;
         }
@@ -305,6 +305,7 @@ namespace SELNOLOR.Domain.Basic
                 stbError.Append("<Exception>");
                 stbError.Append("<Error>" + ex.Message.ToString() + "</Error>");
                 stbError.Append("</Exception>");
+                throw new FaultException(stbError.ToString());
             }
             return dsBooking;
         }

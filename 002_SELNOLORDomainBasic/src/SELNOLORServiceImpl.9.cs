@@ -16,13 +16,12 @@ namespace SELNOLOR.Domain.Basic
         /// <summary>
         /// Stores one room guest from the XML request through B2B_InsertHotelRoomDetails and
         /// returns whatever data set the procedure yields. Any failure while parsing or executing
-        /// is caught, so callers cannot tell a rejected request from a procedure that returned no
-        /// tables.
+        /// is caught and answered with a fault carrying the error text.
         /// </summary>
         public DataSet InsertHotelRoomDetails(string xmlRequest)
         {
             StringBuilder strErrorMessageReply = new StringBuilder();
-            // Created up front so the catch path returns an empty DataSet, never null.
+            // Created up front so the result is never null.
             DataSet dsReply = new DataSet();
             try
             {
@@ -30,8 +29,8 @@ namespace SELNOLOR.Domain.Basic
                 // Descendants matches HotelRoomDetails at any depth, and First takes the earliest
                 // matching child in document order. If the request holds several HotelRoomDetails
                 // elements, only the first guest's values are stored. A missing element makes
-                // First throw InvalidOperationException, which the catch turns into an empty
-                // result. Every field below follows the same rule, so all of them are required.
+                // First throw InvalidOperationException, which the catch turns into a fault. Every
+                // field below follows the same rule, so all of them are required.
                 XDocument BRN = XDocument.Parse(doc.Descendants("HotelRoomDetails").Elements("BRN").First().ToString());
                 XDocument BRNID = XDocument.Parse(doc.Descendants("HotelRoomDetails").Elements("BRNID").First().ToString());
                 XDocument HotelCode = XDocument.Parse(doc.Descendants("HotelRoomDetails").Elements("HotelCode").First().ToString());
@@ -73,7 +72,7 @@ namespace SELNOLOR.Domain.Basic
                 String strBRNID = BRNID.Descendants("BRNID").First().Value;
                 String strHotelCode = HotelCode.Descendants("HotelCode").First().Value;
                 // Int32.Parse throws on an empty, non-numeric or out-of-range value, for example
-                // "2.0" or "99999999999". The request is then dropped with an empty result.
+                // "2.0" or "99999999999". The request is then refused with a fault.
                 Int32 strRoomNo = Int32.Parse(RoomNo.Descendants("RoomNo").First().Value);
                 String strTitle = Title.Descendants("Title").First().Value;
                 String strFirstName = FirstName.Descendants("FirstName").First().Value;
@@ -146,11 +145,11 @@ namespace SELNOLOR.Domain.Basic
             }
             catch (Exception ex)
             {
-                // Built only in the failure path. The caller receives the empty dsReply either
-                // way.
+                // Built only in the failure path, and handed to the caller as the fault's reason.
                 strErrorMessageReply.Append(@"<Exception>");
                 strErrorMessageReply.Append(@"<Error>" + ex.Message.ToString() + @"</Error>");
                 strErrorMessageReply.Append(@"</Exception>");
+                throw new FaultException(strErrorMessageReply.ToString());
             }
 
             return dsReply;

@@ -364,6 +364,7 @@ namespace SELNOLOR.Domain.Basic
                strXmlResponse.Append("<Exception>");
                strXmlResponse.Append("<Error>" + ex.Message.ToString() + "</Error>");
                strXmlResponse.Append("</Exception>");
+               return strXmlResponse.ToString();
            }
 
            return strResponse;
@@ -387,6 +388,7 @@ namespace SELNOLOR.Domain.Basic
                strXmlResponse.Append("<Exception>");
                strXmlResponse.Append("<Error>" + ex.Message.ToString() + "</Error>");
                strXmlResponse.Append("</Exception>");
+               throw new FaultException(strXmlResponse.ToString());
            }
            return iStatus;
        }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Security;
 using System.Web;
 using System.Web.Configuration;
 using System.Web.Security;
@@ -12,6 +13,7 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Data;
 using System.Data.SqlClient;
+using System.ServiceModel;
 using SELNOLOR.Domain.Basic.DAL;
 
 
@@ -112,6 +114,7 @@ namespace SELNOLOR.Domain.Basic
                 sbContent.Append("<Exception>");
                 sbContent.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbContent.Append("</Exception>");
+                throw new FaultException(sbContent.ToString());
             }
             return dtable;
         }
@@ -146,6 +149,7 @@ namespace SELNOLOR.Domain.Basic
                 sbContent.Append("<Exception>");
                 sbContent.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbContent.Append("</Exception>");
+                throw new FaultException(sbContent.ToString());
             }
             return dtable;
         }
@@ -180,6 +184,7 @@ namespace SELNOLOR.Domain.Basic
                 sbContent.Append("<Exception>");
                 sbContent.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbContent.Append("</Exception>");
+                throw new FaultException(sbContent.ToString());
             }
             return dtable;
         }
@@ -215,6 +220,7 @@ namespace SELNOLOR.Domain.Basic
                 sbContent.Append("<Exception>");
                 sbContent.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbContent.Append("</Exception>");
+                throw new FaultException(sbContent.ToString());
             }
             return dtable;
         }
@@ -251,6 +257,7 @@ namespace SELNOLOR.Domain.Basic
                 sbContent.Append("<Exception>");
                 sbContent.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbContent.Append("</Exception>");
+                throw new FaultException(sbContent.ToString());
             }
             return dtable;
         }
@@ -284,6 +291,7 @@ namespace SELNOLOR.Domain.Basic
                 sbContent.Append("<Exception>");
                 sbContent.Append("<Error>" + Ex.Message.ToString() + "</Error>");
                 sbContent.Append("</Exception>");
+                throw new FaultException(sbContent.ToString());
             }
             return dtable;
         }
@@ -300,22 +308,22 @@ namespace SELNOLOR.Domain.Basic
                 foreach (DataRow dRow in dt.Rows)
                 {
                     sbContent.Append("<AdminProfile>");
-                    sbContent.Append("<UserID>" + dRow["UserID"].ToString() + "</UserID>");
-                    sbContent.Append("<AdminID>" + dRow["AdminID"].ToString() + "</AdminID>");
-                    sbContent.Append("<EMailID>" + dRow["EMailID"].ToString() + "</EMailID>");
-                    sbContent.Append("<Password>" + dRow["Password"].ToString() + "</Password>");
-                    sbContent.Append("<FirstName>" + dRow["FirstName"].ToString() + "</FirstName>");
-                    sbContent.Append("<LastName>" + dRow["LastName"].ToString() + "</LastName>");
-                    sbContent.Append("<MobileNo>" + dRow["MobileNo"].ToString() + "</MobileNo>");
-                    sbContent.Append("<Address>" + dRow["Address"].ToString() + "</Address>");
-                    sbContent.Append("<City>" + dRow["City"].ToString() + "</City>");
-                    sbContent.Append("<State>" + dRow["State"].ToString() + "</State>");
+                    sbContent.Append("<UserID>" + SecurityElement.Escape(dRow["UserID"].ToString()) + "</UserID>");
+                    sbContent.Append("<AdminID>" + SecurityElement.Escape(dRow["AdminID"].ToString()) + "</AdminID>");
+                    sbContent.Append("<EMailID>" + SecurityElement.Escape(dRow["EMailID"].ToString()) + "</EMailID>");
+                    sbContent.Append("<Password></Password>");
+                    sbContent.Append("<FirstName>" + SecurityElement.Escape(dRow["FirstName"].ToString()) + "</FirstName>");
+                    sbContent.Append("<LastName>" + SecurityElement.Escape(dRow["LastName"].ToString()) + "</LastName>");
+                    sbContent.Append("<MobileNo>" + SecurityElement.Escape(dRow["MobileNo"].ToString()) + "</MobileNo>");
+                    sbContent.Append("<Address>" + SecurityElement.Escape(dRow["Address"].ToString()) + "</Address>");
+                    sbContent.Append("<City>" + SecurityElement.Escape(dRow["City"].ToString()) + "</City>");
+                    sbContent.Append("<State>" + SecurityElement.Escape(dRow["State"].ToString()) + "</State>");
                     sbContent.Append("<BranchManagerID>0</BranchManagerID>");
-                    sbContent.Append("<Country>" + dRow["Country"].ToString() + "</Country>");
-                    sbContent.Append("<Zipcode>" + dRow["Zipcode"].ToString() + "</Zipcode>");
-                    sbContent.Append("<Status>" + dRow["Status"].ToString() + "</Status>");
-                    sbContent.Append("<BranchCurrency>" + dRow["BranchCurrency"].ToString() + "</BranchCurrency>");
-                    sbContent.Append("<BranchCurrencyValue>" + dRow["BranchCurrencyValue"].ToString() + "</BranchCurrencyValue>");
+                    sbContent.Append("<Country>" + SecurityElement.Escape(dRow["Country"].ToString()) + "</Country>");
+                    sbContent.Append("<Zipcode>" + SecurityElement.Escape(dRow["Zipcode"].ToString()) + "</Zipcode>");
+                    sbContent.Append("<Status>" + SecurityElement.Escape(dRow["Status"].ToString()) + "</Status>");
+                    sbContent.Append("<BranchCurrency>" + SecurityElement.Escape(dRow["BranchCurrency"].ToString()) + "</BranchCurrency>");
+                    sbContent.Append("<BranchCurrencyValue>" + SecurityElement.Escape(dRow["BranchCurrencyValue"].ToString()) + "</BranchCurrencyValue>");
                     sbContent.Append("</AdminProfile>");
                 }
 
@@ -340,19 +348,19 @@ namespace SELNOLOR.Domain.Basic
                 foreach (DataRow dRow in dt.Rows)
                 {
                     sbContent.Append("<BranchProfile>");
-                    sbContent.Append("<BranchID>" + dRow["BranchID"].ToString() + "</BranchID>");
-                    sbContent.Append("<BranchCode>" + dRow["BranchCode"].ToString() + "</BranchCode>");
-                    sbContent.Append("<BranchName>" + dRow["BranchName"].ToString() + "</BranchName>");
-                    sbContent.Append("<ContactName>" + dRow["ContactName"].ToString() + "</ContactName>");
-                    sbContent.Append("<Address>" + dRow["Address"].ToString() + "</Address>");
-                    sbContent.Append("<City>" + dRow["City"].ToString() + "</City>");
-                    sbContent.Append("<State>" + dRow["State"].ToString() + "</State>");
-                    sbContent.Append("<Country>" + dRow["Country"].ToString() + "</Country>");
-                    sbContent.Append("<Zipcode>" + dRow["Zipcode"].ToString() + "</Zipcode>");
-                    sbContent.Append("<EMailID>" + dRow["EMailID"].ToString() + "</EMailID>");
-                    sbContent.Append("<PhoneNo>" + dRow["PhoneNo"].ToString() + "</PhoneNo>");
-                    sbContent.Append("<Status>" + dRow["Status"].ToString() + "</Status>");
-                    sbContent.Append("<BranchCurrency>" + dRow["BranchCurrency"].ToString() + "</BranchCurrency>");
+                    sbContent.Append("<BranchID>" + SecurityElement.Escape(dRow["BranchID"].ToString()) + "</BranchID>");
+                    sbContent.Append("<BranchCode>" + SecurityElement.Escape(dRow["BranchCode"].ToString()) + "</BranchCode>");
+                    sbContent.Append("<BranchName>" + SecurityElement.Escape(dRow["BranchName"].ToString()) + "</BranchName>");
+                    sbContent.Append("<ContactName>" + SecurityElement.Escape(dRow["ContactName"].ToString()) + "</ContactName>");
+                    sbContent.Append("<Address>" + SecurityElement.Escape(dRow["Address"].ToString()) + "</Address>");
+                    sbContent.Append("<City>" + SecurityElement.Escape(dRow["City"].ToString()) + "</City>");
+                    sbContent.Append("<State>" + SecurityElement.Escape(dRow["State"].ToString()) + "</State>");
+                    sbContent.Append("<Country>" + SecurityElement.Escape(dRow["Country"].ToString()) + "</Country>");
+                    sbContent.Append("<Zipcode>" + SecurityElement.Escape(dRow["Zipcode"].ToString()) + "</Zipcode>");
+                    sbContent.Append("<EMailID>" + SecurityElement.Escape(dRow["EMailID"].ToString()) + "</EMailID>");
+                    sbContent.Append("<PhoneNo>" + SecurityElement.Escape(dRow["PhoneNo"].ToString()) + "</PhoneNo>");
+                    sbContent.Append("<Status>" + SecurityElement.Escape(dRow["Status"].ToString()) + "</Status>");
+                    sbContent.Append("<BranchCurrency>" + SecurityElement.Escape(dRow["BranchCurrency"].ToString()) + "</BranchCurrency>");
                     sbContent.Append("</BranchProfile>");
 
                 }
@@ -377,29 +385,29 @@ namespace SELNOLOR.Domain.Basic
                 foreach (DataRow dRow in dt.Rows)
                 {
                     sbContent.Append("<BranchManagerProfile>");
-                    sbContent.Append("<UserID>" + dRow["UserID"].ToString() + "</UserID>");
-                    sbContent.Append("<BranchID>" + dRow["BranchID"].ToString() + "</BranchID>");
-                    sbContent.Append("<AdminID>" + dRow["AdminID"].ToString() + "</AdminID>");
-                    sbContent.Append("<BranchManagerID>" + dRow["BranchManagerID"].ToString() + "</BranchManagerID>");
-                    sbContent.Append("<Role>" + dRow["Role"].ToString() + "</Role>");
-                    sbContent.Append("<EMailID>" + dRow["EMailID"].ToString() + "</EMailID>");
-                    sbContent.Append("<Password>" + dRow["Password"].ToString() + "</Password>");
-                    sbContent.Append("<FirstName>" + dRow["FirstName"].ToString() + "</FirstName>");
-                    sbContent.Append("<LastName>" + dRow["LastName"].ToString() + "</LastName>");
-                    sbContent.Append("<CompanyName>" + dRow["CompanyName"].ToString() + "</CompanyName>");
-                    sbContent.Append("<Address>" + dRow["Address"].ToString() + "</Address>");
-                    sbContent.Append("<City>" + dRow["City"].ToString() + "</City>");
-                    sbContent.Append("<State>" + dRow["State"].ToString() + "</State>");
-                    sbContent.Append("<Country>" + dRow["Country"].ToString() + "</Country>");
-                    sbContent.Append("<Zipcode>" + dRow["Zipcode"].ToString() + "</Zipcode>");
-                    sbContent.Append("<MobileNo>" + dRow["MobileNo"].ToString() + "</MobileNo>");
-                    sbContent.Append("<Status>" + dRow["Status"].ToString() + "</Status>");
-                    sbContent.Append("<AdminName>" + dRow["AdminName"].ToString() + "</AdminName>");
-                    sbContent.Append("<BranchCode>" + dRow["BranchCode"].ToString() + "</BranchCode>");
-                    sbContent.Append("<BranchName>" + dRow["BranchName"].ToString() + "</BranchName>");
-                    sbContent.Append("<BranchCurrency>" + dRow["BranchCurrency"].ToString() + "</BranchCurrency>");
-                    sbContent.Append("<BranchCurrencyValue>" + dRow["BranchCurrencyValue"].ToString() + "</BranchCurrencyValue>");
-                    sbContent.Append("<PhoneNo>" + dRow["PhoneNo"].ToString() + "</PhoneNo>");
+                    sbContent.Append("<UserID>" + SecurityElement.Escape(dRow["UserID"].ToString()) + "</UserID>");
+                    sbContent.Append("<BranchID>" + SecurityElement.Escape(dRow["BranchID"].ToString()) + "</BranchID>");
+                    sbContent.Append("<AdminID>" + SecurityElement.Escape(dRow["AdminID"].ToString()) + "</AdminID>");
+                    sbContent.Append("<BranchManagerID>" + SecurityElement.Escape(dRow["BranchManagerID"].ToString()) + "</BranchManagerID>");
+                    sbContent.Append("<Role>" + SecurityElement.Escape(dRow["Role"].ToString()) + "</Role>");
+                    sbContent.Append("<EMailID>" + SecurityElement.Escape(dRow["EMailID"].ToString()) + "</EMailID>");
+                    sbContent.Append("<Password></Password>");
+                    sbContent.Append("<FirstName>" + SecurityElement.Escape(dRow["FirstName"].ToString()) + "</FirstName>");
+                    sbContent.Append("<LastName>" + SecurityElement.Escape(dRow["LastName"].ToString()) + "</LastName>");
+                    sbContent.Append("<CompanyName>" + SecurityElement.Escape(dRow["CompanyName"].ToString()) + "</CompanyName>");
+                    sbContent.Append("<Address>" + SecurityElement.Escape(dRow["Address"].ToString()) + "</Address>");
+                    sbContent.Append("<City>" + SecurityElement.Escape(dRow["City"].ToString()) + "</City>");
+                    sbContent.Append("<State>" + SecurityElement.Escape(dRow["State"].ToString()) + "</State>");
+                    sbContent.Append("<Country>" + SecurityElement.Escape(dRow["Country"].ToString()) + "</Country>");
+                    sbContent.Append("<Zipcode>" + SecurityElement.Escape(dRow["Zipcode"].ToString()) + "</Zipcode>");
+                    sbContent.Append("<MobileNo>" + SecurityElement.Escape(dRow["MobileNo"].ToString()) + "</MobileNo>");
+                    sbContent.Append("<Status>" + SecurityElement.Escape(dRow["Status"].ToString()) + "</Status>");
+                    sbContent.Append("<AdminName>" + SecurityElement.Escape(dRow["AdminName"].ToString()) + "</AdminName>");
+                    sbContent.Append("<BranchCode>" + SecurityElement.Escape(dRow["BranchCode"].ToString()) + "</BranchCode>");
+                    sbContent.Append("<BranchName>" + SecurityElement.Escape(dRow["BranchName"].ToString()) + "</BranchName>");
+                    sbContent.Append("<BranchCurrency>" + SecurityElement.Escape(dRow["BranchCurrency"].ToString()) + "</BranchCurrency>");
+                    sbContent.Append("<BranchCurrencyValue>" + SecurityElement.Escape(dRow["BranchCurrencyValue"].ToString()) + "</BranchCurrencyValue>");
+                    sbContent.Append("<PhoneNo>" + SecurityElement.Escape(dRow["PhoneNo"].ToString()) + "</PhoneNo>");
 
                       sbContent.Append("</BranchManagerProfile>");
                 }
@@ -423,28 +431,28 @@ namespace SELNOLOR.Domain.Basic
                 foreach (DataRow dRow in dt.Rows)
                 {
                     sbContent.Append("<ProductManagerProfile>");
-                    sbContent.Append("<UserID>" + dRow["UserID"].ToString() + "</UserID>");
-                    sbContent.Append("<BranchID>" + dRow["BranchID"].ToString() + "</BranchID>");
-                    sbContent.Append("<AdminID>" + dRow["AdminID"].ToString() + "</AdminID>");
-                    sbContent.Append("<ProductManagerID>" + dRow["ProductManagerID"].ToString() + "</ProductManagerID>");
-                    sbContent.Append("<Role>" + dRow["Role"].ToString() + "</Role>");
-                    sbContent.Append("<EMailID>" + dRow["EMailID"].ToString() + "</EMailID>");
-                    sbContent.Append("<Password>" + dRow["Password"].ToString() + "</Password>");
-                    sbContent.Append("<FirstName>" + dRow["FirstName"].ToString() + "</FirstName>");
-                    sbContent.Append("<LastName>" + dRow["LastName"].ToString() + "</LastName>");
-                    sbContent.Append("<CompanyName>" + dRow["CompanyName"].ToString() + "</CompanyName>");
-                    sbContent.Append("<Address>" + dRow["Address"].ToString() + "</Address>");
-                    sbContent.Append("<City>" + dRow["City"].ToString() + "</City>");
-                    sbContent.Append("<State>" + dRow["State"].ToString() + "</State>");
-                    sbContent.Append("<Country>" + dRow["Country"].ToString() + "</Country>");
-                    sbContent.Append("<Zipcode>" + dRow["Zipcode"].ToString() + "</Zipcode>");
-                    sbContent.Append("<MobileNo>" + dRow["MobileNo"].ToString() + "</MobileNo>");
-                    sbContent.Append("<Status>" + dRow["Status"].ToString() + "</Status>");
-                    sbContent.Append("<AdminName>" + dRow["AdminName"].ToString() + "</AdminName>");
-                    sbContent.Append("<BranchCode>" + dRow["BranchCode"].ToString() + "</BranchCode>");
-                    sbContent.Append("<BranchName>" + dRow["BranchName"].ToString() + "</BranchName>");
-                    sbContent.Append("<BranchCurrency>" + dRow["BranchCurrency"].ToString() + "</BranchCurrency>");
-                    sbContent.Append("<BranchCurrencyValue>" + dRow["BranchCurrencyValue"].ToString() + "</BranchCurrencyValue>");
+                    sbContent.Append("<UserID>" + SecurityElement.Escape(dRow["UserID"].ToString()) + "</UserID>");
+                    sbContent.Append("<BranchID>" + SecurityElement.Escape(dRow["BranchID"].ToString()) + "</BranchID>");
+                    sbContent.Append("<AdminID>" + SecurityElement.Escape(dRow["AdminID"].ToString()) + "</AdminID>");
+                    sbContent.Append("<ProductManagerID>" + SecurityElement.Escape(dRow["ProductManagerID"].ToString()) + "</ProductManagerID>");
+                    sbContent.Append("<Role>" + SecurityElement.Escape(dRow["Role"].ToString()) + "</Role>");
+                    sbContent.Append("<EMailID>" + SecurityElement.Escape(dRow["EMailID"].ToString()) + "</EMailID>");
+                    sbContent.Append("<Password></Password>");
+                    sbContent.Append("<FirstName>" + SecurityElement.Escape(dRow["FirstName"].ToString()) + "</FirstName>");
+                    sbContent.Append("<LastName>" + SecurityElement.Escape(dRow["LastName"].ToString()) + "</LastName>");
+                    sbContent.Append("<CompanyName>" + SecurityElement.Escape(dRow["CompanyName"].ToString()) + "</CompanyName>");
+                    sbContent.Append("<Address>" + SecurityElement.Escape(dRow["Address"].ToString()) + "</Address>");
+                    sbContent.Append("<City>" + SecurityElement.Escape(dRow["City"].ToString()) + "</City>");
+                    sbContent.Append("<State>" + SecurityElement.Escape(dRow["State"].ToString()) + "</State>");
+                    sbContent.Append("<Country>" + SecurityElement.Escape(dRow["Country"].ToString()) + "</Country>");
+                    sbContent.Append("<Zipcode>" + SecurityElement.Escape(dRow["Zipcode"].ToString()) + "</Zipcode>");
+                    sbContent.Append("<MobileNo>" + SecurityElement.Escape(dRow["MobileNo"].ToString()) + "</MobileNo>");
+                    sbContent.Append("<Status>" + SecurityElement.Escape(dRow["Status"].ToString()) + "</Status>");
+                    sbContent.Append("<AdminName>" + SecurityElement.Escape(dRow["AdminName"].ToString()) + "</AdminName>");
+                    sbContent.Append("<BranchCode>" + SecurityElement.Escape(dRow["BranchCode"].ToString()) + "</BranchCode>");
+                    sbContent.Append("<BranchName>" + SecurityElement.Escape(dRow["BranchName"].ToString()) + "</BranchName>");
+                    sbContent.Append("<BranchCurrency>" + SecurityElement.Escape(dRow["BranchCurrency"].ToString()) + "</BranchCurrency>");
+                    sbContent.Append("<BranchCurrencyValue>" + SecurityElement.Escape(dRow["BranchCurrencyValue"].ToString()) + "</BranchCurrencyValue>");
 
                     sbContent.Append("</ProductManagerProfile>");
                 }
