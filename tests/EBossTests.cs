@@ -112,6 +112,11 @@ namespace Backend.Tests
             Service.Impl().CallEBossNew($"<Request><Header><TblName>HTL_Invoice</TblName></Header><Body><AgencyCode>{agency}</AgencyCode><Amount>150</Amount></Body></Request>",
                 Url, "HTL_Invoice", agency, User, Password, agency + "~");
             Assert.StartsWith("250.00 / 0.00 / 0 / ", Stored(agency));
+
+            string named = Service.Unique("AG");                                       // an accented name reaches eBoss as it is
+            Service.Impl().CallEBossNew($"<Request><Header><TblName>agency</TblName></Header><Body><AgencyCode>{named}</AgencyCode>" +
+                "<AgencyName>Agence \u00C9toile</AgencyName><Currency>AED</Currency></Body></Request>", Url, "agency", named, User, Password);
+            Assert.Contains("<AgencyName>Agence \u00C9toile</AgencyName>", Call("DepositStatus", named, $"<AgencyCode>{named}</AgencyCode>"));
         }
     }
 }

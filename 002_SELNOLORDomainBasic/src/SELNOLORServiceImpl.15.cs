@@ -321,9 +321,9 @@ namespace SELNOLOR.Domain.Basic
             
             try
             {
-                // ASCII encoding turns any non-ASCII character in the request into '?'.
+                // UTF-8 keeps every character of the request, accented names included.
                 // ContentLength must equal this byte count, or the write below fails.
-                byte[] byteArray = Encoding.ASCII.GetBytes(EBossXML);
+                byte[] byteArray = Encoding.UTF8.GetBytes(EBossXML);
                 HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(strURL);
                 httpReq.Method = "POST";
                 httpReq.ContentType = "text/xml";

@@ -37,7 +37,7 @@ namespace SELNOLOR.Domain.Basic
 
             try
             {
-                byte[] postBytes = System.Text.Encoding.ASCII.GetBytes(EBossXML);
+                byte[] postBytes = System.Text.Encoding.UTF8.GetBytes(EBossXML);
 
                 HttpWebRequest req = System.Net.WebRequest.Create(strURL) as HttpWebRequest;
                 req.Method = "POST";

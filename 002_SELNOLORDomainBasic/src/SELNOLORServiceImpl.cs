@@ -38,7 +38,7 @@ namespace SELNOLOR.Domain.Basic
                string strBalancePath = System.Configuration.ConfigurationSettings.AppSettings["eBossBalancePath"].ToString();
                strRequest = string.Format(XDocument.Load(Path.Combine(HttpRuntime.AppDomainAppPath, strBalancePath.TrimStart('~', '/'))).ToString(), strUserName, strPassword, AGNNAME, AGNCODE, BRNNAME, BRNCODE).Replace("&", "&amp;");
 
-               byte[] requestBytes = System.Text.Encoding.ASCII.GetBytes(strRequest);
+               byte[] requestBytes = System.Text.Encoding.UTF8.GetBytes(strRequest);
                HttpWebRequest objRequest = (HttpWebRequest)System.Net.WebRequest.Create(strURL);
                objRequest.Method = "POST";
                objRequest.ContentType = "text/xml";
