@@ -88,12 +88,13 @@ namespace Backend.Tests
             string agency = Service.Unique("AG");
             Assert.Equal("1", Call("agency", agency, $"<AgencyCode>{agency}</AgencyCode><Currency>AED</Currency><CreditLimit>100</CreditLimit>"));
             Call("HTL_Invoice", agency, $"<AgencyCode>{agency}</AgencyCode><Amount>50</Amount>");
-            Assert.Equal("-50.00", Balance(agency).Element("Balance").Value);
+            var owed = Balance(agency);
+            Assert.Equal(new[] { "-50.00", "-50.00" }, new[] { owed.Element("Balance").Value, owed.Element("DisplayDB").Value });
 
             Assert.Equal("Hold", Service.Client.MakePayment($"<HoldandCommit><BRN>{Service.Unique("9")}</BRN><Service>Hotel</Service><AgencyID></AgencyID>" +
                 $"<AgencyCode>{agency}</AgencyCode><BranchID></BranchID><Currency>AED</Currency><Amount>30</Amount><HoldStatus>Hold</HoldStatus><Status>Pending</Status><HoldUser>u1</HoldUser></HoldandCommit>"));
             var held = Balance(agency);
-            Assert.Equal(new[] { "30.00", "-80.00" }, new[] { held.Element("HoldBalance").Value, held.Element("Balance").Value });
+            Assert.Equal(new[] { "30.00", "-80.00", "-80.00" }, new[] { "HoldBalance", "Balance", "DisplayDB" }.Select(n => held.Element(n).Value));
             Assert.Equal("0", XDocument.Parse(Service.Client.MakeMyPayment(
                 $"<MakeMyPayment><BRN>{Service.Unique("9")}</BRN><Service>Hotel</Service><AgencyCode>{agency}</AgencyCode><AgencyName>x</AgencyName><BranchCode></BranchCode>" +
                 "<BranchName></BranchName><Currency>AED</Currency><Amount>10</Amount><HoldUser>u1</HoldUser></MakeMyPayment>", "Hold")).Root.Element("StatusCode").Value);

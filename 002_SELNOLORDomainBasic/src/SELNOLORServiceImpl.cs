@@ -139,13 +139,11 @@ namespace SELNOLOR.Domain.Basic
                    {
                        if (decDepositBalance < 0 && decCycleHoldBalance == 0)
                        {
-                           decDepositBalance = Math.Abs(decDepositBalance) + Math.Abs(decCycleHoldBalance);
-                           decBalance = decDepositBalance * -1;
+                           decBalance = (Math.Abs(decDepositBalance) + Math.Abs(decCycleHoldBalance)) * -1;
                        }
                        else
                        {
-                           decDepositBalance = (Math.Abs(decDepositBalance) + Math.Abs(decCycleHoldBalance)) * -1;
-                           decBalance = decDepositBalance;
+                           decBalance = (Math.Abs(decDepositBalance) + Math.Abs(decCycleHoldBalance)) * -1;
                        }
                    }
 
