@@ -148,11 +148,10 @@ namespace SELNOLOR.Domain.Basic
             StringBuilder stbError = new StringBuilder("");
             try
             {
-                // BRN is parsed as a 32-bit int and then widened, so it must lie within the Int32
-                // range. For example, 3000000000 throws an OverflowException, which is reported as
-                // an Error element.
+                // BRN is parsed as a 64-bit int, as the update methods take it. A value that is not
+                // a whole number in that range throws, which is reported as an Error element.
                 DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetCancellationDetailsForUpdate",
-                    new SqlParameter("@BRN", (Int64)int.Parse(XDocument.Parse(XDocument.Parse(xmlRequest).Descendants("CancellationDetails").Elements("BRN")
+                    new SqlParameter("@BRN", Int64.Parse(XDocument.Parse(XDocument.Parse(xmlRequest).Descendants("CancellationDetails").Elements("BRN")
                                                 .First().ToString()).Descendants("BRN").First().Value)));
 
                 DataTable dt = new DataTable();
@@ -287,16 +286,14 @@ namespace SELNOLOR.Domain.Basic
         /// <returns></returns>
         public DataSet GetBookingDetailsForCancellation(string xmlRequest)
         {
-            // Errors collected here are not returned, so on failure the caller receives an empty
-            // DataSet with no tables.
+            // Errors collected here reach the caller as a fault.
             StringBuilder stbError = new StringBuilder("");
             DataSet dsBooking = new DataSet();
             try
             {
-                // BRN goes through the same 32-bit parse and widen as the update lookup, so it
-                // must fit in Int32.
+                // BRN goes through the same 64-bit parse as the update lookup.
                 dsBooking = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetBookingDetailsForCancellation",
-                    new SqlParameter("@BRN", (Int64)int.Parse(XDocument.Parse(XDocument.Parse(xmlRequest).Descendants("CancellationDetails").Elements("BRN")
+                    new SqlParameter("@BRN", Int64.Parse(XDocument.Parse(XDocument.Parse(xmlRequest).Descendants("CancellationDetails").Elements("BRN")
                                                 .First().ToString()).Descendants("BRN").First().Value)));
             }
 

@@ -46,10 +46,10 @@ namespace EVDEFEN.ErrorLog
                 arparms[1] = new SqlParameter("@ELD_EXMGS", ex.Message.ToString() + " - Error Type: " + ex.GetType().Name);
                 arparms[2] = new SqlParameter("@ELD_EXTYP", ex.GetType().Name);
                 // Source, StackTrace and TargetSite are null for an exception that was created but
-                // never thrown, and calling ToString on them then throws.
-                arparms[3] = new SqlParameter("@ELD_EXSOURCE", ex.Source.ToString());
-                arparms[4] = new SqlParameter("@ELD_EXSTACKTRACE", ex.StackTrace.ToString());
-                arparms[5] = new SqlParameter("@ELD_TARGETSITE", ex.TargetSite.ToString());
+                // never thrown; Convert.ToString gives an empty string for them.
+                arparms[3] = new SqlParameter("@ELD_EXSOURCE", Convert.ToString(ex.Source));
+                arparms[4] = new SqlParameter("@ELD_EXSTACKTRACE", Convert.ToString(ex.StackTrace));
+                arparms[5] = new SqlParameter("@ELD_TARGETSITE", Convert.ToString(ex.TargetSite));
                 arparms[6] = new SqlParameter("@ELD_EXAPP", strApplication);
                 arparms[7] = new SqlParameter("@ELD_EXPAGE", strPage);
                 arparms[8] = new SqlParameter("@ELD_EXCLASS", strClass);
@@ -62,14 +62,14 @@ namespace EVDEFEN.ErrorLog
                 // The time has no date and uses a 12-hour clock, e.g. 03-15-42-PM, so the same
                 // page, class and method at the same second on any day give the same name.
                 string strFileName = strPage + "_" + strClass + "_" + strMethod + "_" + strDateTime;
-                string strException = "Error: " + ex.Message.ToString() + " Stack: " + ex.StackTrace.ToString();
+                string strException = "Error: " + ex.Message.ToString() + " Stack: " + Convert.ToString(ex.StackTrace);
                 Logger.WriteLog(strService, strApplication, strFileName, strMethod, strException, "txt");
             }
             catch (Exception e)
             {
-                // Rethrowing with throw e resets the stack trace to this method, so callers see
-                // the failure as raised here.
-                throw e;
+                // Rethrowing with throw keeps the stack trace, so callers see where the failure
+                // was raised.
+                throw;
             }
         }
 
@@ -103,7 +103,7 @@ namespace EVDEFEN.ErrorLog
             }
             catch (Exception e)
             {
-                throw e;
+                throw;
             }
         }
 
