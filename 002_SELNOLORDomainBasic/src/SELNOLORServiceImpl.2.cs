@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Xml.Linq;
-using System.Text.RegularExpressions;
 using System.Data;
 using System.Data.SqlClient;
 using SELNOLOR.Interface.Basic;
@@ -231,7 +230,7 @@ namespace SELNOLOR.Domain.Basic
                 // into "and" before parsing, so stored text has "and" wherever the caller sent a
                 // bare '&'. A bare '&' would otherwise make the XML fail to parse. An entity such
                 // as &amp; is left for the parser.
-                XDocument xmlReqDoc = XDocument.Parse(Regex.Replace(xmlRequest, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "and"));
+                XDocument xmlReqDoc = XDocument.Parse(BareAmpersand.Replace(xmlRequest, "and"));
                 // All seventeen AffiliateDeposit child elements must exist, even when empty, or
                 // First() throws and the method returns "0".
                 SqlParameter[] param = { new SqlParameter("@AD_AGNCODE", Convert.ToString(xmlReqDoc.Descendants("AffiliateDeposit").Elements("AD_AGNCODE").First().Value.ToString())),

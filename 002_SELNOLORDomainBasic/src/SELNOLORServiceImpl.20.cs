@@ -6,7 +6,6 @@ using System.Web;
 using System.Data;
 using System.Xml;
 using System.Xml.Linq;
-using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using System.Net.Mail;
 using System.ServiceModel;
@@ -272,7 +271,7 @@ namespace SELNOLOR.Domain.Basic
             String strResult = "0";
             try
             {
-                XDocument xDocumentRequest = XDocument.Parse(Regex.Replace(@xmlRequest, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "and"));
+                XDocument xDocumentRequest = XDocument.Parse(BareAmpersand.Replace(@xmlRequest, "and"));
                 DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "sp_AffiliateTransectionStatus",
                     new SqlParameter("@AgencyName",Convert.ToString(xDocumentRequest.Descendants("AffiliateDeposit").Elements("AgencyName").First().Value.ToString())), 
                     new SqlParameter("@DPID",Convert.ToString(xDocumentRequest.Descendants("AffiliateDeposit").Elements("DorlalixID").First().Value.ToString())),

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.ServiceModel;
 using System.Xml.Linq;
+using System.Text.RegularExpressions;
 using EVDEFEN.ErrorLog;
 using SELNOLOR.Domain.Basic.DAL;
 using SELNOLOR.Interface.Basic;
@@ -19,6 +20,8 @@ namespace SELNOLOR.Domain.Basic
         SELNOLOR.Domain.Basic.common.CommonClass ObjCommonClass = new common.CommonClass();
         EVDEFEN.ErrorLog.ErrorLog ObjErrorLog = new ErrorLog();
         String strConnectionString = System.Configuration.ConfigurationSettings.AppSettings["ConnString"];
+        // A bare '&' in an affiliate deposit request, one that starts no entity such as &amp;.
+        static readonly Regex BareAmpersand = new Regex("&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)");
         #endregion
         #region Get Air suppler details        
         public DataSet GetAirSupplerDetails(string xmlRequest)

@@ -137,14 +137,7 @@ namespace SELNOLOR.Domain.Basic
                    }
                    else
                    {
-                       if (decDepositBalance < 0 && decCycleHoldBalance == 0)
-                       {
-                           decBalance = (Math.Abs(decDepositBalance) + Math.Abs(decCycleHoldBalance)) * -1;
-                       }
-                       else
-                       {
-                           decBalance = (Math.Abs(decDepositBalance) + Math.Abs(decCycleHoldBalance)) * -1;
-                       }
+                       decBalance = (Math.Abs(decDepositBalance) + Math.Abs(decCycleHoldBalance)) * -1;
                    }
 
                    if (decDepositBalance >= decCycleHoldBalance)
