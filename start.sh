@@ -4,12 +4,12 @@
 #   ./start.sh            install what is missing, build, start, print the address; Ctrl-C stops it all
 #   ./start.sh --detach   the same, but return once the service answers (stop it with ./start.sh stop)
 #   ./start.sh stop       stop what a detached start started
-# Ports: the same values stand in 002_SELNOLORDomainBasic/Web.config.
+# Ports: the same values stand in SELNOLOR.Domain.Basic/Web.config.
 set -euo pipefail
 export PATH="$PATH:/usr/sbin:/sbin"
 ROOT=$(cd "$(dirname "$0")" && pwd)
 RUN=$ROOT/.run
-WEB=$ROOT/002_SELNOLORDomainBasic
+WEB=$ROOT/SELNOLOR.Domain.Basic
 DB_PORT=3307 TDS_PORT=1433 EBOSS_PORT=8091 FCGI_PORT=9090 HTTP_PORT=8090
 EBOSS_UID=b2bapi EBOSS_PWD=b2bapi-secret
 URL=http://127.0.0.1:$HTTP_PORT/SELNOLORServiceImpl.svc
@@ -55,7 +55,7 @@ if [ ${#missing[@]} -gt 0 ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}" >/dev/null
 fi
 
-dotnet build "$ROOT/002_SELNOLORDomainBasic" -c Release -v q -nologo
+dotnet build "$ROOT/SELNOLOR.Domain.Basic" -c Release -v q -nologo
 for stub in sqlserver eboss; do
     [ -d "$ROOT/stubs/$stub" ] && dotnet build "$ROOT/stubs/$stub" -c Release -v q -nologo
 done
