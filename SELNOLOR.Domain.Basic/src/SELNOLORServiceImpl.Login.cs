@@ -238,16 +238,16 @@ namespace SELNOLOR.Domain.Basic
             DataTable dtcountrymaster = new DataTable();
             try
             {
-                XDocument doc1 = XDocument.Parse(doc.Descendants("CityMaster").Elements("CountryCode").First().ToString());
-                XDocument doc2 = XDocument.Parse(doc.Descendants("CityMaster").Elements("StateId").First().ToString());
-                XDocument doc3 = XDocument.Parse(doc.Descendants("CityMaster").Elements("UserId").First().ToString());
-                XDocument doc4 = XDocument.Parse(doc.Descendants("CityMaster").Elements("Opt").First().ToString());
+                XDocument xCountryCode = XDocument.Parse(doc.Descendants("CityMaster").Elements("CountryCode").First().ToString());
+                XDocument xStateId = XDocument.Parse(doc.Descendants("CityMaster").Elements("StateId").First().ToString());
+                XDocument xUserId = XDocument.Parse(doc.Descendants("CityMaster").Elements("UserId").First().ToString());
+                XDocument xOpt = XDocument.Parse(doc.Descendants("CityMaster").Elements("Opt").First().ToString());
                 DataSet dscountrymaster = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure,
                                           "B2B_ToGetCountryMaster",
-                                          new SqlParameter("@CountryCode", doc1.Descendants("CountryCode").First().Value),
-                                          new SqlParameter("@UserId", doc3.Descendants("UserId").First().Value),
-                                          new SqlParameter("@StateId", doc2.Descendants("StateId").First().Value),
-                                          new SqlParameter("@Opt", doc4.Descendants("Opt").First().Value)
+                                          new SqlParameter("@CountryCode", xCountryCode.Descendants("CountryCode").First().Value),
+                                          new SqlParameter("@UserId", xUserId.Descendants("UserId").First().Value),
+                                          new SqlParameter("@StateId", xStateId.Descendants("StateId").First().Value),
+                                          new SqlParameter("@Opt", xOpt.Descendants("Opt").First().Value)
                                          );
                 if (dscountrymaster.Tables.Count >= 1)
                 {

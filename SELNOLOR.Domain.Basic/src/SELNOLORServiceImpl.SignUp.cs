@@ -24,9 +24,9 @@ namespace SELNOLOR.Domain.Basic
             try
             {
                 string parsedValues = string.Empty;
-                XDocument xDocumentRequest = XDocument.Parse(@xmlRequest);
-                XDocument xDocEmailID = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("LoginValues").Elements("EMailID").First())).ToString());
-                XDocument xDocAgencyID = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("LoginValues").Elements("AgencyID").First())).ToString());
+                XDocument xDocumentRequest = XDocument.Parse(xmlRequest);
+                XDocument xDocEmailID = XDocument.Parse(xDocumentRequest.Descendants("LoginValues").Elements("EMailID").First().ToString());
+                XDocument xDocAgencyID = XDocument.Parse(xDocumentRequest.Descendants("LoginValues").Elements("AgencyID").First().ToString());
 
                 String strDBConstring = this.strConnectionString.ToString();
                 String EMailID = xDocEmailID.Descendants("EMailID").First().Value;
@@ -70,14 +70,14 @@ namespace SELNOLOR.Domain.Basic
             StringBuilder sb = new StringBuilder();
             try
             {
-                XDocument xDocumentRequest = XDocument.Parse(@xmlRequest);
-                XDocument xDocFirstName = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("SignUpValues").Elements("FirstName").First())).ToString());
-                XDocument xDocLastName = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("SignUpValues").Elements("LastName").First())).ToString());
-                XDocument xDocMobile = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("SignUpValues").Elements("Mobile").First())).ToString());
-                XDocument xDocEmail = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("SignUpValues").Elements("Email").First())).ToString());
-                XDocument xDocPassword = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("SignUpValues").Elements("Password").First())).ToString());
-                XDocument xDocAGENCY = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("SignUpValues").Elements("AGENCY").First())).ToString());
-                XDocument xDocBRANCH = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("SignUpValues").Elements("BRANCH").First())).ToString());
+                XDocument xDocumentRequest = XDocument.Parse(xmlRequest);
+                XDocument xDocFirstName = XDocument.Parse(xDocumentRequest.Descendants("SignUpValues").Elements("FirstName").First().ToString());
+                XDocument xDocLastName = XDocument.Parse(xDocumentRequest.Descendants("SignUpValues").Elements("LastName").First().ToString());
+                XDocument xDocMobile = XDocument.Parse(xDocumentRequest.Descendants("SignUpValues").Elements("Mobile").First().ToString());
+                XDocument xDocEmail = XDocument.Parse(xDocumentRequest.Descendants("SignUpValues").Elements("Email").First().ToString());
+                XDocument xDocPassword = XDocument.Parse(xDocumentRequest.Descendants("SignUpValues").Elements("Password").First().ToString());
+                XDocument xDocAGENCY = XDocument.Parse(xDocumentRequest.Descendants("SignUpValues").Elements("AGENCY").First().ToString());
+                XDocument xDocBRANCH = XDocument.Parse(xDocumentRequest.Descendants("SignUpValues").Elements("BRANCH").First().ToString());
 
                 String strDBConstring = this.strConnectionString.ToString();
                 String FirstName = xDocFirstName.Descendants("FirstName").First().Value;
@@ -144,22 +144,22 @@ namespace SELNOLOR.Domain.Basic
             StringBuilder sb = new StringBuilder();
             try
             {
-                XDocument xDocumentRequest = XDocument.Parse(@xmlRequest);
-                XDocument xDocFirstName = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("FirstName").First())).ToString());
-                XDocument xDocMobile = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("Mobile").First())).ToString());
-                XDocument xDocEmail = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("Email").First())).ToString());
-                XDocument xDocEnquiry = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("Enquiry").First())).ToString());
-                XDocument xDocSubject = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("Subject").First())).ToString());
-                XDocument xDocAddress = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("Address").First())).ToString());
-                XDocument xDocLastName = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("LastName").First())).ToString());
-                XDocument xDoccity = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("city").First())).ToString());
-                XDocument xDocDate = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("Date").First())).ToString());
-                XDocument xDocnoofnight = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("noofnight").First())).ToString());
-                XDocument xDocadults = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("adults").First())).ToString());
-                XDocument xDocchildren = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("children").First())).ToString());
-                XDocument xDocinfant = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("infant").First())).ToString());
-                XDocument xDocreference = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("reference").First())).ToString());
-                XDocument xDocUserID = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("EnquiryValues").Elements("UserID").First())).ToString());
+                XDocument xDocumentRequest = XDocument.Parse(xmlRequest);
+                XDocument xDocFirstName = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("FirstName").First().ToString());
+                XDocument xDocMobile = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("Mobile").First().ToString());
+                XDocument xDocEmail = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("Email").First().ToString());
+                XDocument xDocEnquiry = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("Enquiry").First().ToString());
+                XDocument xDocSubject = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("Subject").First().ToString());
+                XDocument xDocAddress = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("Address").First().ToString());
+                XDocument xDocLastName = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("LastName").First().ToString());
+                XDocument xDoccity = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("city").First().ToString());
+                XDocument xDocDate = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("Date").First().ToString());
+                XDocument xDocnoofnight = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("noofnight").First().ToString());
+                XDocument xDocadults = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("adults").First().ToString());
+                XDocument xDocchildren = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("children").First().ToString());
+                XDocument xDocinfant = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("infant").First().ToString());
+                XDocument xDocreference = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("reference").First().ToString());
+                XDocument xDocUserID = XDocument.Parse(xDocumentRequest.Descendants("EnquiryValues").Elements("UserID").First().ToString());
 
                 String strDBConstring = this.strConnectionString.ToString();
                 String FirstName = xDocFirstName.Descendants("FirstName").First().Value;
@@ -217,14 +217,14 @@ namespace SELNOLOR.Domain.Basic
             DataSet ds = new DataSet();
             try
             {
-                XDocument xDocumentRequest = XDocument.Parse(@xmlRequest);
-                XDocument xDocAgencyCode = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("HotelBookingReport").Elements("AgencyCode").First())).ToString());
-                XDocument xDocBranchCode = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("HotelBookingReport").Elements("BranchCode").First())).ToString());
-                XDocument xDocLoginUserID = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("HotelBookingReport").Elements("LoginUserID").First())).ToString());
-                XDocument xDocFlag = System.Xml.Linq.XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("HotelBookingReport").Elements("Flag").First())).ToString());
+                XDocument xDocumentRequest = XDocument.Parse(xmlRequest);
+                XDocument xDocAgencyCode = XDocument.Parse(xDocumentRequest.Descendants("HotelBookingReport").Elements("AgencyCode").First().ToString());
+                XDocument xDocBranchCode = XDocument.Parse(xDocumentRequest.Descendants("HotelBookingReport").Elements("BranchCode").First().ToString());
+                XDocument xDocLoginUserID = XDocument.Parse(xDocumentRequest.Descendants("HotelBookingReport").Elements("LoginUserID").First().ToString());
+                XDocument xDocFlag = XDocument.Parse(xDocumentRequest.Descendants("HotelBookingReport").Elements("Flag").First().ToString());
 
 
-                ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "CUG_HotelBookingReportUserWise", new SqlParameter("@AgencyCode", xDocAgencyCode.Descendants("AgencyCode").First().Value), new SqlParameter("@BranchCode", xDocBranchCode.Descendants("BranchCode").First().Value), new SqlParameter("@Flag", int.Parse(xDocFlag.Descendants("Flag").First().Value)), new SqlParameter("@LoginUserID", xDocLoginUserID.Descendants("LoginUserID").First().Value));
+                ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "CUG_HotelBookingReportUserWise", new SqlParameter("@AgencyCode", xDocAgencyCode.Descendants("AgencyCode").First().Value), new SqlParameter("@BranchCode", xDocBranchCode.Descendants("BranchCode").First().Value), new SqlParameter("@Flag", int.Parse(xDocFlag.Descendants("Flag").First().Value)), new SqlParameter("@LoginUserID", xDocLoginUserID.Descendants("LoginUserID").First().Value));
             }
             catch (Exception ex)
             {
@@ -246,12 +246,12 @@ namespace SELNOLOR.Domain.Basic
             DataSet ds = new DataSet();
             try
             {
-                XDocument xDocumentRequest = XDocument.Parse(@xmlRequest);
-                XDocument xDocAgencyCode = XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("TransferBookingReport").Elements("AgencyCode").First())).ToString());
-                XDocument xDocBranchCode = XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("TransferBookingReport").Elements("BranchCode").First())).ToString());
-                XDocument xDocLoginUserID = XDocument.Parse(((System.Xml.Linq.XElement)(xDocumentRequest.Descendants("TransferBookingReport").Elements("LoginUserID").First())).ToString());
+                XDocument xDocumentRequest = XDocument.Parse(xmlRequest);
+                XDocument xDocAgencyCode = XDocument.Parse(xDocumentRequest.Descendants("TransferBookingReport").Elements("AgencyCode").First().ToString());
+                XDocument xDocBranchCode = XDocument.Parse(xDocumentRequest.Descendants("TransferBookingReport").Elements("BranchCode").First().ToString());
+                XDocument xDocLoginUserID = XDocument.Parse(xDocumentRequest.Descendants("TransferBookingReport").Elements("LoginUserID").First().ToString());
 
-                ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "CUG_TRF_GetTransferReportUserWise", new SqlParameter("@AgencyCode", xDocAgencyCode.Descendants("AgencyCode").First().Value), new SqlParameter("@BranchCode", xDocBranchCode.Descendants("BranchCode").First().Value), new SqlParameter("@LoginUserID", xDocLoginUserID.Descendants("LoginUserID").First().Value));
+                ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "CUG_TRF_GetTransferReportUserWise", new SqlParameter("@AgencyCode", xDocAgencyCode.Descendants("AgencyCode").First().Value), new SqlParameter("@BranchCode", xDocBranchCode.Descendants("BranchCode").First().Value), new SqlParameter("@LoginUserID", xDocLoginUserID.Descendants("LoginUserID").First().Value));
             }
             catch (Exception ex)
             {
@@ -271,8 +271,8 @@ namespace SELNOLOR.Domain.Basic
             String strResult = "0";
             try
             {
-                XDocument xDocumentRequest = XDocument.Parse(BareAmpersand.Replace(@xmlRequest, "and"));
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "sp_AffiliateTransectionStatus",
+                XDocument xDocumentRequest = XDocument.Parse(BareAmpersand.Replace(xmlRequest, "and"));
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "sp_AffiliateTransectionStatus",
                     new SqlParameter("@AgencyName",Convert.ToString(xDocumentRequest.Descendants("AffiliateDeposit").Elements("AgencyName").First().Value.ToString())), 
                     new SqlParameter("@DPID",Convert.ToString(xDocumentRequest.Descendants("AffiliateDeposit").Elements("DorlalixID").First().Value.ToString())),
                     new SqlParameter("@vCurrency", Convert.ToString(xDocumentRequest.Descendants("AffiliateDeposit").Elements("vCurrency").First().Value.ToString())),
