@@ -20,44 +20,44 @@ namespace SELNOLOR.Domain.Basic
             DataSet dst = new DataSet();
             try
             {
-                XDocument doc1 = XDocument.Parse(xmlRequest);
-                XDocument doc2 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("AgencyCode").First().ToString());
-                XDocument doc3 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("BranchCode").First().ToString());
-                XDocument doc4 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("UserID").First().ToString());
-                XDocument doc5 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("Flag").First().ToString());
-                XDocument doc6 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("Status").First().ToString());
-                XDocument doc7 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("Datetype").First().ToString());
-                XDocument doc8 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("FromDate").First().ToString());
-                XDocument doc9 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("ToDate").First().ToString());
-                XDocument doc10 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("CityName").First().ToString());
-                XDocument doc11 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("HotelName").First().ToString());
-                XDocument doc12 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("Opt").First().ToString());
-                XDocument doc13 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("FName").First().ToString());
-                XDocument doc14 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("LName").First().ToString());
-                XDocument doc15 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("TMID").First().ToString());
-                XDocument doc16 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("SupplierConfNumber").First().ToString());
-                XDocument doc17 = XDocument.Parse(doc1.Descendants("HotelBookingReport").Elements("LoginUserID").First().ToString());
+                XDocument xdoc = XDocument.Parse(xmlRequest);
+                XDocument xAgencyCode = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("AgencyCode").First().ToString());
+                XDocument xBranchCode = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("BranchCode").First().ToString());
+                XDocument xUserID = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("UserID").First().ToString());
+                XDocument xFlag = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("Flag").First().ToString());
+                XDocument xStatus = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("Status").First().ToString());
+                XDocument xDatetype = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("Datetype").First().ToString());
+                XDocument xFromDate = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("FromDate").First().ToString());
+                XDocument xToDate = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("ToDate").First().ToString());
+                XDocument xCityName = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("CityName").First().ToString());
+                XDocument xHotelName = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("HotelName").First().ToString());
+                XDocument xOpt = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("Opt").First().ToString());
+                XDocument xFName = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("FName").First().ToString());
+                XDocument xLName = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("LName").First().ToString());
+                XDocument xTMID = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("TMID").First().ToString());
+                XDocument xSupplierConfNumber = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("SupplierConfNumber").First().ToString());
+                XDocument xLoginUserID = XDocument.Parse(xdoc.Descendants("HotelBookingReport").Elements("LoginUserID").First().ToString());
                 
-                string AgencyCode = doc2.Descendants("AgencyCode").First().Value;
-                string BranchCode = doc3.Descendants("BranchCode").First().Value;
-                string UserID = doc4.Descendants("UserID").First().Value;
-                int Flag = int.Parse(doc5.Descendants("Flag").First().Value);
-                string Status = doc6.Descendants("Status").First().Value;
-                int Datetype = int.Parse(doc7.Descendants("Datetype").First().Value);
-                DateTime FromDate = DateTime.Parse(doc8.Descendants("FromDate").First().Value);
-                DateTime ToDate = DateTime.Parse(doc9.Descendants("ToDate").First().Value);
-                String CityName = doc10.Descendants("CityName").First().Value;
-                String HotelName = doc11.Descendants("HotelName").First().Value;
-                int Opt = int.Parse(doc12.Descendants("Opt").First().Value);
-                String FName = doc13.Descendants("FName").First().Value;
-                String LName = doc14.Descendants("LName").First().Value;
-                String TMID = doc15.Descendants("TMID").First().Value;
-                string SupplierConfNumber = doc16.Descendants("SupplierConfNumber").First().Value;
-                string LoginUserID = doc17.Descendants("LoginUserID").First().Value;
+                string AgencyCode = xAgencyCode.Descendants("AgencyCode").First().Value;
+                string BranchCode = xBranchCode.Descendants("BranchCode").First().Value;
+                string UserID = xUserID.Descendants("UserID").First().Value;
+                int Flag = int.Parse(xFlag.Descendants("Flag").First().Value);
+                string Status = xStatus.Descendants("Status").First().Value;
+                int Datetype = int.Parse(xDatetype.Descendants("Datetype").First().Value);
+                DateTime FromDate = DateTime.Parse(xFromDate.Descendants("FromDate").First().Value);
+                DateTime ToDate = DateTime.Parse(xToDate.Descendants("ToDate").First().Value);
+                String CityName = xCityName.Descendants("CityName").First().Value;
+                String HotelName = xHotelName.Descendants("HotelName").First().Value;
+                int Opt = int.Parse(xOpt.Descendants("Opt").First().Value);
+                String FName = xFName.Descendants("FName").First().Value;
+                String LName = xLName.Descendants("LName").First().Value;
+                String TMID = xTMID.Descendants("TMID").First().Value;
+                string SupplierConfNumber = xSupplierConfNumber.Descendants("SupplierConfNumber").First().Value;
+                string LoginUserID = xLoginUserID.Descendants("LoginUserID").First().Value;
                 string conn = strConnectionString.ToString();
-                string BookType = doc1.Descendants("HotelBookingReport").Elements("BookingType").First().Value;
-                string PaymentType = doc1.Descendants("HotelBookingReport").Elements("PaymentType").First().Value;
-                string PromoApplied = doc1.Descendants("HotelBookingReport").Elements("PromoApplied").First().Value;
+                string BookType = xdoc.Descendants("HotelBookingReport").Elements("BookingType").First().Value;
+                string PaymentType = xdoc.Descendants("HotelBookingReport").Elements("PaymentType").First().Value;
+                string PromoApplied = xdoc.Descendants("HotelBookingReport").Elements("PromoApplied").First().Value;
                 dst = SqlHelper.ExecuteDataset(new SqlConnection(conn.ToString()), CommandType.StoredProcedure, "CUG_HotelBookingReport",
                        new SqlParameter("@AgencyCode", AgencyCode),
                        new SqlParameter("@BranchCode", BranchCode),
@@ -97,16 +97,16 @@ namespace SELNOLOR.Domain.Basic
             DataSet dst = new DataSet();
             try
             {
-                XDocument doc1 = XDocument.Parse(xmlRequest);
-                XDocument doc2 = XDocument.Parse(doc1.Descendants("AccountsBookingReport").Elements("Source").First().ToString());
-                XDocument doc3 = XDocument.Parse(doc1.Descendants("AccountsBookingReport").Elements("AgencyCode").First().ToString());
-                XDocument doc4 = XDocument.Parse(doc1.Descendants("AccountsBookingReport").Elements("FromDate").First().ToString());
-                XDocument doc5 = XDocument.Parse(doc1.Descendants("AccountsBookingReport").Elements("ToDate").First().ToString());
+                XDocument xdoc = XDocument.Parse(xmlRequest);
+                XDocument xSource = XDocument.Parse(xdoc.Descendants("AccountsBookingReport").Elements("Source").First().ToString());
+                XDocument xAgencyCode = XDocument.Parse(xdoc.Descendants("AccountsBookingReport").Elements("AgencyCode").First().ToString());
+                XDocument xFromDate = XDocument.Parse(xdoc.Descendants("AccountsBookingReport").Elements("FromDate").First().ToString());
+                XDocument xToDate = XDocument.Parse(xdoc.Descendants("AccountsBookingReport").Elements("ToDate").First().ToString());
                 
-                string Source = doc2.Descendants("Source").First().Value;
-                string AgencyCode = doc3.Descendants("AgencyCode").First().Value;
-                DateTime FromDate = DateTime.Parse(doc4.Descendants("FromDate").First().Value);
-                DateTime ToDate = DateTime.Parse(doc5.Descendants("ToDate").First().Value);               
+                string Source = xSource.Descendants("Source").First().Value;
+                string AgencyCode = xAgencyCode.Descendants("AgencyCode").First().Value;
+                DateTime FromDate = DateTime.Parse(xFromDate.Descendants("FromDate").First().Value);
+                DateTime ToDate = DateTime.Parse(xToDate.Descendants("ToDate").First().Value);               
                 string conn = strConnectionString.ToString();
                 dst = SqlHelper.ExecuteDataset(new SqlConnection(conn.ToString()), CommandType.StoredProcedure, "B2B_GetAccountsReport",
                        new SqlParameter("@Source", Source),
@@ -131,33 +131,33 @@ namespace SELNOLOR.Domain.Basic
             {
                 string conn = strConnectionString.ToString();
                 XDocument doc = XDocument.Parse(xmlRequest);
-                XDocument doc1 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("Year").First().ToString());
-                XDocument doc2 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("Month").First().ToString());
-                XDocument doc3 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("CardNo").First().ToString());
-                XDocument doc4 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("Brand").First().ToString());
-                XDocument doc5 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("AMOUNT").First().ToString());
-                XDocument doc6 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("COM").First().ToString());
-                XDocument doc7 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("CURRENCY").First().ToString());
-                XDocument doc8 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("ORDERID").First().ToString());
-                XDocument doc9 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("PayID").First().ToString());
-                XDocument doc10 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("BkID").First().ToString());
-                XDocument doc11 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("ErrorMsg").First().ToString());
-                XDocument doc12 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("Status").First().ToString());
-                XDocument doc13 = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("UserID").First().ToString());
+                XDocument xYear = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("Year").First().ToString());
+                XDocument xMonth = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("Month").First().ToString());
+                XDocument xCardNo = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("CardNo").First().ToString());
+                XDocument xBrand = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("Brand").First().ToString());
+                XDocument xAMOUNT = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("AMOUNT").First().ToString());
+                XDocument xCOM = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("COM").First().ToString());
+                XDocument xCURRENCY = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("CURRENCY").First().ToString());
+                XDocument xORDERID = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("ORDERID").First().ToString());
+                XDocument xPayID = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("PayID").First().ToString());
+                XDocument xBkID = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("BkID").First().ToString());
+                XDocument xErrorMsg = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("ErrorMsg").First().ToString());
+                XDocument xStatus = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("Status").First().ToString());
+                XDocument xUserID = XDocument.Parse(doc.Descendants("PaymentDetails").Elements("UserID").First().ToString());
                 
-                string Year = doc1.Descendants("Year").First().Value;
-                string Month = doc2.Descendants("Month").First().Value;
-                string CardNo = doc3.Descendants("CardNo").First().Value;
-                string Brand = doc4.Descendants("Brand").First().Value;
-                string AMOUNT = doc5.Descendants("AMOUNT").First().Value;
-                string COM = doc6.Descendants("COM").First().Value;
-                string CURRENCY = doc7.Descendants("CURRENCY").First().Value;
-                string ORDERID = doc8.Descendants("ORDERID").First().Value;
-                string PayID = doc9.Descendants("PayID").First().Value;
-                string BkID = doc10.Descendants("BkID").First().Value;
-                string Status1 = doc12.Descendants("Status").First().Value;
-                string ErrorMsg = doc11.Descendants("ErrorMsg").First().Value;
-                string UserID = doc13.Descendants("UserID").First().Value;
+                string Year = xYear.Descendants("Year").First().Value;
+                string Month = xMonth.Descendants("Month").First().Value;
+                string CardNo = xCardNo.Descendants("CardNo").First().Value;
+                string Brand = xBrand.Descendants("Brand").First().Value;
+                string AMOUNT = xAMOUNT.Descendants("AMOUNT").First().Value;
+                string COM = xCOM.Descendants("COM").First().Value;
+                string CURRENCY = xCURRENCY.Descendants("CURRENCY").First().Value;
+                string ORDERID = xORDERID.Descendants("ORDERID").First().Value;
+                string PayID = xPayID.Descendants("PayID").First().Value;
+                string BkID = xBkID.Descendants("BkID").First().Value;
+                string Status = xStatus.Descendants("Status").First().Value;
+                string ErrorMsg = xErrorMsg.Descendants("ErrorMsg").First().Value;
+                string UserID = xUserID.Descendants("UserID").First().Value;
                 int i = SqlHelper.ExecuteNonQuery(new SqlConnection(conn.ToString()), CommandType.StoredProcedure, "PaymentInfo_InsertDetails",
                     new SqlParameter("@PYI_EXPYEAR", Year),
                     new SqlParameter("@PYI_EXPMONTH", Month),
@@ -169,7 +169,7 @@ namespace SELNOLOR.Domain.Basic
                     new SqlParameter("@PYI_TRNXCTID", ORDERID),
                     new SqlParameter("@PYI_TRACEID", BkID),
                     new SqlParameter("@PYI_PAYID", PayID),
-                    new SqlParameter("@PYI_PAYSTAT", Status1),
+                    new SqlParameter("@PYI_PAYSTAT", Status),
                     new SqlParameter("@PYI_ERRORMSG", ErrorMsg),
                     new SqlParameter("@PYI_USRID", UserID)
                     );
@@ -201,19 +201,19 @@ namespace SELNOLOR.Domain.Basic
             {
                 string conn = strConnectionString.ToString();
                 XDocument doc = XDocument.Parse(xmlRequest);
-                XDocument doc1 = XDocument.Parse(doc.Descendants("UserLog").Elements("UserID").First().ToString());
-                XDocument doc2 = XDocument.Parse(doc.Descendants("UserLog").Elements("FieldName").First().ToString());
-                XDocument doc3 = XDocument.Parse(doc.Descendants("UserLog").Elements("OldValue").First().ToString());
-                XDocument doc4 = XDocument.Parse(doc.Descendants("UserLog").Elements("NewValue").First().ToString());
-                XDocument doc5 = XDocument.Parse(doc.Descendants("UserLog").Elements("UserUpdatedEmailId").First().ToString());
-                XDocument doc6 = XDocument.Parse(doc.Descendants("UserLog").Elements("UpdatedBy").First().ToString());
+                XDocument xUserID = XDocument.Parse(doc.Descendants("UserLog").Elements("UserID").First().ToString());
+                XDocument xFieldName = XDocument.Parse(doc.Descendants("UserLog").Elements("FieldName").First().ToString());
+                XDocument xOldValue = XDocument.Parse(doc.Descendants("UserLog").Elements("OldValue").First().ToString());
+                XDocument xNewValue = XDocument.Parse(doc.Descendants("UserLog").Elements("NewValue").First().ToString());
+                XDocument xUserUpdatedEmailId = XDocument.Parse(doc.Descendants("UserLog").Elements("UserUpdatedEmailId").First().ToString());
+                XDocument xUpdatedBy = XDocument.Parse(doc.Descendants("UserLog").Elements("UpdatedBy").First().ToString());
 
-                string UserID = doc1.Descendants("UserID").First().Value;
-                string FieldName = doc2.Descendants("FieldName").First().Value;
-                string OldValue = doc3.Descendants("OldValue").First().Value;
-                string NewValue = doc4.Descendants("NewValue").First().Value;
-                string UserUpdatedEmailId = doc5.Descendants("UserUpdatedEmailId").First().Value;
-                string UpdatedBy = doc6.Descendants("UpdatedBy").First().Value;
+                string UserID = xUserID.Descendants("UserID").First().Value;
+                string FieldName = xFieldName.Descendants("FieldName").First().Value;
+                string OldValue = xOldValue.Descendants("OldValue").First().Value;
+                string NewValue = xNewValue.Descendants("NewValue").First().Value;
+                string UserUpdatedEmailId = xUserUpdatedEmailId.Descendants("UserUpdatedEmailId").First().Value;
+                string UpdatedBy = xUpdatedBy.Descendants("UpdatedBy").First().Value;
                 int i = SqlHelper.ExecuteNonQuery(new SqlConnection(conn.ToString()), CommandType.StoredProcedure, "B2B_InsertUserLog",
                     new SqlParameter("@UserID", UserID),
                     new SqlParameter("@TypeOfChange", "Update"),
@@ -248,7 +248,7 @@ namespace SELNOLOR.Domain.Basic
             StringBuilder resXml = new StringBuilder();
             try
             {
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "USP_B2B_AgencyBranchBalance",
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "USP_B2B_AgencyBranchBalance",
                      new SqlParameter("@AgencyCode", AgencyCode),
                      new SqlParameter("@BranchCode", BranchCode));
                 if (ds != null && ds.Tables != null && ds.Tables.Count > 0 && ds.Tables[0].Rows != null)

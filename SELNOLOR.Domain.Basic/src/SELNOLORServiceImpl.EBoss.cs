@@ -17,7 +17,6 @@ namespace SELNOLOR.Domain.Basic
     public partial class SELNOLORServiceImpl : IB2BTMPService
     {
 
-        #region MANUALLY UPDATED
         /// <summary>
         /// Updates one hotel room booking row from an UpdateHTL_RoomDetails request and returns a
         /// small XML status document. Every field below is required: a missing element makes
@@ -91,10 +90,8 @@ namespace SELNOLOR.Domain.Basic
             }
             return strReturnData.ToString();
         }
-        #endregion MANUALLY
 
         
-        #region AUTOMATIC UPDATE
         /// <summary>
         /// Same flow as UpdateHTL_RoomDetails, but it calls UpdateHTL_RoomDetailsForExpedia and
         /// also requires HRD_RMDTLSEQ. The request root element and the response wrapper are both
@@ -161,7 +158,6 @@ namespace SELNOLOR.Domain.Basic
             }
             return strReturnData.ToString();
         }
-        #endregion AUTOMATIC UPDATE
         /// <summary>
         /// Records one click event. Page, ButtonID, UserID and UserSession must all be present
         /// under ClickEventLog, or the call returns an Exception document.
@@ -433,15 +429,15 @@ namespace SELNOLOR.Domain.Basic
                 SqlConnection con = new SqlConnection(ConnectionString.ToString());
                 // TblName is stored lower-cased, but the branch tests above and below compare it
                 // in its original case.
-                SqlParameter par1 = new SqlParameter("@TblName", TblName.ToLower());
-                SqlParameter par2 = new SqlParameter("@ID", ID);
-                SqlParameter par3 = new SqlParameter("@EBossStatus", status);
-                SqlParameter par4 = new SqlParameter("@CreditNoteNumber", CreditNoteNumber);
-                SqlParameter par5 = new SqlParameter("@EBossReq", EBossXML);
-                SqlParameter par6 = new SqlParameter("@EBossRes", docXML.ToString());
-                SqlParameter par7 = new SqlParameter("@RecieptNo", ReceiptNumber);
-                SqlParameter par8 = new SqlParameter("@InvoiceNo", InvoiceNumber);
-                int ret = SqlHelper.ExecuteNonQuery(con, CommandType.StoredProcedure, "B2B_UpdateEBossStatus", par1, par2, par3, par4, par5, par6, par7, par8);
+                SqlParameter parTblName = new SqlParameter("@TblName", TblName.ToLower());
+                SqlParameter parID = new SqlParameter("@ID", ID);
+                SqlParameter parEBossStatus = new SqlParameter("@EBossStatus", status);
+                SqlParameter parCreditNoteNumber = new SqlParameter("@CreditNoteNumber", CreditNoteNumber);
+                SqlParameter parEBossReq = new SqlParameter("@EBossReq", EBossXML);
+                SqlParameter parEBossRes = new SqlParameter("@EBossRes", docXML.ToString());
+                SqlParameter parRecieptNo = new SqlParameter("@RecieptNo", ReceiptNumber);
+                SqlParameter parInvoiceNo = new SqlParameter("@InvoiceNo", InvoiceNumber);
+                int ret = SqlHelper.ExecuteNonQuery(con, CommandType.StoredProcedure, "B2B_UpdateEBossStatus", parTblName, parID, parEBossStatus, parCreditNoteNumber, parEBossReq, parEBossRes, parRecieptNo, parInvoiceNo);
                 
                 // For these types the caller gets "0" on failure (or "0$…" for a credit note), and
                 // on success the balance string (or the raw reply for a credit note).

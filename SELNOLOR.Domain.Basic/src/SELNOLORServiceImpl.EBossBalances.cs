@@ -72,23 +72,23 @@ namespace SELNOLOR.Domain.Basic
                         strEBossStatus = "1";
                         if (TblName == "creditcheck")
                         {
-                            DataSet ds1 = ConvertXMLToDataSet(vEBossRespJson.ToString());
-                            strCurrency = ds1.Tables["DepositBalance"].Rows[0][0].ToString();
-                            strAvailableBalance = ds1.Tables["DepositBalance"].Rows[0][1].ToString();
-                            strCreditBalance = ds1.Tables["AvailableCreditBalance"].Rows[0][1].ToString();
-                            strPayCycleDays = ds1.Tables["Body"].Rows[0][5].ToString();
+                            DataSet dsCreditCheck = ConvertXMLToDataSet(vEBossRespJson.ToString());
+                            strCurrency = dsCreditCheck.Tables["DepositBalance"].Rows[0][0].ToString();
+                            strAvailableBalance = dsCreditCheck.Tables["DepositBalance"].Rows[0][1].ToString();
+                            strCreditBalance = dsCreditCheck.Tables["AvailableCreditBalance"].Rows[0][1].ToString();
+                            strPayCycleDays = dsCreditCheck.Tables["Body"].Rows[0][5].ToString();
                         }
 
                         else if (TblName == "receipt")
                         {
-                            DataSet ds2 = ConvertXMLToDataSet(vEBossRespJson.ToString());
-                            EbosAmount = ds2.Tables["AgencyGlobalBalance"].Rows[0][0].ToString() + " " + ds2.Tables["AgencyGlobalBalance"].Rows[0][1].ToString();
-                            strRecieptNumber = ds2.Tables["Body"].Rows[0]["ReceiptNumber"].ToString();
+                            DataSet dsReceipt = ConvertXMLToDataSet(vEBossRespJson.ToString());
+                            EbosAmount = dsReceipt.Tables["AgencyGlobalBalance"].Rows[0][0].ToString() + " " + dsReceipt.Tables["AgencyGlobalBalance"].Rows[0][1].ToString();
+                            strRecieptNumber = dsReceipt.Tables["Body"].Rows[0]["ReceiptNumber"].ToString();
                         }
                         else if (TblName == "HTL_Invoice")
                         {
-                            DataSet ds4 = ConvertXMLToDataSet(vEBossRespJson.ToString());
-                            strInvoiceNo = ds4.Tables["Body"].Rows[0]["InvoiceNumber"].ToString();
+                            DataSet dsInvoice = ConvertXMLToDataSet(vEBossRespJson.ToString());
+                            strInvoiceNo = dsInvoice.Tables["Body"].Rows[0]["InvoiceNumber"].ToString();
                             try
                             {
                                 if (!string.IsNullOrEmpty(strInvoiceNo) && !string.IsNullOrEmpty(AgencyInfo))
@@ -100,11 +100,11 @@ namespace SELNOLOR.Domain.Basic
                                     DateTime lastupdate = DateTime.Parse(DateTime.Now.ToString("dddd, dd MMMM yyyy HH:mm:ss"));
 
 
-                                    string depositBalance = ds4.Tables["DepositBalance"].Rows[0][1].ToString();
+                                    string depositBalance = dsInvoice.Tables["DepositBalance"].Rows[0][1].ToString();
 
-                                    string strCreditLimit = ds4.Tables["AvailableCreditBalance"].Rows[0][1].ToString();
-                                    string agencyBalanceCurr = ds4.Tables["AvailableCreditBalance"].Rows[0][0].ToString();
-                                    string invoiceDetailsAgent = ds4.Tables["Body"].Rows[0]["PaymentCycleDays"].ToString();
+                                    string strCreditLimit = dsInvoice.Tables["AvailableCreditBalance"].Rows[0][1].ToString();
+                                    string agencyBalanceCurr = dsInvoice.Tables["AvailableCreditBalance"].Rows[0][0].ToString();
+                                    string invoiceDetailsAgent = dsInvoice.Tables["Body"].Rows[0]["PaymentCycleDays"].ToString();
 
                                     if (!string.IsNullOrEmpty(depositBalance) && !string.IsNullOrEmpty(strCreditLimit) & !string.IsNullOrEmpty(invoiceDetailsAgent))
                                     {
@@ -127,13 +127,13 @@ namespace SELNOLOR.Domain.Basic
                         }
                         else if (TblName == "HTL_InvoiceDetails")
                         {
-                            DataSet ds5 = ConvertXMLToDataSet(vEBossRespJson.ToString());
-                            EbosAmount = ds5.Tables["InvoiceDetails"].Rows[0]["AgencyBalanceCurrency"].ToString() + " " + ds5.Tables["InvoiceDetails"].Rows[0]["AgencyBalance"].ToString();
+                            DataSet dsInvoiceDetails = ConvertXMLToDataSet(vEBossRespJson.ToString());
+                            EbosAmount = dsInvoiceDetails.Tables["InvoiceDetails"].Rows[0]["AgencyBalanceCurrency"].ToString() + " " + dsInvoiceDetails.Tables["InvoiceDetails"].Rows[0]["AgencyBalance"].ToString();
                         }
                         else if (TblName == "HTL_CreditNoteStatus")
                         {
-                            DataSet ds6 = ConvertXMLToDataSet(vEBossRespJson.ToString());
-                            EbosAmount = ds6.Tables["CreditNoteDetails"].Rows[0][4].ToString() + " " + ds6.Tables["CreditNoteDetails"].Rows[0][5].ToString();
+                            DataSet dsCreditNoteStatus = ConvertXMLToDataSet(vEBossRespJson.ToString());
+                            EbosAmount = dsCreditNoteStatus.Tables["CreditNoteDetails"].Rows[0][4].ToString() + " " + dsCreditNoteStatus.Tables["CreditNoteDetails"].Rows[0][5].ToString();
                         }
                         else if (TblName == "RecieptStatus")
                         {
@@ -186,7 +186,7 @@ namespace SELNOLOR.Domain.Basic
             string agencyAvailableBalance = "0", agencyCreditLimit = "0", agencyPaymentCycleDays = "0", agencyLastUpdate = DateTime.Now.ToString("dddd, dd MMMM yyyy HH:mm:ss");
             string result = "";
             DateTime lastupdate = DateTime.Parse(UPDATEDATE);
-            DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "UpdateAgencyBranchBalance", new SqlParameter("@ABB_AGNCODE", AGNCODE),
+            DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "UpdateAgencyBranchBalance", new SqlParameter("@ABB_AGNCODE", AGNCODE),
                                                         new SqlParameter("@ABB_BRNCODE", BRNCODE), new SqlParameter("@ABB_AGNCUR", AGNCUR), new SqlParameter("@ABB_AVLBLNC", AVLBLNC), new SqlParameter("@ABB_CRDBLNC", CRDBLNC),
                                                         new SqlParameter("@ABB_CYCDAYS", ABB_CYCDAYS), new SqlParameter("@STATUS", STATUS), new SqlParameter("@UPDATEDATE", lastupdate));
 
@@ -215,7 +215,7 @@ namespace SELNOLOR.Domain.Basic
             try
             {
                 string result = "";
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "SP_AgencyBranchFundAllocation", new SqlParameter("@AgencyId", AgencyId), new SqlParameter("@AgencyName", AgencyName), new SqlParameter("@BranchId", BranchId), new SqlParameter("@BranchName", BranchName), new SqlParameter("@TansferAmount", Amount));
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "SP_AgencyBranchFundAllocation", new SqlParameter("@AgencyId", AgencyId), new SqlParameter("@AgencyName", AgencyName), new SqlParameter("@BranchId", BranchId), new SqlParameter("@BranchName", BranchName), new SqlParameter("@TansferAmount", Amount));
                 return result;
             }
             catch (Exception e)
@@ -229,7 +229,7 @@ namespace SELNOLOR.Domain.Basic
             try
             {
                 string result = "";
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "SP_AgencyBranchFundUpdate", new SqlParameter("@AgencyId", AgencyId), new SqlParameter("@AgencyName", AgencyName), new SqlParameter("@BranchId", BranchId), new SqlParameter("@BranchName", BranchName), new SqlParameter("@TansferAmount", Amount));
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "SP_AgencyBranchFundUpdate", new SqlParameter("@AgencyId", AgencyId), new SqlParameter("@AgencyName", AgencyName), new SqlParameter("@BranchId", BranchId), new SqlParameter("@BranchName", BranchName), new SqlParameter("@TansferAmount", Amount));
                 return result;
             }
             catch (Exception e)
@@ -244,7 +244,7 @@ namespace SELNOLOR.Domain.Basic
             DataSet ds = new DataSet();
             try
             {
-                ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetSalesManagers",
+                ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetSalesManagers",
                     new SqlParameter("@CountryId", CountryId),
                     new SqlParameter("@StateId", StateId),
                     new SqlParameter("@CityId", CityId)
@@ -265,7 +265,7 @@ namespace SELNOLOR.Domain.Basic
             string result = "AED 0.00";
             try
             {
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetBranchBalanceByBranchID",
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetBranchBalanceByBranchID",
                     new SqlParameter("@BranchID", BranchID)
                     );
                 if (ds != null && ds.Tables != null && ds.Tables.Count > 0 && ds.Tables[0].Rows != null && ds.Tables[0].Rows.Count > 0)
@@ -286,7 +286,7 @@ namespace SELNOLOR.Domain.Basic
             bool result = false;
             try
             {
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_AgencyNameDuplicateCheck",
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_AgencyNameDuplicateCheck",
                     new SqlParameter("@AgencyName", AgencyName)
                     );
                 if (ds != null && ds.Tables != null && ds.Tables.Count > 0 && ds.Tables[0].Rows != null && ds.Tables[0].Rows.Count > 0)
@@ -307,7 +307,7 @@ namespace SELNOLOR.Domain.Basic
             bool result = false;
             try
             {
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_BranchNameDuplicateCheck",
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_BranchNameDuplicateCheck",
                     new SqlParameter("@BranchName", BranchName),
                     new SqlParameter("@AgencyID", AgencyId)
                     );
@@ -332,7 +332,7 @@ namespace SELNOLOR.Domain.Basic
                 if (AgencyId == "") { AgencyId = "0"; }
                 if (BranchID == "") { BranchID = "0"; }
                 if (UserId == "") { UserId = "0";}
-                ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetFLTReport", new SqlParameter("@AgencyId", AgencyId),
+                ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetFLTReport", new SqlParameter("@AgencyId", AgencyId),
                     new SqlParameter("@Status", Status),
                     new SqlParameter("@BranchID", BranchID),
                     new SqlParameter("@UserId", UserId),
@@ -354,7 +354,7 @@ namespace SELNOLOR.Domain.Basic
             DataSet ds = new DataSet();
             try
             {
-                ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure,
+                ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure,
                     "B2B_WeeklyDetails", new SqlParameter("@AgencyId", AgencyId),
                     new SqlParameter("@IsMeldavoUser", IsMeldavoUser),
                     new SqlParameter("@UserId", UserId),
@@ -377,7 +377,7 @@ namespace SELNOLOR.Domain.Basic
             try
             {
                 XDocument doc = XDocument.Parse(xmlRequest);
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetMeldavoUser", new SqlParameter("@GeographyID", XDocument.Parse(doc.Descendants("UserDetails").Elements("GeographyID").First().ToString()).Descendants("GeographyID").First().Value),
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetMeldavoUser", new SqlParameter("@GeographyID", XDocument.Parse(doc.Descendants("UserDetails").Elements("GeographyID").First().ToString()).Descendants("GeographyID").First().Value),
                     new SqlParameter("@UserID", XDocument.Parse(doc.Descendants("UserDetails").Elements("UserID").First().ToString()).Descendants("UserID").First().Value),
                     new SqlParameter("@Opt", XDocument.Parse(doc.Descendants("UserDetails").Elements("Opt").First().ToString()).Descendants("Opt").First().Value)
                 );
@@ -410,10 +410,10 @@ namespace SELNOLOR.Domain.Basic
             StringBuilder objSB1 = new StringBuilder();
             try
             {
-                XDocument doc = XDocument.Parse(oDOC.Descendants("PayLog").Elements("BkingId").First().ToString());
-                XDocument doc1 = XDocument.Parse(oDOC.Descendants("PayLog").Elements("Comment").First().ToString());
-                var BkingId = doc.Descendants("BkingId").First().Value;
-                var Comment = doc1.Descendants("Comment").First().Value;
+                XDocument xBkingId = XDocument.Parse(oDOC.Descendants("PayLog").Elements("BkingId").First().ToString());
+                XDocument xComment = XDocument.Parse(oDOC.Descendants("PayLog").Elements("Comment").First().ToString());
+                var BkingId = xBkingId.Descendants("BkingId").First().Value;
+                var Comment = xComment.Descendants("Comment").First().Value;
                 ds = SqlHelper.ExecuteDataset(new SqlConnection(connectionString.ToString()), CommandType.StoredProcedure, "B2B_GetPaymentDetails", new SqlParameter("@BkingId", BkingId),
                     new SqlParameter("@Comment", Comment));
             }

@@ -96,8 +96,8 @@ namespace SELNOLOR.Domain.Basic
                 // three parts throws IndexOutOfRangeException here, which the catch reports.
                 string strDateFormatCheckIn = straDate[2] + "/" + straDate[1] + "/" + straDate[0] + " 00:00:00";
 
-                string[] straDate1 = xCheckOut.Descendants("CheckOut").First().Value.Split('/', ' ');
-                string strDateFormatCheckOut = straDate1[2] + "/" + straDate1[1] + "/" + straDate1[0] + " 00:00:00";
+                string[] straCheckOutDate = xCheckOut.Descendants("CheckOut").First().Value.Split('/', ' ');
+                string strDateFormatCheckOut = straCheckOutDate[2] + "/" + straCheckOutDate[1] + "/" + straCheckOutDate[0] + " 00:00:00";
 
                 string strGuestName = xGuestName.Descendants("GuestName").First().Value;
                 string strNumberOfRooms = xNumberOfRooms.Descendants("NumberOfRooms").First().Value;
@@ -229,7 +229,7 @@ namespace SELNOLOR.Domain.Basic
             var result = new DataSet();
             try
             {
-                string constr = strConnectionString.ToString().ToString();
+                string constr = strConnectionString.ToString();
 
                 XDocument xdoc = XDocument.Parse(xmlRequest);
 

@@ -54,7 +54,7 @@ namespace SELNOLOR.Domain.Basic
             {
                 XDocument xdoc = XDocument.Parse(xmlRequest);
 
-                int Id = SqlHelper.ExecuteNonQuery(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_UpdateHotelRoomDetails",
+                int iResult = SqlHelper.ExecuteNonQuery(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_UpdateHotelRoomDetails",
                 new SqlParameter("@BRN", XDocument.Parse((xdoc.Descendants("UpdateHotelRoomDetails").Elements("BRN").First()).ToString()).Descendants("BRN").First().Value),
                 new SqlParameter("@RoomNo", int.Parse(XDocument.Parse((xdoc.Descendants("UpdateHotelRoomDetails").Elements("RoomNo").First()).ToString()).Descendants("RoomNo").First().Value)),
                 new SqlParameter("@BookingID", XDocument.Parse((xdoc.Descendants("UpdateHotelRoomDetails").Elements("BookingID").First()).ToString()).Descendants("BookingID").First().Value),
@@ -73,7 +73,7 @@ namespace SELNOLOR.Domain.Basic
                 // A result of -1 from ExecuteNonQuery, which ADO.NET returns when no row count is
                 // reported, is the only value treated as success. A positive affected-row count
                 // produces the failed status.
-                if (Convert.ToString(Id) == "-1")
+                if (Convert.ToString(iResult) == "-1")
                 {
                     sbXML.Append("<Status>Updated Successfully</Status>");
                 }
@@ -105,7 +105,7 @@ namespace SELNOLOR.Domain.Basic
             {
                 XDocument xdoc = XDocument.Parse(xmlRequest);
 
-                int Id = SqlHelper.ExecuteNonQuery(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "UpdateHTL_RoomCancellationDetails",
+                int iResult = SqlHelper.ExecuteNonQuery(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "UpdateHTL_RoomCancellationDetails",
                 new SqlParameter("@CancellationID", XDocument.Parse((xdoc.Descendants("CancellationDetails").Elements("CancellationID").First()).ToString()).Descendants("CancellationID").First().Value),
                 new SqlParameter("@RoomNo", XDocument.Parse((xdoc.Descendants("CancellationDetails").Elements("RoomNo").First()).ToString()).Descendants("RoomNo").First().Value),
                 new SqlParameter("@BRN", XDocument.Parse((xdoc.Descendants("CancellationDetails").Elements("BRN").First()).ToString()).Descendants("BRN").First().Value),
@@ -119,7 +119,7 @@ namespace SELNOLOR.Domain.Basic
 
                 // The same -1 rule as the room update applies. Any count the procedure reports
                 // back is shown as failed.
-                if (Convert.ToString(Id) == "-1")
+                if (Convert.ToString(iResult) == "-1")
                 {
                     sbXML.Append("<Status>Updated Successfully</Status>");
                 }
@@ -148,7 +148,7 @@ namespace SELNOLOR.Domain.Basic
             {
                 XDocument xdoc = XDocument.Parse(xmlRequest);
 
-                int Id = SqlHelper.ExecuteNonQuery(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_UpdateHotelRoomDetailsForExpedia",
+                int iResult = SqlHelper.ExecuteNonQuery(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_UpdateHotelRoomDetailsForExpedia",
                 new SqlParameter("@RoomDetailsID", XDocument.Parse((xdoc.Descendants("UpdateHotelRoomDetails").Elements("RoomDetailsID").First()).ToString()).Descendants("RoomDetailsID").First().Value),
                 new SqlParameter("@BRN", XDocument.Parse((xdoc.Descendants("UpdateHotelRoomDetails").Elements("BRN").First()).ToString()).Descendants("BRN").First().Value),
                 new SqlParameter("@RoomNo", int.Parse(XDocument.Parse((xdoc.Descendants("UpdateHotelRoomDetails").Elements("RoomNo").First()).ToString()).Descendants("RoomNo").First().Value)),
@@ -163,7 +163,7 @@ namespace SELNOLOR.Domain.Basic
 
                 // The same -1 rule applies here. Only a procedure that reports no row count yields
                 // the success status.
-                if (Convert.ToString(Id) == "-1")
+                if (Convert.ToString(iResult) == "-1")
                 {
                     sbXML.Append("<Status>Updated Successfully</Status>");
                 }
@@ -277,7 +277,7 @@ namespace SELNOLOR.Domain.Basic
             {
                 XDocument xdoc = XDocument.Parse(xmlRequest);
 
-                int Id = SqlHelper.ExecuteNonQuery(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_sp_Pms_Quotation",
+                int iResult = SqlHelper.ExecuteNonQuery(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_sp_Pms_Quotation",
                 new SqlParameter("@UserID", XDocument.Parse((xdoc.Descendants("QuotationMaster").Elements("UserID").First()).ToString()).Descendants("UserID").First().Value),
                 new SqlParameter("@EMailID", XDocument.Parse((xdoc.Descendants("QuotationMaster").Elements("EMailID").First()).ToString()).Descendants("EMailID").First().Value),
                 new SqlParameter("@FirstName", XDocument.Parse((xdoc.Descendants("QuotationMaster").Elements("FirstName").First()).ToString()).Descendants("FirstName").First().Value),
@@ -292,7 +292,7 @@ namespace SELNOLOR.Domain.Basic
                 sbXML.Append("<sp_Pms_Quotation>");
 
                 // The same -1 rule decides between the submitted and failed statuses.
-                if (Convert.ToString(Id) == "-1")
+                if (Convert.ToString(iResult) == "-1")
                 {
                     sbXML.Append("<Status>Submitted Successfully</Status>");
                 }

@@ -32,38 +32,38 @@ namespace SELNOLOR.Domain.Basic
             {
                 // A request that is not well-formed XML throws here and is answered with an
                 // <Exception> reply rather than a status.
-                XDocument QXDoc = XDocument.Parse(xmlRequest);
+                XDocument xdoc = XDocument.Parse(xmlRequest);
                 // Each field is taken from the first matching child of any BranchMaster element,
                 // at any depth and in document order. First() throws InvalidOperationException
                 // when a field element is absent, so every one of these 26 elements must be
                 // present, even the optional-looking ones such as Address2 or FaxNo. The throw is
                 // caught below and returned as an <Exception> reply, and nothing is saved.
-                XDocument xDoc = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("AgencyID")).First().ToString());
-                XDocument xDoc1 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("AdminID")).First().ToString());
-                XDocument xDoc2 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("BranchName")).First().ToString());
-                XDocument xDoc3 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("ContactName")).First().ToString());
-                XDocument xDoc4 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("Address1")).First().ToString());
-                XDocument xDoc5 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("Address2")).First().ToString());
-                XDocument xDoc6 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("City")).First().ToString());
-                XDocument xDoc7 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("State")).First().ToString());
-                XDocument xDoc8 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("Country")).First().ToString());
-                XDocument xDoc9 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("Zipcode")).First().ToString());
-                XDocument xDoc10 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("PrimaryEmailID")).First().ToString());
-                XDocument xDoc11 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("SecondaryEmailID")).First().ToString());
-                XDocument xDoc12 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("PhoneNo1")).First().ToString());
-                XDocument xDoc13 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("PhoneNo2")).First().ToString());
-                XDocument xDoc14 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("MobileNo")).First().ToString());
-                XDocument xDoc15 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("FaxNo")).First().ToString());
-                XDocument xDoc16 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("BranchCurrency")).First().ToString());
-                XDocument xDoc17 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("Status")).First().ToString());
-                XDocument xDoc18 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("BranchLogo")).First().ToString());
-                XDocument xDoc19 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("EmailSignature")).First().ToString());
-                XDocument xDoc20 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("Website")).First().ToString());
-                XDocument xDoc21 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("PAN_Number")).First().ToString());
-                XDocument xDoc22 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("ServiceTaxRegNo")).First().ToString());
-                XDocument xDoc23 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("CreatedBy")).First().ToString());
-                 XDocument xDoc24 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("BalanceType")).First().ToString());
-                XDocument xDoc25 = XDocument.Parse((QXDoc.Descendants("BranchMaster").Elements("BalanceCheck")).First().ToString());
+                XDocument xAgencyID = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("AgencyID").First().ToString());
+                XDocument xAdminID = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("AdminID").First().ToString());
+                XDocument xBranchName = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("BranchName").First().ToString());
+                XDocument xContactName = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("ContactName").First().ToString());
+                XDocument xAddress1 = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("Address1").First().ToString());
+                XDocument xAddress2 = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("Address2").First().ToString());
+                XDocument xCity = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("City").First().ToString());
+                XDocument xState = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("State").First().ToString());
+                XDocument xCountry = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("Country").First().ToString());
+                XDocument xZipcode = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("Zipcode").First().ToString());
+                XDocument xPrimaryEmailID = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("PrimaryEmailID").First().ToString());
+                XDocument xSecondaryEmailID = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("SecondaryEmailID").First().ToString());
+                XDocument xPhoneNo1 = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("PhoneNo1").First().ToString());
+                XDocument xPhoneNo2 = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("PhoneNo2").First().ToString());
+                XDocument xMobileNo = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("MobileNo").First().ToString());
+                XDocument xFaxNo = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("FaxNo").First().ToString());
+                XDocument xBranchCurrency = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("BranchCurrency").First().ToString());
+                XDocument xStatus = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("Status").First().ToString());
+                XDocument xBranchLogo = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("BranchLogo").First().ToString());
+                XDocument xEmailSignature = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("EmailSignature").First().ToString());
+                XDocument xWebsite = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("Website").First().ToString());
+                XDocument xPAN_Number = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("PAN_Number").First().ToString());
+                XDocument xServiceTaxRegNo = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("ServiceTaxRegNo").First().ToString());
+                XDocument xCreatedBy = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("CreatedBy").First().ToString());
+                 XDocument xBalanceType = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("BalanceType").First().ToString());
+                XDocument xBalanceCheck = XDocument.Parse(xdoc.Descendants("BranchMaster").Elements("BalanceCheck").First().ToString());
                 
 
 
@@ -71,32 +71,32 @@ namespace SELNOLOR.Domain.Basic
                 // Value joins all text inside the element, so <City/> or <City></City> gives an
                 // empty string, not null. An empty string is then passed to the procedure as that
                 // parameter.
-                string AgencyID = (xDoc.Descendants("AgencyID")).First().Value;
-                string AdminID = (xDoc1.Descendants("AdminID")).First().Value;
-                string BranchName = (xDoc2.Descendants("BranchName")).First().Value;
-                string ContactName = (xDoc3.Descendants("ContactName")).First().Value;
-                string Address1 = (xDoc4.Descendants("Address1")).First().Value;
-                string Address2 = (xDoc5.Descendants("Address2")).First().Value;
-                string City = (xDoc6.Descendants("City")).First().Value;
-                string State = (xDoc7.Descendants("State")).First().Value;
-                string Country = (xDoc8.Descendants("Country")).First().Value;
-                string Zipcode = (xDoc9.Descendants("Zipcode")).First().Value;
-                string PrimaryEmailID = (xDoc10.Descendants("PrimaryEmailID")).First().Value;
-                string SecondaryEmailID = (xDoc11.Descendants("SecondaryEmailID")).First().Value;
-                string PhoneNo1 = (xDoc12.Descendants("PhoneNo1")).First().Value;
-                string PhoneNo2 = (xDoc13.Descendants("PhoneNo2")).First().Value;
-                string MobileNo = (xDoc14.Descendants("MobileNo")).First().Value;
-                string FaxNo = (xDoc15.Descendants("FaxNo")).First().Value;
-                string BranchCurrency = (xDoc16.Descendants("BranchCurrency")).First().Value;
-                string Status = (xDoc17.Descendants("Status")).First().Value;
-                string BranchLogo = (xDoc18.Descendants("BranchLogo")).First().Value;
-                string EmailSignature = (xDoc19.Descendants("EmailSignature")).First().Value;
-                string Website = (xDoc20.Descendants("Website")).First().Value;
-                string PAN_Number1 = (xDoc21.Descendants("PAN_Number")).First().Value;
-                string ServiceTaxRegNo1 = (xDoc22.Descendants("ServiceTaxRegNo")).First().Value;
-                string CreatedBy = (xDoc23.Descendants("CreatedBy")).First().Value;
-                 string BalanceType = (xDoc24.Descendants("BalanceType")).First().Value;
-                string BalanceCheck = (xDoc25.Descendants("BalanceCheck")).First().Value;
+                string AgencyID = xAgencyID.Descendants("AgencyID").First().Value;
+                string AdminID = xAdminID.Descendants("AdminID").First().Value;
+                string BranchName = xBranchName.Descendants("BranchName").First().Value;
+                string ContactName = xContactName.Descendants("ContactName").First().Value;
+                string Address1 = xAddress1.Descendants("Address1").First().Value;
+                string Address2 = xAddress2.Descendants("Address2").First().Value;
+                string City = xCity.Descendants("City").First().Value;
+                string State = xState.Descendants("State").First().Value;
+                string Country = xCountry.Descendants("Country").First().Value;
+                string Zipcode = xZipcode.Descendants("Zipcode").First().Value;
+                string PrimaryEmailID = xPrimaryEmailID.Descendants("PrimaryEmailID").First().Value;
+                string SecondaryEmailID = xSecondaryEmailID.Descendants("SecondaryEmailID").First().Value;
+                string PhoneNo1 = xPhoneNo1.Descendants("PhoneNo1").First().Value;
+                string PhoneNo2 = xPhoneNo2.Descendants("PhoneNo2").First().Value;
+                string MobileNo = xMobileNo.Descendants("MobileNo").First().Value;
+                string FaxNo = xFaxNo.Descendants("FaxNo").First().Value;
+                string BranchCurrency = xBranchCurrency.Descendants("BranchCurrency").First().Value;
+                string Status = xStatus.Descendants("Status").First().Value;
+                string BranchLogo = xBranchLogo.Descendants("BranchLogo").First().Value;
+                string EmailSignature = xEmailSignature.Descendants("EmailSignature").First().Value;
+                string Website = xWebsite.Descendants("Website").First().Value;
+                string PAN_Number = xPAN_Number.Descendants("PAN_Number").First().Value;
+                string ServiceTaxRegNo = xServiceTaxRegNo.Descendants("ServiceTaxRegNo").First().Value;
+                string CreatedBy = xCreatedBy.Descendants("CreatedBy").First().Value;
+                 string BalanceType = xBalanceType.Descendants("BalanceType").First().Value;
+                string BalanceCheck = xBalanceCheck.Descendants("BalanceCheck").First().Value;
 
 
                 SqlConnection conn = new SqlConnection(conString.ToString());
@@ -125,8 +125,8 @@ namespace SELNOLOR.Domain.Basic
                                         new SqlParameter("@BranchLogo",BranchLogo),
                                         new SqlParameter("@EmailSignature",EmailSignature),
                                         new SqlParameter("@Website",Website),
-                                        new SqlParameter("@PAN_Number",PAN_Number1),
-                                        new SqlParameter("@ServiceTaxRegNo",ServiceTaxRegNo1),
+                                        new SqlParameter("@PAN_Number",PAN_Number),
+                                        new SqlParameter("@ServiceTaxRegNo",ServiceTaxRegNo),
                                         new SqlParameter("@CreatedBy",CreatedBy),
                                              new SqlParameter("@id", SqlDbType.NVarChar,10),
                                           new SqlParameter("@BalanceCheck",BalanceCheck),

@@ -19,8 +19,8 @@ namespace SELNOLOR.Domain.Basic
             DataSet ds = new DataSet();
             try
             {
-                XDocument ddX = XDocument.Parse(xmlRequest);
-                ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetState", new SqlParameter("@DepartmentID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("DepartmentID").First().ToString()).Descendants("DepartmentID").First().Value), new SqlParameter("@DesignationID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("DesignationID").First().ToString()).Descendants("DesignationID").First().Value), new SqlParameter("@BusinessTypeID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("BusinessTypeID").First().ToString()).Descendants("BusinessTypeID").First().Value), new SqlParameter("@GeographyID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("GeographyID").First().ToString()).Descendants("GeographyID").First().Value), new SqlParameter("@CountryID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("CountryID").First().ToString()).Descendants("CountryID").First().Value));
+                XDocument xdoc = XDocument.Parse(xmlRequest);
+                ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetState", new SqlParameter("@DepartmentID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("DepartmentID").First().ToString()).Descendants("DepartmentID").First().Value), new SqlParameter("@DesignationID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("DesignationID").First().ToString()).Descendants("DesignationID").First().Value), new SqlParameter("@BusinessTypeID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("BusinessTypeID").First().ToString()).Descendants("BusinessTypeID").First().Value), new SqlParameter("@GeographyID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("GeographyID").First().ToString()).Descendants("GeographyID").First().Value), new SqlParameter("@CountryID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("CountryID").First().ToString()).Descendants("CountryID").First().Value));
             }
             catch (Exception ex)
             {
@@ -37,8 +37,8 @@ namespace SELNOLOR.Domain.Basic
             DataSet ds = new DataSet();
             try
             {
-                XDocument ddX = XDocument.Parse(xmlRequest);
-                ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetCity", new SqlParameter("@DepartmentID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("DepartmentID").First().ToString()).Descendants("DepartmentID").First().Value), new SqlParameter("@DesignationID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("DesignationID").First().ToString()).Descendants("DesignationID").First().Value), new SqlParameter("@BusinessTypeID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("BusinessTypeID").First().ToString()).Descendants("BusinessTypeID").First().Value), new SqlParameter("@GeographyID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("GeographyID").First().ToString()).Descendants("GeographyID").First().Value), new SqlParameter("@CountryID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("CountryID").First().ToString()).Descendants("CountryID").First().Value), new SqlParameter("@StateID", XDocument.Parse(ddX.Descendants("LocationDetails").Elements("StateID").First().ToString()).Descendants("StateID").First().Value));
+                XDocument xdoc = XDocument.Parse(xmlRequest);
+                ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetCity", new SqlParameter("@DepartmentID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("DepartmentID").First().ToString()).Descendants("DepartmentID").First().Value), new SqlParameter("@DesignationID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("DesignationID").First().ToString()).Descendants("DesignationID").First().Value), new SqlParameter("@BusinessTypeID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("BusinessTypeID").First().ToString()).Descendants("BusinessTypeID").First().Value), new SqlParameter("@GeographyID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("GeographyID").First().ToString()).Descendants("GeographyID").First().Value), new SqlParameter("@CountryID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("CountryID").First().ToString()).Descendants("CountryID").First().Value), new SqlParameter("@StateID", XDocument.Parse(xdoc.Descendants("LocationDetails").Elements("StateID").First().ToString()).Descendants("StateID").First().Value));
             }
             catch (Exception ex)
             {
@@ -107,8 +107,8 @@ namespace SELNOLOR.Domain.Basic
             int result = 0;
             try
             {
-                XDocument ddX = XDocument.Parse(xmlRequest);
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_CheckMultiUserAllowed", new SqlParameter("@DepartmentID", XDocument.Parse(ddX.Descendants("UserDetails").Elements("DepartmentID").First().ToString()).Descendants("DepartmentID").First().Value), new SqlParameter("@DesignationID", XDocument.Parse(ddX.Descendants("UserDetails").Elements("DesignationID").First().ToString()).Descendants("DesignationID").First().Value), new SqlParameter("@BusinessTypeID", XDocument.Parse(ddX.Descendants("UserDetails").Elements("BusinessTypeID").First().ToString()).Descendants("BusinessTypeID").First().Value), new SqlParameter("@GeographyID", XDocument.Parse(ddX.Descendants("UserDetails").Elements("GeographyID").First().ToString()).Descendants("GeographyID").First().Value), new SqlParameter("@CountryID", XDocument.Parse(ddX.Descendants("UserDetails").Elements("CountryID").First().ToString()).Descendants("CountryID").First().Value), new SqlParameter("@StateID", XDocument.Parse(ddX.Descendants("UserDetails").Elements("StateID").First().ToString()).Descendants("StateID").First().Value), new SqlParameter("@CityID", XDocument.Parse(ddX.Descendants("UserDetails").Elements("CityID").First().ToString()).Descendants("CityID").First().Value));
+                XDocument xdoc = XDocument.Parse(xmlRequest);
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_CheckMultiUserAllowed", new SqlParameter("@DepartmentID", XDocument.Parse(xdoc.Descendants("UserDetails").Elements("DepartmentID").First().ToString()).Descendants("DepartmentID").First().Value), new SqlParameter("@DesignationID", XDocument.Parse(xdoc.Descendants("UserDetails").Elements("DesignationID").First().ToString()).Descendants("DesignationID").First().Value), new SqlParameter("@BusinessTypeID", XDocument.Parse(xdoc.Descendants("UserDetails").Elements("BusinessTypeID").First().ToString()).Descendants("BusinessTypeID").First().Value), new SqlParameter("@GeographyID", XDocument.Parse(xdoc.Descendants("UserDetails").Elements("GeographyID").First().ToString()).Descendants("GeographyID").First().Value), new SqlParameter("@CountryID", XDocument.Parse(xdoc.Descendants("UserDetails").Elements("CountryID").First().ToString()).Descendants("CountryID").First().Value), new SqlParameter("@StateID", XDocument.Parse(xdoc.Descendants("UserDetails").Elements("StateID").First().ToString()).Descendants("StateID").First().Value), new SqlParameter("@CityID", XDocument.Parse(xdoc.Descendants("UserDetails").Elements("CityID").First().ToString()).Descendants("CityID").First().Value));
                 foreach (DataRow dataRow in ds.Tables[0].Rows)
                 {
                     result = Convert.ToInt32(dataRow["Status"].ToString());
@@ -229,15 +229,15 @@ namespace SELNOLOR.Domain.Basic
 
             try
             {
-                XDocument ddXAccMaster = XDocument.Parse(xmlRequest);
+                XDocument xdoc = XDocument.Parse(xmlRequest);
 
-                XDocument BalanceID = XDocument.Parse(ddXAccMaster.Descendants("UpdateFundAllocation").Elements("BalanceID").First().ToString());
-                XDocument TXNType = XDocument.Parse(ddXAccMaster.Descendants("UpdateFundAllocation").Elements("TXNType").First().ToString());
-                XDocument Amount = XDocument.Parse(ddXAccMaster.Descendants("UpdateFundAllocation").Elements("Amount").First().ToString());
-                XDocument UserID = XDocument.Parse(ddXAccMaster.Descendants("UpdateFundAllocation").Elements("UserID").First().ToString());
-                XDocument Remarks = XDocument.Parse(ddXAccMaster.Descendants("UpdateFundAllocation").Elements("Remarks").First().ToString());
-                XDocument BranchId = XDocument.Parse(ddXAccMaster.Descendants("UpdateFundAllocation").Elements("BranchId").First().ToString());
-                XDocument AgencyId = XDocument.Parse(ddXAccMaster.Descendants("UpdateFundAllocation").Elements("AgencyId").First().ToString());
+                XDocument BalanceID = XDocument.Parse(xdoc.Descendants("UpdateFundAllocation").Elements("BalanceID").First().ToString());
+                XDocument TXNType = XDocument.Parse(xdoc.Descendants("UpdateFundAllocation").Elements("TXNType").First().ToString());
+                XDocument Amount = XDocument.Parse(xdoc.Descendants("UpdateFundAllocation").Elements("Amount").First().ToString());
+                XDocument UserID = XDocument.Parse(xdoc.Descendants("UpdateFundAllocation").Elements("UserID").First().ToString());
+                XDocument Remarks = XDocument.Parse(xdoc.Descendants("UpdateFundAllocation").Elements("Remarks").First().ToString());
+                XDocument BranchId = XDocument.Parse(xdoc.Descendants("UpdateFundAllocation").Elements("BranchId").First().ToString());
+                XDocument AgencyId = XDocument.Parse(xdoc.Descendants("UpdateFundAllocation").Elements("AgencyId").First().ToString());
 
 
 
@@ -270,8 +270,8 @@ namespace SELNOLOR.Domain.Basic
             DataSet ds = new DataSet();
             try
             {
-                XDocument ddX = XDocument.Parse(xmlRequest);
-                ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString()), CommandType.StoredProcedure, "GetHTL_BookingDetails", new SqlParameter("@HBK_BKINGSEQ", Int32.Parse(XDocument.Parse(ddX.Descendants("HTL_BookingDetails").Elements("HBK_BKINGSEQ").First().ToString()).Descendants("HBK_BKINGSEQ").First().Value.ToString())));
+                XDocument xdoc = XDocument.Parse(xmlRequest);
+                ds = SqlHelper.ExecuteDataset(new SqlConnection(this.strConnectionString.ToString()), CommandType.StoredProcedure, "GetHTL_BookingDetails", new SqlParameter("@HBK_BKINGSEQ", Int32.Parse(XDocument.Parse(xdoc.Descendants("HTL_BookingDetails").Elements("HBK_BKINGSEQ").First().ToString()).Descendants("HBK_BKINGSEQ").First().Value.ToString())));
             }
             catch (Exception ex)
             {

@@ -236,7 +236,7 @@ namespace SELNOLOR.Domain.Basic
                 XDocument BranchCurrencyValue = XDocument.Parse(doc.Descendants("CurrencyMaster").Elements("BranchCurrencyValue").First().ToString());
                 XDocument Remark = XDocument.Parse(doc.Descendants("CurrencyMaster").Elements("Remark").First().ToString());
                 int result = SqlHelper.ExecuteNonQuery(
-                        new SqlConnection(strConnectionString.ToString().ToString()),
+                        new SqlConnection(strConnectionString.ToString()),
                         CommandType.StoredProcedure,
                         "InsertROEMaster",
                         new SqlParameter("@BaseCurrency", BaseCurrency.Descendants("BaseCurrency").First().Value),
@@ -281,7 +281,7 @@ namespace SELNOLOR.Domain.Basic
                 XDocument BranchCurrencyValue = XDocument.Parse(doc.Descendants("CurrencyMaster").Elements("BranchCurrencyValue").First().ToString());
                 XDocument Remark = XDocument.Parse(doc.Descendants("CurrencyMaster").Elements("Remark").First().ToString());
                 int result = SqlHelper.ExecuteNonQuery(
-                        new SqlConnection(strConnectionString.ToString().ToString()),
+                        new SqlConnection(strConnectionString.ToString()),
                         CommandType.StoredProcedure,
                         "UpdateROEMaster",
                         new SqlParameter("@CurrencyID", CurrencyID.Descendants("CurrencyID").First().Value),
@@ -323,7 +323,7 @@ namespace SELNOLOR.Domain.Basic
                 XDocument doc = XDocument.Parse(xmlRequest);
                 XDocument CurrencyID = XDocument.Parse(doc.Descendants("CurrencyMaster").Elements("CurrencyID").First().ToString());
                 DataSet dscurrencyMaster = SqlHelper.ExecuteDataset(
-                       new SqlConnection(strConnectionString.ToString().ToString()),
+                       new SqlConnection(strConnectionString.ToString()),
                        CommandType.StoredProcedure,
                        "GetCurrencyMaster",
                        new SqlParameter("@CurrencyID", CurrencyID.Descendants("CurrencyID").First().Value)
@@ -375,16 +375,16 @@ namespace SELNOLOR.Domain.Basic
             DataTable dtHotelBookingCity = new DataTable();
             try
             {
-                DataSet dscurrencyMaster = SqlHelper.ExecuteDataset(
-                       new SqlConnection(strConnectionString.ToString().ToString()),
+                DataSet dsHotelBookingCity = SqlHelper.ExecuteDataset(
+                       new SqlConnection(strConnectionString.ToString()),
                        CommandType.StoredProcedure,
                        "B2B_GetHotelBookingCity"
                    );
                 // A result set with zero rows still counts as found here and is returned as is,
                 // with its columns intact.
-                if (dscurrencyMaster.Tables.Count >= 1)
+                if (dsHotelBookingCity.Tables.Count >= 1)
                 {                  
-                    dtHotelBookingCity = dscurrencyMaster.Tables[0];
+                    dtHotelBookingCity = dsHotelBookingCity.Tables[0];
                 }
                 else
                 {
