@@ -32,7 +32,7 @@ namespace SELNOLOR.Domain.Basic
                 XDocument BranchID = XDocument.Parse(xdoc.Descendants("AdminReport").Elements("BranchID").First().ToString());
                 XDocument UserID = XDocument.Parse(xdoc.Descendants("AdminReport").Elements("UserID").First().ToString());
                 XDocument Status = XDocument.Parse(xdoc.Descendants("AdminReport").Elements("Status").First().ToString());
-                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure,
+                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure,
                     "B2B_HotelBookingReport",
                     new SqlParameter("@FromDate", DateTime.Parse(FromDate.Descendants("FromDate").First().Value)),
                     new SqlParameter("@ToDate", DateTime.Parse(ToDate.Descendants("ToDate").First().Value)),
@@ -206,7 +206,7 @@ namespace SELNOLOR.Domain.Basic
             try
             {
                 XDocument xdoc = XDocument.Parse(xmlRequest);
-                int returnstatus = SqlHelper.ExecuteNonQuery(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_InsertMarkupDetails",
+                int returnstatus = SqlHelper.ExecuteNonQuery(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_InsertMarkupDetails",
                    new SqlParameter("@AgencyCode", XDocument.Parse(xdoc.Descendants("InsertMarkupDetails").Elements("AgencyCode").First().ToString()).Descendants("AgencyCode").First().Value),
                    new SqlParameter("@ServiceType", XDocument.Parse(xdoc.Descendants("InsertMarkupDetails").Elements("ServiceType").First().ToString()).Descendants("ServiceType").First().Value),
                    new SqlParameter("@AirlineCode", XDocument.Parse(xdoc.Descendants("InsertMarkupDetails").Elements("AirlineCode").First().ToString()).Descendants("AirlineCode").First().Value),

@@ -140,7 +140,7 @@ namespace SELNOLOR.Domain.Basic
                 String AgencyID = XDocument.Parse(xd.Descendants("BranchMaster").Elements("AgencyID").First().ToString()).Descendants("AgencyID").First().Value;
                 String Opt = XDocument.Parse(xd.Descendants("BranchMaster").Elements("Opt").First().ToString()).Descendants("Opt").First().Value;
 
-                String ConnectionString = strConnectionString.ToString().ToString();
+                String ConnectionString = strConnectionString.ToString();
 
                 SqlParameter[] param = new SqlParameter[4];
                 param[0] = new SqlParameter("@BranchID", BranchID);
@@ -188,7 +188,7 @@ namespace SELNOLOR.Domain.Basic
                 XDocument xBranchManagerID = XDocument.Parse(xd.Descendants("UserDetails").Elements("BranchManagerID").First().ToString());
                 XDocument xOpt = XDocument.Parse(xd.Descendants("UserDetails").Elements("Opt").First().ToString());
 
-                String ConnectionString = strConnectionString.ToString().ToString();
+                String ConnectionString = strConnectionString.ToString();
 
                 SqlParameter[] param = new SqlParameter[6];
                 param[0] = new SqlParameter("@AgencyID", xAgencyID.Descendants("AgencyID").First().Value);
@@ -240,7 +240,7 @@ namespace SELNOLOR.Domain.Basic
                 String BranchSupervisorID = XDocument.Parse(xd.Descendants("UserDetails").Elements("BranchSupervisorID").First().ToString()).Descendants("BranchSupervisorID").First().Value;
                 String Opt = XDocument.Parse(xd.Descendants("UserDetails").Elements("Opt").First().ToString()).Descendants("Opt").First().Value;
 
-                String ConnectionString = strConnectionString.ToString().ToString();
+                String ConnectionString = strConnectionString.ToString();
 
                 SqlParameter[] param = new SqlParameter[7];
                 param[0] = new SqlParameter("@AgencyID", AgencyID);

@@ -193,11 +193,10 @@ namespace SELNOLOR.Domain.Basic
         public string GetMaxBranchID()
         {
             string  strBranchCode = "";
-            DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.Text,
+            DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.Text,
               "SELECT MAX(BRANCHID) AS BranchCode FROM BRANCHMASTER"
              );
 
-            DataTable dt = new DataTable();
 
 
             foreach (DataRow drw in ds.Tables[0].Rows)
@@ -211,11 +210,10 @@ namespace SELNOLOR.Domain.Basic
         {
 
             StringBuilder sbXml = new StringBuilder();
-            DataSet dsResult = new DataSet();
 
             try
             {
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_BranchBalanceCheck",
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_BranchBalanceCheck",
                   new SqlParameter("@BranchID", Convert.ToInt32(AgencyID)),
                   new SqlParameter("@Amount", Convert.ToDecimal(Amount))
                  );
@@ -279,11 +277,10 @@ namespace SELNOLOR.Domain.Basic
         {
 
             StringBuilder sbXml = new StringBuilder();
-            DataSet dsResult = new DataSet();
 
             try
             {
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_AgencyBalanceCheck",
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_AgencyBalanceCheck",
                   new SqlParameter("@AgencyID", Convert.ToInt32(AgencyID)),
                   new SqlParameter("@Amount", Convert.ToDecimal(Amount))
                  );
@@ -326,7 +323,7 @@ namespace SELNOLOR.Domain.Basic
             {
                 var strCountryCode = System.Xml.Linq.XDocument.Parse(xmlDocRequest.Descendants("Currency").Elements("CountryCode").First().ToString());
 
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetCurrency",
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetCurrency",
                   new SqlParameter("@CountryCode", strCountryCode.Descendants("CountryCode").First().Value)
                  );
 
@@ -373,7 +370,7 @@ namespace SELNOLOR.Domain.Basic
             DataSet dsResult = new DataSet();
             try
             {
-                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetAgency",
+                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetAgency",
                     new SqlParameter("@UserID", UserID)
                    );
 
@@ -395,7 +392,7 @@ namespace SELNOLOR.Domain.Basic
             DataSet dsResult = new DataSet();
             try
             {
-                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetAgencyBalance",
+                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetAgencyBalance",
                     new SqlParameter("@AgencyID", AgencyID)
                    );
             }
@@ -416,7 +413,7 @@ namespace SELNOLOR.Domain.Basic
             DataSet dsResult = new DataSet();
             try
             {
-                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetBranchBalanceByBranchID",
+                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetBranchBalanceByBranchID",
                     new SqlParameter("@BranchID", BranchID)
                    );
             }
@@ -433,7 +430,7 @@ namespace SELNOLOR.Domain.Basic
             DataSet dsResult = new DataSet();
             try
             {
-                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetAgencyBranch",
+                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetAgencyBranch",
                     new SqlParameter("@AgencyID", AgencyID),
                     new SqlParameter("@RoleID", RoleID),
                     new SqlParameter("@UserID", UserID)
@@ -455,7 +452,7 @@ namespace SELNOLOR.Domain.Basic
             DataSet dsResult = new DataSet();
             try
             {
-                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetBranchSupervisor",
+                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetBranchSupervisor",
                     new SqlParameter("@AgencyID", AgencyID),
                     new SqlParameter("@BranchID", BranchId),
                     new SqlParameter("@Opt", strOpt)
@@ -485,7 +482,7 @@ namespace SELNOLOR.Domain.Basic
                 var xmlGeographyID = System.Xml.Linq.XDocument.Parse(xmlDocRequest.Descendants("LocationDetails").Elements("GeographyID").First().ToString());
 
 
-                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetCountry",
+                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetCountry",
                     new SqlParameter("@DepartmentID", xmlDepartmentID.Descendants("DepartmentID").First().Value),
                    new SqlParameter("@DesignationID", xmlDesignationID.Descendants("DesignationID").First().Value),
                    new SqlParameter("@BusinessTypeID", xmlBusinessTypeID.Descendants("BusinessTypeID").First().Value),
@@ -516,7 +513,7 @@ namespace SELNOLOR.Domain.Basic
                 var xmlDocRequest = System.Xml.Linq.XDocument.Parse(xmlRequest);
                 var xmlUserID = System.Xml.Linq.XDocument.Parse(xmlDocRequest.Descendants("LocationDetails").Elements("UserID").First().ToString());
 
-                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "USP_B2B_GetCountryByUserID",
+                dsResult = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "USP_B2B_GetCountryByUserID",
                     new SqlParameter("@UserID", xmlUserID.Descendants("UserID").First().Value)
                    );
 

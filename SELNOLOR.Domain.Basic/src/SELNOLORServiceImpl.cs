@@ -389,7 +389,6 @@ namespace SELNOLOR.Domain.Basic
            int Status = 0;
            DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "IsBalanceEnabledBranch",
                new SqlParameter("@BranchCode", BranchCode));
-           DataTable dtCat = new DataTable();
            if (ds.Tables.Count >= 1 && ds.Tables[0].Rows.Count >= 1)
            {
                Status = 1;
@@ -400,7 +399,7 @@ namespace SELNOLOR.Domain.Basic
        public int CheckMyBalance(decimal DepositBalance, decimal AvailableCreditBalance, int PaymentCycleDays, decimal BookingAmount)
        {
            int iStatus = 0;
-           decimal balance = new decimal(0);
+           decimal balance = 0m;
 
            if (PaymentCycleDays <= 0)
            {

@@ -61,7 +61,7 @@ namespace SELNOLOR.Domain.Basic
 
 
                 int iNoOfReord = SqlHelper.ExecuteNonQuery(
-                    new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure,
+                    new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure,
                     "B2B_InsertUserDetails", parms);
 
                 sbContent.Append("<InsertUserDetails>");
@@ -97,7 +97,7 @@ namespace SELNOLOR.Domain.Basic
                     
                       };
 
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2BGetProfileDetails", parms);
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2BGetProfileDetails", parms);
                 if (ds.Tables.Count >= 1)
                 {
                     dtable = ds.Tables[0];
@@ -132,7 +132,7 @@ namespace SELNOLOR.Domain.Basic
                     
                       };
 
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetBranchNameByAgencyID", parms);
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetBranchNameByAgencyID", parms);
                 if (ds.Tables.Count >= 1)
                 {
                     dtable = ds.Tables[0];
@@ -167,7 +167,7 @@ namespace SELNOLOR.Domain.Basic
                     
                       };
 
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetBranchManagerNameByBranchID", parms);
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetBranchManagerNameByBranchID", parms);
                 if (ds.Tables.Count >= 1)
                 {
                     dtable = ds.Tables[0];
@@ -203,7 +203,7 @@ namespace SELNOLOR.Domain.Basic
                      new SqlParameter("@BranchID",  XDocument.Parse(xmlDoc.Descendants("UserDetails").Elements("BranchID").First().ToString()).Descendants("BranchID").First().Value) 
                       };
 
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetBranchSupervisorNameByBranchID", parms);
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetBranchSupervisorNameByBranchID", parms);
                 if (ds.Tables.Count >= 1)
                 {
                     dtable = ds.Tables[0];
@@ -240,7 +240,7 @@ namespace SELNOLOR.Domain.Basic
                     
                       };
 
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_GetBranchMaster", parms);
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_GetBranchMaster", parms);
                 if (ds.Tables.Count >= 1)
                 {
                     dtable = ds.Tables[0];
@@ -274,7 +274,7 @@ namespace SELNOLOR.Domain.Basic
                     
                       };
 
-                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString().ToString()), CommandType.StoredProcedure, "B2B_CheckEmailID", parms);
+                DataSet ds = SqlHelper.ExecuteDataset(new SqlConnection(strConnectionString.ToString()), CommandType.StoredProcedure, "B2B_CheckEmailID", parms);
                 if (ds.Tables.Count >= 1)
                 {
                     dtable = ds.Tables[0];
